@@ -1,0 +1,54 @@
+using Firebase.Database;
+using UniRx;
+using UnityEngine;
+
+namespace Network.Firebase.Database
+{
+    public class SaveData : IFirebaseDatabaseModel
+    {
+        private const string Path = "/SaveData/{0}";
+
+        public DatabaseReference DatabaseReference { get; private set; }
+
+        public ReactiveProperty<DataSnapshot> DataProperty { get; private set; }
+
+        public void Initialize()
+        {
+            if (DatabaseReference != null)
+            {
+                return;
+            }
+            var path = string.Format(Path, FirebaseManager.Auth.CurrentUserId);
+            DatabaseReference = FirebaseDatabase.DefaultInstance.GetReference(path);
+            DataProperty = new ReactiveProperty<DataSnapshot>();
+
+            // Only removals are watched; added or changed children never reach DataProperty.
+            DatabaseReference.ChildRemoved += DatabaseReferenceOnChildRemoved;
+        }
+
+        private void DatabaseReferenceOnChildRemoved(object sender, ChildChangedEventArgs args)
+        {
+            if (args.DatabaseError != null)
+            {
+                Debug.LogError(args.DatabaseError.Message);
+                this.DataProperty.SetValueAndForceNotify(null);
+                return;
+            }
+            Debug.LogFormat("<color=green>[{0}]:{1}</color>", args.Snapshot.Key, args.Snapshot.GetRawJsonValue());
+
+            this.DataProperty.SetValueAndForceNotify(args.Snapshot);
+        }
+
+        public void Dispose()
+        {
+            if (DatabaseReference != null)
+            {
+                DatabaseReference.ChildRemoved -= DatabaseReferenceOnChildRemoved;
+            }
+            if (DataProperty != null)
+            {
+                DataProperty.Dispose();
+            }
+        }
+    }
+}
