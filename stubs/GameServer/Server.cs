@@ -212,7 +212,7 @@ namespace GameServer
 			}
 			switch (path)
 			{
-				case "apis/challengeCheck": return ChallengeCheck(uid, p);
+				case "apis/challengeCheck": return ChallengeCheck(uid);
 				case "apis/userCheck": return UserCheck(uid, p);
 				case "apis/loginBonusCheck": return LoginBonusCheck(uid, p);
 				case "apis/userEdit": return UserEdit(uid, p);
@@ -274,7 +274,7 @@ namespace GameServer
 		/// <summary>
 		/// A uid the server already knows is a returning player: "restoration".
 		/// </summary>
-		object ChallengeCheck(string uid, Dictionary<string, string> p)
+		object ChallengeCheck(string uid)
 		{
 			return new { result = FindUser(uid) != null ? "restoration" : "success", uid };
 		}

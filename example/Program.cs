@@ -1,0 +1,83 @@
+/*
+ * The host's part and the start: registers the scenes and the layout table, loads the first scene
+ * and runs the frame loop in real time, taking commands from standard input:
+ *   tap NAME, type NAME TEXT, show, wait SECONDS, quit
+ * The end of the input quits too, once the commands before it have run.
+ */
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	public static class Program
+	{
+		const float FrameSeconds = 1f / 30f;
+
+		public static int Main(string[] args)
+		{
+			Scenes.Register();
+			SceneManager.LoadSceneAsync(Scenes.First);
+
+			var commands = new BlockingCollection<string>();
+			new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null) commands.Add(line);
+				commands.CompleteAdding();
+			}) { IsBackground = true }.Start();
+
+			var clock = Stopwatch.StartNew();
+			var last = 0.0;
+			var waitUntil = 0.0;
+			while (true)
+			{
+				var now = clock.Elapsed.TotalSeconds;
+				Engine.Step((float)(now - last));
+				last = now;
+
+				string command;
+				if (now >= waitUntil && commands.TryTake(out command))
+				{
+					var wait = Run(command.Trim());
+					if (wait < 0) return 0;
+					waitUntil = now + wait;
+				}
+				else if (now >= waitUntil && commands.IsCompleted) return 0;
+
+				var sleep = FrameSeconds - (clock.Elapsed.TotalSeconds - now);
+				if (sleep > 0) Thread.Sleep(TimeSpan.FromSeconds(sleep));
+			}
+		}
+
+		/// <summary>Runs one command; gives the seconds to wait before the next, or -1 to quit.</summary>
+		static double Run(string command)
+		{
+			var parts = command.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0) return 0;
+			switch (parts[0])
+			{
+				case "tap":
+					if (parts.Length < 2 || !Engine.Tap(command.Substring(4).Trim())) Console.WriteLine("> nothing to tap: " + command);
+					return 0;
+				case "type":
+					if (parts.Length < 3 || !Engine.Type(parts[1], parts[2])) Console.WriteLine("> nothing to type in: " + command);
+					return 0;
+				case "show":
+					Console.Write(Engine.Show());
+					return 0;
+				case "wait":
+					double seconds;
+					return parts.Length > 1 && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) ? seconds : 0;
+				case "quit":
+					return -1;
+				default:
+					Console.WriteLine("> unknown command: " + command + " (tap NAME, type NAME TEXT, show, wait SECONDS, quit)");
+					return 0;
+			}
+		}
+	}
+}
