@@ -64,7 +64,7 @@ namespace Example
 					if (parts.Length < 2 || !Engine.Tap(command.Substring(4).Trim())) Console.WriteLine("> nothing to tap: " + command);
 					return 0;
 				case "type":
-					if (parts.Length < 3 || !Engine.Type(parts[1], parts[2])) Console.WriteLine("> nothing to type in: " + command);
+					if (parts.Length < 3 || !Engine.TypeText(parts[1], parts[2])) Console.WriteLine("> nothing to type in: " + command);
 					return 0;
 				case "show":
 					Console.Write(Engine.Show());
