@@ -67,7 +67,7 @@ namespace Example
 					if (parts.Length < 3 || !Engine.TypeText(parts[1], parts[2])) Console.WriteLine("> nothing to type in: " + command);
 					return 0;
 				case "show":
-					Console.Write(Engine.Show());
+					Console.WriteLine(Engine.Show());
 					return 0;
 				case "wait":
 					double seconds;

@@ -96,7 +96,8 @@ namespace GameServer
 			{
 				var request = context.Request;
 				var path = string.Join("/", request.Url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries));
-				if (request.Headers["Authorization"] != Authorization)
+				// The API checks the game's Basic authorization; the asset-bundle files are public.
+				if (request.Headers["Authorization"] != Authorization && !path.StartsWith("AssetBundles/", StringComparison.Ordinal))
 				{
 					status = 401;
 					response.AddHeader("WWW-Authenticate", "Basic realm=\"api\"");
