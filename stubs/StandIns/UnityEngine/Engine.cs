@@ -61,6 +61,9 @@ namespace UnityEngine
 		public static string DataFolder { get; private set; } =
 			Environment.GetEnvironmentVariable("JALRERA_DATA_DIR") ?? Path.Combine(Environment.CurrentDirectory, "data");
 
+		/// <summary>Counts the resets: each one is a new start of the player, so the SDK stand-ins begin again.</summary>
+		internal static int Run { get; private set; }
+
 		/// <summary>The task scheduler of the main thread; game code runs inside it.</summary>
 		public static TaskScheduler MainThread { get { return _scheduler; } }
 
@@ -102,7 +105,7 @@ namespace UnityEngine
 				new KeyValuePair<string, Func<Component, Type, object>>(field, value)));
 		}
 
-		/// <summary>Drops every object and scene, sets the time to zero and points the data folder at a new place.</summary>
+		/// <summary>Starts the player anew: drops every object and scene, sets the time to zero and points the data folder at the given place.</summary>
 		public static void Reset(string dataFolder)
 		{
 			foreach (var scene in Loaded.Concat(new[] { Persistent }).ToList())
@@ -129,6 +132,7 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			DataFolder = dataFolder;
 			Directory.CreateDirectory(dataFolder);
+			Run++;
 		}
 
 		//================================================================

@@ -52,6 +52,7 @@ namespace Firebase.Auth
 		static FirebaseAuth _default;
 
 		readonly string _folder;
+		readonly int _run = Engine.Run;
 		string _userId;
 
 		FirebaseAuth(string folder)
@@ -61,14 +62,14 @@ namespace Firebase.Auth
 			if (File.Exists(file)) _userId = (string)JObject.Parse(File.ReadAllText(file))["UserId"];
 		}
 
-		/// <summary>The auth of the current data folder: after Engine.Reset to another folder a new one is loaded from there.</summary>
+		/// <summary>The auth of the current data folder: after each Engine.Reset (a new start) a new one is loaded from there.</summary>
 		public static FirebaseAuth DefaultInstance
 		{
 			get
 			{
 				lock (_defaultLock)
 				{
-					if (_default == null || _default._folder != Engine.DataFolder)
+					if (_default == null || _default._folder != Engine.DataFolder || _default._run != Engine.Run)
 						_default = new FirebaseAuth(Engine.DataFolder);
 					return _default;
 				}

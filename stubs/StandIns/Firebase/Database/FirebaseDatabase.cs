@@ -40,6 +40,7 @@ namespace Firebase.Database
 
 		readonly object _gate = new object();
 		readonly string _folder;
+		readonly int _run = Engine.Run;
 		readonly List<Listener> _listeners = new List<Listener>();
 		JToken _root;
 
@@ -56,14 +57,14 @@ namespace Firebase.Database
 				Debug.LogWarning("[FirebaseDatabase] No seed file at " + seed + ": the database starts empty");
 		}
 
-		/// <summary>The database of the current data folder: after Engine.Reset to another folder a new one is loaded from there.</summary>
+		/// <summary>The database of the current data folder: after each Engine.Reset (a new start) a new one is loaded from there.</summary>
 		public static FirebaseDatabase DefaultInstance
 		{
 			get
 			{
 				lock (_defaultLock)
 				{
-					if (_default == null || _default._folder != Engine.DataFolder)
+					if (_default == null || _default._folder != Engine.DataFolder || _default._run != Engine.Run)
 						_default = new FirebaseDatabase(Engine.DataFolder);
 					return _default;
 				}
