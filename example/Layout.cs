@@ -1,7 +1,10 @@
 /*
- * The host's prefab layout table: the list sizes and prefab references that a saved layout would
- * give the game's components (DESIGN.md, "the deserialization stand-in").
+ * The host's prefab layout table: the list sizes, prefab references and starting states that a
+ * saved layout would give the game's components (DESIGN.md, "the deserialization stand-in").
  */
+using JALRERA.Hostesses;
+using JALRERA.Manager;
+using JALRERA.UI;
 using UnityEngine;
 
 namespace Example
@@ -14,6 +17,38 @@ namespace Example
 		{
 			if (_registered) return;
 			_registered = true;
+
+			// UIManager: the header, footer ad, pickup panel and hand arrow start hidden.
+			Hidden<UIManager, Header>("_header");
+			Hidden<UIManager, GameObject>("SampleFotterAD");
+			Hidden<UIManager, RectTransform>("_pickupPanel");
+			Hidden<UIManager, RectTransform>("_imgHandArrow");
+			Engine.LayoutPrefab(typeof(UIManager), "_actionSheetPrefab", "ActionSheet");
+			Engine.LayoutPrefab(typeof(UIManager), "_webViewPanelPrefab", "WebViewPanel");
+			Engine.LayoutCount(typeof(Header), "_imgTikets", 3);
+
+			// Dialogs: the system dialog is a Dialog prefab of its own; the optional parts start hidden.
+			Engine.RegisterPrefab("DialogSystem", () => new GameObject("DialogSystem", typeof(Dialog)));
+			Hidden<Dialog, RectTransform>("rtKeyValuesParent");
+			Hidden<Dialog, ProgressBar>("progressBar");
+			Hidden<Dialog, ShareItems>("shareItems");
+			Hidden<Dialog, UnityEngine.UI.InputField>("inputField");
+			Hidden<Dialog, GameObject>("specialParent");
+
+			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
+		}
+
+		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>
+		static void Hidden<TOwner, T>(string field)
+		{
+			Engine.LayoutValue(typeof(TOwner), field, owner =>
+			{
+				var child = new GameObject(field);
+				child.transform.SetParent(owner.transform, false);
+				child.SetActive(false);
+				if (typeof(T) == typeof(GameObject)) return child;
+				return typeof(Transform).IsAssignableFrom(typeof(T)) ? (object)child.transform : child.AddComponent(typeof(T));
+			});
 		}
 	}
 }

@@ -3,19 +3,45 @@
  * creates the scene's root objects with their components; the engine fills the rest of their
  * serialized fields from the layout table (Layout.cs).
  */
+using System.Linq;
+using JALRERA.Manager;
+using JALRERA.Scene;
+using JALRERA.UI;
+using JALRERA.Utility;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Example
 {
 	public static class Scenes
 	{
 		/// <summary>The scene the player opens with.</summary>
-		public const string First = "Home";
+		public const string First = SceneName.Home;
 
 		public static void Register()
 		{
 			Layout.Register();
-			Engine.RegisterScene("Home", () => new GameObject("Home"));
+
+			// The managers, kept across scene loads by DontDestoryOnLoadScene.
+			Engine.RegisterScene(SceneName.DontDestroyOnLoad, () =>
+			{
+				new GameObject("SystemManager", typeof(SystemManager));
+				new GameObject("UIManager", typeof(UIManager));
+				new GameObject("DataManager", typeof(DataManager));
+				new GameObject("AdManager", typeof(AdManager));
+				new GameObject("AnalyticsManager", typeof(AnalyticsManager));
+				new GameObject("AppsFlyerManager", typeof(AppsFlyerManager));
+				new GameObject("DontDestroyOnLoadScene", typeof(DontDestoryOnLoadScene));
+			});
+			Engine.LayoutValue(typeof(DontDestoryOnLoadScene), "_dontDestroyObjects", scene =>
+				SceneManager.GetSceneByName(SceneName.DontDestroyOnLoad).GetRootGameObjects()
+					.Where(root => root != scene.gameObject).ToList());
+
+			Engine.RegisterScene(SceneName.Home, () => new GameObject(SceneName.Home, typeof(BaseScene)));
+
+			// The start scene and the loading screen hold no scripts of this program.
+			Engine.RegisterScene(SceneName.Initialize, () => new GameObject(SceneName.Initialize));
+			Engine.RegisterScene(SceneName.Loadings, () => new GameObject(SceneName.Loadings));
 		}
 	}
 }

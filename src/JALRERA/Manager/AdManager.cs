@@ -12,7 +12,7 @@ using Network.Firebase;
 using UniRx;
 using UnityEngine;
 using JALRERA.Utility;
-using Network.Firebase.Database.AdNetworks;
+using static Network.Firebase.Database.AdNetworks;
 using System.Collections.Generic;
 
 namespace JALRERA.Manager
@@ -109,7 +109,6 @@ namespace JALRERA.Manager
             ADFMovieInterstitial.setMovieInterstitialSrcObject(gameObject);
 
             // AppLovin SDKをセットアップ（動画広告リワード、インタースティシャル広告、バナー広告）
-            bool isAndroid = Platform.IsAndroid;
             AppLovin.SetSdkKey(Settings.AppLovinSdkKey); // for iOS and Android
             AppLovin.InitializeSdk();
             // Preloads both AppLovin formats now, so the readiness checks in the show methods can

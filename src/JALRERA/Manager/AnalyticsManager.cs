@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using AppsFlyerSDK;
 using Firebase.Analytics;
 using Fabric.Answers;
 using Fabric.Crashlytics;
-using Reprover;
 using JALRERA.Manager;
 using JALRERA.Manager.Analytics;
-using SQ.Network.Firebase;
-using Prime31;
+using Network.Firebase;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Firebase.Database;
-using Hostesses.Scripts.Models.Player;
 using Network;
 using Network.Firebase;
 using JALRERA;

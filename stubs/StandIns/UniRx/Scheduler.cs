@@ -55,6 +55,7 @@ namespace UniRx
 			public float Due;
 			public int NotBeforeFrame;
 			public long Order;
+			public int Run = Engine.Run;
 			public bool Disposed;
 			public void Dispose() { Disposed = true; }
 		}
@@ -63,7 +64,6 @@ namespace UniRx
 		static readonly List<Entry> EveryFrameEntries = new List<Entry>();
 		static readonly List<Entry> Timed = new List<Entry>();
 		static long _order;
-		static float _lastTime;
 
 		static FrameLoop()
 		{
@@ -103,15 +103,9 @@ namespace UniRx
 			List<Entry> frame;
 			lock (Gate)
 			{
-				// Engine.Reset sets the time back to zero and drops every object: what was
-				// waiting belongs to the old world.
-				if (Time.time < _lastTime)
-				{
-					EveryFrameEntries.Clear();
-					Timed.Clear();
-				}
-				_lastTime = Time.time;
-				EveryFrameEntries.RemoveAll(e => e.Disposed);
+				// Engine.Reset starts the player anew: what was waiting belongs to the old start.
+				EveryFrameEntries.RemoveAll(e => e.Disposed || e.Run != Engine.Run);
+				Timed.RemoveAll(e => e.Run != Engine.Run);
 				frame = EveryFrameEntries.ToList();
 			}
 			foreach (var e in frame) Invoke(e);

@@ -560,8 +560,9 @@ namespace UnityEngine
 				if (type.IsAbstract || type.IsGenericTypeDefinition) return null;
 				// A type that already stands above this one in the hierarchy is left null, so a
 				// layout never nests itself without end.
-				for (var t = owner.transform; t != null; t = t.parent)
-					if (t.gameObject._components.Any(c => c.GetType() == type)) return null;
+				if (!typeof(Transform).IsAssignableFrom(type))
+					for (var t = owner.transform; t != null; t = t.parent)
+						if (t.gameObject._components.Any(c => c.GetType() == type)) return null;
 				var go = new GameObject(name);
 				go.transform.SetParent(owner.transform, false);
 				return typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);

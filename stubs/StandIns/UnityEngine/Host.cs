@@ -18,7 +18,7 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		/// <summary>
-		/// Taps the first active object of that name, as a finger would. False when no live, enabled
+		/// Taps the topmost (last drawn) active object of that name, as a finger would. False when no live, enabled
 		/// EventSystem takes input or no such object is found. Call it from the thread that steps frames.
 		/// </summary>
 		public static bool Tap(string name)
@@ -26,7 +26,7 @@ namespace UnityEngine
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var target = AllObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
+				var target = AllObjects().LastOrDefault(go => go.name == name && go.activeInHierarchy);
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
 				data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
@@ -44,7 +44,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Types text into the InputField of the first active object of that name that has one
+		/// Types text into the InputField of the topmost active object of that name that has one
 		/// (replacing its text, raising onValueChanged). False when input is off, there is no such
 		/// field, or it is disabled, not interactable or read-only.
 		/// </summary>
@@ -54,7 +54,7 @@ namespace UnityEngine
 			{
 				if (InputSystem() == null) return false;
 				var field = AllObjects().Where(go => go.name == name && go.activeInHierarchy)
-					.Select(go => go.GetComponent<InputField>()).FirstOrDefault(f => f != null);
+					.Select(go => go.GetComponent<InputField>()).LastOrDefault(f => f != null);
 				if (field == null || !field.Usable || field.readOnly) return false;
 				field.text = text;
 				return true;

@@ -3,7 +3,6 @@ using Firebase.Auth;
 using JALRERA.UI;
 using UniRx;
 using UnityEngine;
-using Logger = SQ.Tool.Utility.Logger;
 
 namespace Network.Firebase.Auth
 {

@@ -3,7 +3,6 @@ using Firebase.Database;
 using Network.Exceptions;
 using UniRx;
 using UnityEngine;
-using Logger = SQ.Tool.Utility.Logger;
 
 namespace Network.Firebase.Database
 {

@@ -1,3 +1,4 @@
+using System;
 using Firebase.Database;
 using UniRx;
 using UnityEngine;
@@ -37,6 +38,16 @@ namespace Network.Firebase.Database
             Debug.LogFormat("<color=green>[{0}]:{1}</color>", args.Snapshot.Key, args.Snapshot.GetRawJsonValue());
 
             this.DataProperty.SetValueAndForceNotify(args.Snapshot);
+        }
+
+        /// <summary>
+        /// Loads this user's save (the same path, through the save's MultiIo) into
+        /// DataManager.SaveData: a new user gets the defaults of Init, saved at once; invalid data
+        /// gives SaveDataValidationException, a failed read its own error.
+        /// </summary>
+        public IObservable<ProcessMessage> LoadingAsObservable()
+        {
+            return JALRERA.Manager.DataManager.SaveData.SaveDataIo.LoadFromFirebaseAsObservable();
         }
 
         public void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using Firebase;
 using Firebase.Unity.Editor;
-using Network.Firebase.Analytics;
 using UniRx;
 using UnityEngine;
 

@@ -1,0 +1,13 @@
+/*
+ * Where a share went.
+ */
+namespace JALRERA.UI
+{
+    public enum ShareType
+    {
+        Twitter,
+        Facebook,
+        LINE,
+        Other
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Firebase.Database;
+using JALRERA.Hostesses;
+using JALRERA.Manager;
+using JALRERA.Utility;
+using Network.Firebase;
+using Network.IO;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace JALRERA.Tests
+{
+	/// <summary>The start through the example's scenes, against the game server stand-in started here.</summary>
+	public class BootTests : GameTest
+	{
+		static readonly int Port = FreePort();
+		static readonly IDisposable Server = GameServer.Server.Start(Port);
+
+		public BootTests()
+		{
+			Environment.SetEnvironmentVariable("JALRERA_API_URL", "http://127.0.0.1:" + Port);
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>Starts the player anew on the same data folder and runs until the boot has shown the footer.</summary>
+		void Boot()
+		{
+			Engine.Reset(DataFolder);
+			Example.Scenes.Register();
+			SceneManager.LoadScene(Example.Scenes.First);
+			Assert.True(Engine.RunUntil(() =>
+			{
+				var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
+				return ui != null && ui.SampleFotterAD.activeSelf;
+			}), "the boot did not reach the footer");
+		}
+
+		static void Save()
+		{
+			var saved = false;
+			DataManager.SaveAsObservable().Subscribe(_ => { }, () => saved = true);
+			Assert.True(Engine.RunUntil(() => saved));
+		}
+
+		static string Text(Component owner, string field)
+		{
+			return ((Text)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner)).text;
+		}
+
+		string LocalSave { get { return DataPath.LocalSavePath("SaveData"); } }
+
+		[Fact]
+		public void StartsDrawTheHeaderFromTheSaveOfTheSameUser()
+		{
+			Boot();
+			var user = FirebaseManager.Auth.CurrentUserId;
+			Assert.False(UIManager.Header.gameObject.activeSelf);
+			Assert.Equal(SceneName.Home, SceneName.ActiveNow);
+			Assert.True(AppSettings.Config.IsInitialized);
+
+			DataManager.SaveData.Name = "Tester";
+			DataManager.SaveData.Money = 1234567;
+			DataManager.SaveData.Dia = 30;
+			DataManager.SaveData.FreeDia = 12;
+			DataManager.SaveData.CabaretClubTicket = 2;
+			DataManager.SaveData.HoldItems[Items.GetRow(ItemID.GachaTicket).ID] = 5;
+			Save();
+
+			Boot();
+			Assert.Equal(user, FirebaseManager.Auth.CurrentUserId);
+			var header = UIManager.Header;
+			Assert.True(header.gameObject.activeSelf);
+			Engine.RunFrames(2);
+			Assert.Equal("1,234,567", Text(header, "_txtMoneyValue"));
+			Assert.Equal("42", Text(header, "_txtDiaValue"));
+			Assert.Equal("5", Text(header, "_txtGachaValue"));
+			var lamps = header.GetComponentsInChildren<RawImage>().Select(image => image.color).ToList();
+			Assert.Equal(new[] { Color.white, Color.white, Color.gray }, lamps);
+			Assert.Contains("Home", Engine.Show());
+		}
+
+		[Fact]
+		public void CorruptSaveOpensTheCorruptedSaveDialog()
+		{
+			Boot();
+			var path = "SaveData/" + FirebaseManager.Auth.CurrentUserId;
+			FirebaseDatabase.DefaultInstance.GetReference(path + "/Money").SetValueAsync(-1);
+			Engine.RunFrames(2);
+
+			Engine.Reset(DataFolder);
+			Example.Scenes.Register();
+			SceneManager.LoadScene(Example.Scenes.First);
+			Assert.True(Engine.RunUntil(() => Engine.Show().Contains("セーブデータが破損しています")));
+			Assert.False(AppSettings.Config.IsLocalSaveDataToFirebase);
+			Assert.False(UIManager.Header.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ServerResetDeletesTheLocalSaveAndRollsBackToInitialize()
+		{
+			Boot();
+			Save();
+			Assert.True(File.Exists(LocalSave));
+
+			FirebaseDatabase.DefaultInstance.GetReference("SaveData/" + FirebaseManager.Auth.CurrentUserId + "/Version").RemoveValueAsync();
+			Assert.True(Engine.RunUntil(() => Engine.Show().Contains("セーブデータが初期化されました")));
+			Assert.False(File.Exists(LocalSave));
+
+			Assert.True(Engine.Tap("btnYes"));
+			Assert.True(Engine.RunUntil(() => SceneName.ActiveNow == SceneName.Initialize));
+			Assert.False(UIManager.Header.gameObject.activeSelf);
+		}
+	}
+}
