@@ -71,7 +71,7 @@ namespace Network.IO
                 // not overwrite what is stored.
                 if (_isSaveLocked)
                 {
-                    observer.OnNext(new ProcessMessage("ロード前のため保存しません", 1));
+                    observer.OnNext(new ProcessMessage(typeof(T).Name + ": ロード前のため保存しません", 1));
                     observer.OnCompleted();
                     return Disposable.Empty;
                 }
@@ -87,7 +87,7 @@ namespace Network.IO
                 }
 
                 var json = JsonUtility.ToJson(_owner);
-                observer.OnNext(new ProcessMessage("保存します"));
+                observer.OnNext(new ProcessMessage(typeof(T).Name + ": 保存します"));
                 try
                 {
                     File.WriteAllText(LocalPath, json);
@@ -103,7 +103,7 @@ namespace Network.IO
                 }
                 if (target == MultiIoOptionTarget.Local)
                 {
-                    observer.OnNext(new ProcessMessage("保存しました", 1));
+                    observer.OnNext(new ProcessMessage(typeof(T).Name + ": 保存しました", 1));
                     observer.OnCompleted();
                     return Disposable.Empty;
                 }
@@ -115,7 +115,7 @@ namespace Network.IO
                         observer.OnError(task.Exception ?? new Exception("Save Canceled"));
                         return;
                     }
-                    observer.OnNext(new ProcessMessage("保存しました", 1));
+                    observer.OnNext(new ProcessMessage(typeof(T).Name + ": 保存しました", 1));
                     observer.OnCompleted();
                 });
                 return Disposable.Empty;
@@ -132,7 +132,7 @@ namespace Network.IO
                     return Disposable.Empty;
                 }
 
-                observer.OnNext(new ProcessMessage("読み込みます"));
+                observer.OnNext(new ProcessMessage(typeof(T).Name + ": 読み込みます"));
                 FirebaseDatabase.DefaultInstance.GetReference(DatabasePath).GetValueAsync().ContinueWith(task =>
                 {
                     if (task.IsFaulted || task.IsCanceled)
@@ -167,7 +167,7 @@ namespace Network.IO
                         return;
                     }
                     _isSaveLocked = false;
-                    observer.OnNext(new ProcessMessage("読み込みました", 1));
+                    observer.OnNext(new ProcessMessage(typeof(T).Name + ": 読み込みました", 1));
 
                     if (data == null)
                     {

@@ -47,7 +47,8 @@ namespace Network.Firebase.Database
         /// </summary>
         public IObservable<ProcessMessage> LoadingAsObservable()
         {
-            return JALRERA.Manager.DataManager.SaveData.SaveDataIo.LoadFromFirebaseAsObservable();
+            return JALRERA.Manager.DataManager.SaveData.SaveDataIo.LoadFromFirebaseAsObservable()
+                .Do(message => message.DebugLog());
         }
 
         public void Dispose()
