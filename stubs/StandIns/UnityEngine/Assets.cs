@@ -41,11 +41,6 @@ namespace UnityEngine
 		public byte[] bytes { get; internal set; } = new byte[0];
 	}
 
-	public class AudioClip : Object
-	{
-		public float length { get; internal set; }
-	}
-
 	public sealed class Shader : Object
 	{
 		public static Shader Find(string name) { return new Shader { name = name }; }
@@ -74,7 +69,6 @@ namespace UnityEngine
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
 	public struct AnimatorStateInfo
@@ -157,8 +151,6 @@ namespace UnityEngine
 		{
 			return AsyncOperation.FinishNextFrame(new AssetBundleRequest { asset = Resources.Load(name, type) });
 		}
-
-		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 
 	public class Cache

@@ -614,7 +614,6 @@ namespace UnityEngine
 			var copy = new GameObject(source.name);
 			copy._activeSelf = source._activeSelf;
 			copy.layer = source.layer;
-			copy.tag = source.tag;
 			map[source] = copy;
 			map[source.transform] = copy.transform;
 			foreach (var c in source._components.Where(c => !(c is Transform) && !c._destroyed))

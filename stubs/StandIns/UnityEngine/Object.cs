@@ -93,8 +93,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> _components = new List<Component>();
@@ -120,7 +118,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return _transform; } }
 		public int layer { get; set; }
-		public string tag { get; set; }
 		public bool activeSelf { get { return _activeSelf; } }
 
 		public bool activeInHierarchy
@@ -188,7 +185,7 @@ namespace UnityEngine
 			return component;
 		}
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName, object value = null)
 		{
 			foreach (var component in _components.OfType<MonoBehaviour>().ToList())
 				Engine.Call(component, methodName, value);
@@ -208,7 +205,6 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject.transform; } }
-		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
 		public override string name
 		{
@@ -225,9 +221,9 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName, object value = null)
 		{
-			_gameObject.SendMessage(methodName, value, options);
+			_gameObject.SendMessage(methodName, value);
 		}
 	}
 
@@ -276,8 +272,6 @@ namespace UnityEngine
 		{
 			foreach (var c in _coroutines.ToList()) c.Stop();
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }

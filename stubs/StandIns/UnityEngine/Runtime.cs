@@ -31,9 +31,7 @@ namespace UnityEngine
 		public static void Log(object message) { Write("", message); }
 		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write("Exception: ", exception); }
 	}
 
@@ -91,16 +89,6 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-
-		public static string GetString(string key, string defaultValue = "")
-		{
-			object value;
-			return Values.TryGetValue(key, out value) ? Convert.ToString(value) : defaultValue;
-		}
-
-		public static void SetString(string key, string value) { Set(key, value); }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void Save() { }
 	}
 
 	public static class LayerMask
@@ -114,8 +102,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 		public event Action<AsyncOperation> completed;
 
 		internal void Finish()

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return Data == null ? null : Data.Name; } }
 		public bool isLoaded { get { return Data != null && Data.Loaded; } }
 		public bool IsValid() { return Data != null; }
-		public int rootCount { get { return Data == null ? 0 : Data.Roots.Count; } }
 		public GameObject[] GetRootGameObjects() { return Data == null ? new GameObject[0] : Data.Roots.ToArray(); }
 	}
 
@@ -26,8 +25,6 @@ namespace UnityEngine.SceneManagement
 		public static int sceneCount { get { return Engine.Loaded.Count; } }
 
 		public static Scene GetActiveScene() { return new Scene(Engine.Active); }
-
-		public static Scene GetSceneAt(int index) { return new Scene(Engine.Loaded[index]); }
 
 		public static Scene GetSceneByName(string name) { return new Scene(Engine.FindScene(name)); }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
 
 		public Vector3 localPosition { get; set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public Vector3 localEulerAngles { get; set; }
 
 		public Vector3 position
 		{
@@ -29,8 +28,6 @@ namespace UnityEngine
 		}
 
 		public int childCount { get { return _children.Count; } }
-
-		public Transform GetChild(int index) { return _children[index]; }
 
 		public void SetParent(Transform parent) { SetParent(parent, true); }
 
@@ -48,27 +45,6 @@ namespace UnityEngine
 			else Engine.AddRoot(gameObject);
 			if (worldPositionStays) position = world;
 			Engine.Refresh(gameObject);
-		}
-
-		public void SetAsLastSibling()
-		{
-			if (_parent == null) return;
-			_parent._children.Remove(this);
-			_parent._children.Add(this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			if (_parent == null) return;
-			_parent._children.Remove(this);
-			_parent._children.Insert(0, this);
-		}
-
-		public Transform Find(string name)
-		{
-			foreach (var child in _children)
-				if (child.name == name) return child;
-			return null;
 		}
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(_children).GetEnumerator(); }
