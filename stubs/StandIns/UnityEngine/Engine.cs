@@ -64,9 +64,6 @@ namespace UnityEngine
 		/// <summary>Counts the resets: each one is a new start of the player, so the SDK stand-ins begin again.</summary>
 		internal static int Run { get; private set; }
 
-		/// <summary>The task scheduler of the main thread; game code runs inside it.</summary>
-		public static TaskScheduler MainThread { get { return _scheduler; } }
-
 		//================================================================
 		// The host's registries
 		//================================================================
