@@ -67,7 +67,7 @@ namespace JALRERA.Tests
 		[Fact]
 		public void StartsDrawTheHeaderFromTheSaveOfTheSameUser()
 		{
-			Boot();
+			Assert.DoesNotContain("ShowBannerAD", Printed(Boot));
 			var user = FirebaseManager.Auth.CurrentUserId;
 			Assert.False(UIManager.Header.gameObject.activeSelf);
 			Assert.Equal(SceneName.Home, SceneName.ActiveNow);
@@ -79,9 +79,10 @@ namespace JALRERA.Tests
 			DataManager.SaveData.FreeDia = 12;
 			DataManager.SaveData.CabaretClubTicket = 2;
 			DataManager.SaveData.HoldItems[Items.GetRow(ItemID.GachaTicket).ID] = 5;
+			TutorialManager.SubIndex = TutorialSubIndex.Complete;
 			Save();
 
-			Boot();
+			Assert.Contains("ShowBannerAD: Network", Printed(Boot));
 			Assert.Equal(user, FirebaseManager.Auth.CurrentUserId);
 			var header = UIManager.Header;
 			Assert.True(header.gameObject.activeSelf);
