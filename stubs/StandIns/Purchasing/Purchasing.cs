@@ -186,33 +186,12 @@ namespace UnityEngine.Purchasing
 				{
 					var token = JToken.ReadFrom(reader);
 					if (reader.Read()) return null;
-					return Convert(token);
+					return JsonUtility.Plain(token);
 				}
 			}
 			catch (JsonException)
 			{
 				return null;
-			}
-		}
-
-		static object Convert(JToken token)
-		{
-			switch (token.Type)
-			{
-				case JTokenType.Object:
-					return ((JObject)token).Properties().ToDictionary(p => p.Name, p => Convert(p.Value));
-				case JTokenType.Array:
-					return token.Select(Convert).ToList();
-				case JTokenType.Integer:
-					return ((JValue)token).Value is long ? ((JValue)token).Value : token.Value<double>();
-				case JTokenType.Float:
-					return token.Value<double>();
-				case JTokenType.Boolean:
-					return token.Value<bool>();
-				case JTokenType.String:
-					return token.Value<string>();
-				default:
-					return null;
 			}
 		}
 	}

@@ -10,6 +10,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
@@ -62,6 +63,29 @@ namespace UnityEngine
 			var receiver = value as ISerializationCallbackReceiver;
 			if (receiver != null) receiver.OnAfterDeserialize();
 			return value;
+		}
+
+		/// <summary>JSON as plain values, as the SDKs hand them out: bool, long (double when too large), double, string, Dictionary&lt;string, object&gt;, List&lt;object&gt;.</summary>
+		internal static object Plain(JToken token)
+		{
+			if (token == null) return null;
+			switch (token.Type)
+			{
+				case JTokenType.Object:
+					return ((JObject)token).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
+				case JTokenType.Array:
+					return token.Children().Select(Plain).ToList();
+				case JTokenType.Integer:
+					return ((JValue)token).Value is long ? ((JValue)token).Value : token.Value<double>();
+				case JTokenType.Float:
+					return token.Value<double>();
+				case JTokenType.Boolean:
+					return token.Value<bool>();
+				case JTokenType.String:
+					return token.Value<string>();
+				default:
+					return null;
+			}
 		}
 
 		public static string ToJson(object obj)

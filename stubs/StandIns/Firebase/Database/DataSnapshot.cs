@@ -26,7 +26,7 @@ namespace Firebase.Database
 
 		public object Value
 		{
-			get { return FirebaseDatabase.Plain(FirebaseDatabase.Export(_node)); }
+			get { return UnityEngine.JsonUtility.Plain(FirebaseDatabase.Export(_node)); }
 		}
 
 		public bool Exists

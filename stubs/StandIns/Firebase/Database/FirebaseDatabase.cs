@@ -371,28 +371,5 @@ namespace Firebase.Database
 			foreach (var key in keys) copy[key] = Export(obj[key]);
 			return copy;
 		}
-
-		/// <summary>Exported JSON as the SDK's values: bool, long, double, string, Dictionary&lt;string, object&gt;, List&lt;object&gt;.</summary>
-		internal static object Plain(JToken token)
-		{
-			if (token == null) return null;
-			switch (token.Type)
-			{
-				case JTokenType.Object:
-					return ((JObject)token).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
-				case JTokenType.Array:
-					return token.Children().Select(Plain).ToList();
-				case JTokenType.Integer:
-					return token.Value<long>();
-				case JTokenType.Float:
-					return token.Value<double>();
-				case JTokenType.Boolean:
-					return token.Value<bool>();
-				case JTokenType.String:
-					return token.Value<string>();
-				default:
-					return null;
-			}
-		}
 	}
 }
