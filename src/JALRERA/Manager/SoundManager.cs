@@ -1,6 +1,6 @@
 /*
- * Plays the game's sound effects by name. This program runs with no audio device, so a call keeps
- * the name of the sound that plays and prints one line.
+ * Plays the game's sound effects by name. This program runs with no audio device, so a call prints
+ * one line naming the sound.
  */
 using UnityEngine;
 
@@ -8,12 +8,8 @@ namespace JALRERA.Manager
 {
 	public static class SoundManager
 	{
-		/// <summary> 最後に鳴らしたSE </summary>
-		public static string LastSE { get; private set; }
-
 		public static void PlaySE(string name)
 		{
-			LastSE = name;
 			Debug.Log("[Sound] SE " + name);
 		}
 	}
