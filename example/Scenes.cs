@@ -4,6 +4,7 @@
  * serialized fields from the layout table (Layout.cs).
  */
 using System.Linq;
+using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.Scene;
 using JALRERA.UI;
@@ -15,8 +16,8 @@ namespace Example
 {
 	public static class Scenes
 	{
-		/// <summary>The scene the player opens with.</summary>
-		public const string First = SceneName.Home;
+		/// <summary>The scene the player opens with: the title.</summary>
+		public const string First = SceneName.Initialize;
 
 		public static void Register()
 		{
@@ -37,10 +38,10 @@ namespace Example
 				SceneManager.GetSceneByName(SceneName.DontDestroyOnLoad).GetRootGameObjects()
 					.Where(root => root != scene.gameObject).ToList());
 
-			Engine.RegisterScene(SceneName.Home, () => new GameObject(SceneName.Home, typeof(BaseScene)));
+			Engine.RegisterScene(SceneName.Initialize, () => new GameObject(SceneName.Initialize, typeof(InitializeScene)));
+			Engine.RegisterScene(SceneName.Home, () => new GameObject(SceneName.Home, typeof(HomeScene)));
 
-			// The start scene and the loading screen hold no scripts of this program.
-			Engine.RegisterScene(SceneName.Initialize, () => new GameObject(SceneName.Initialize));
+			// The loading screen holds no scripts of this program.
 			Engine.RegisterScene(SceneName.Loadings, () => new GameObject(SceneName.Loadings));
 		}
 	}

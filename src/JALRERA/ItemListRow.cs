@@ -1,4 +1,6 @@
+using System;
 using JALRERA.Manager;
+using JALRERA.Utility;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

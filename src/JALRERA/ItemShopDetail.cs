@@ -1,4 +1,6 @@
+using System;
 using JALRERA.Manager;
+using JALRERA.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;

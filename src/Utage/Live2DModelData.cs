@@ -342,7 +342,7 @@ namespace Utage
 			AssetFile voiceFile)
 		{
 			bool idleType = (groupName == MotionGroupNameIdle);
-			string motionName = FilePathUtil.GetFileNameWithoutDoubleExtensiton(fileName);
+			string motionName = FilePathUtil.GetFileNameWithoutDoubleExtension(fileName);
 			if (!motionGroup.motions.ContainsKey(motionName))
 			{
 				motionGroup.motions.Add( motionName, new MotionInfo( motionName,groupName,motion, noFadeMotion, voiceFile, idleType) );

@@ -42,7 +42,7 @@ namespace JALRERA.Tests
 		{
 			Engine.Reset(DataFolder);
 			Example.Scenes.Register();
-			SceneManager.LoadScene(Example.Scenes.First);
+			SceneManager.LoadScene(SceneName.Home);
 			Assert.True(Engine.RunUntil(() =>
 			{
 				var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
@@ -105,7 +105,7 @@ namespace JALRERA.Tests
 
 			Engine.Reset(DataFolder);
 			Example.Scenes.Register();
-			SceneManager.LoadScene(Example.Scenes.First);
+			SceneManager.LoadScene(SceneName.Home);
 			Assert.True(Engine.RunUntil(() => Engine.Show().Contains("セーブデータが破損しています")));
 			Assert.False(AppSettings.Config.IsLocalSaveDataToFirebase);
 			Assert.False(UIManager.Header.gameObject.activeSelf);

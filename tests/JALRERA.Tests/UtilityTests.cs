@@ -93,7 +93,7 @@ namespace JALRERA.Tests
 		{
 			Engine.RegisterScene(SceneName.Casino, () => new GameObject("Casino"));
 			SceneManager.LoadScene(Example.Scenes.First);
-			Assert.Equal(SceneName.Home, SceneName.ActiveNow);
+			Assert.Equal(SceneName.Initialize, SceneName.ActiveNow);
 
 			var loading = SceneManager.LoadSceneAsync(SceneName.Casino);
 			Assert.True(Engine.RunUntil(() => loading.isDone));

@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JALRERA.Manager;
 using JALRERA.Utility;
 
@@ -36,6 +37,47 @@ namespace JALRERA.Hostesses
         public int next;
         public List<UserData> ranks = new List<UserData>();
         public UserData user_rank;
+
+        /// <summary> 前のページ (一つ前の期間) のボタン名 </summary>
+        public string PrevTitle(ApiParam.CustomerRankingType type)
+        {
+            return "<< " + PeriodName(type, "前");
+        }
+
+        /// <summary> 次のページ (一つ後の期間) のボタン名 </summary>
+        public string NextTitle(ApiParam.CustomerRankingType type)
+        {
+            return PeriodName(type, "翌") + " >>";
+        }
+
+        static string PeriodName(ApiParam.CustomerRankingType type, string prefix)
+        {
+            switch (type)
+            {
+                case ApiParam.CustomerRankingType.Daily: return prefix + "日";
+                case ApiParam.CustomerRankingType.Weekly: return prefix + "週";
+                default: return prefix + "月";
+            }
+        }
+
+        /// <summary>
+        /// The period of a page, as the server counts it: page 1 is today, this week (from
+        /// Monday) or this month, page n is n-1 periods before.
+        /// </summary>
+        public string DateTitle(ApiParam.CustomerRankingType type, int page)
+        {
+            var today = DateTime.Today;
+            switch (type)
+            {
+                case ApiParam.CustomerRankingType.Daily:
+                    return today.AddDays(-(page - 1)).ToString("yyyy/MM/dd");
+                case ApiParam.CustomerRankingType.Weekly:
+                    var from = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 7 * (page - 1));
+                    return string.Format("{0:yyyy/MM/dd} ～ {1:MM/dd}", from, from.AddDays(6));
+                default:
+                    return new DateTime(today.Year, today.Month, 1).AddMonths(-(page - 1)).ToString("yyyy/MM");
+            }
+        }
     }
 
     /// <summary> バックアップ作成 (apis/createBackupData) </summary>
@@ -51,6 +93,11 @@ namespace JALRERA.Hostesses
     public class BannersData
     {
         public List<BannerData> banners = new List<BannerData>();
+
+        public int EnableBannersCount
+        {
+            get { return banners.Count(banner => !banner.IsEmpty()); }
+        }
     }
 
     [Serializable]
@@ -151,5 +198,32 @@ namespace JALRERA.Hostesses
     public class EventStillData
     {
         public string image_path;
+    }
+
+    /// <summary>
+    /// Whether an answer or one of its entries holds nothing; a value not set yet (null) counts as
+    /// empty too, so screens can ask before any answer has arrived.
+    /// </summary>
+    public static class ApiDataExtensions
+    {
+        public static bool IsEmpty(this BannerData data)
+        {
+            return data == null || string.IsNullOrEmpty(data.image_path);
+        }
+
+        public static bool IsEmpty(this CastGraphData data)
+        {
+            return data == null || data.castGraphes.Count == 0;
+        }
+
+        public static bool IsEmpty(this CastGraphData.UserData data)
+        {
+            return data == null || string.IsNullOrEmpty(data.cast_id);
+        }
+
+        public static bool IsEmpty(this EventStillData data)
+        {
+            return data == null || string.IsNullOrEmpty(data.image_path);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using JALRERA.Manager;
 using JALRERA.UI;
 using JALRERA.Utility;

@@ -7,6 +7,7 @@ using JALRERA;
 using JALRERA.UI;
 using JALRERA.UI.uGUI;
 using JALRERA.Hostesses;
+using JALRERA.Hostesses.Talk;
 using JALRERA.Manager;
 using JALRERA.Utility;
 using static JALRERA.Utility.UGUIExtensions;
@@ -86,7 +87,7 @@ namespace JALRERA.Hostesses
 									bool isCurrentHome = UIManager.CurrentSceneName == "Home";
 									var msg = "<size=46>プレミアムストーリーと\nプレミアムスチルを開放しました！\n\n";
 									msg += isCurrentHome ? "キャバクラに行ってプレミアムストーリーを堪能しよう！</size>" : "プレミアムストーリーを再生しますか？</size>";
-									Dialog.Open(isCurrentHome ? DialogStyle.Detail : DialogStyle.YesOrNo,
+									Dialog.Open(isCurrentHome ? DialogStyle.Detail : DialogStyle.YesNo,
 										msg,
 										dialog => dialog.SetButtonYes("", () =>
 										{

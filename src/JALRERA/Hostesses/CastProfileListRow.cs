@@ -3,7 +3,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using JALRERA.UI;
-using JALRERA.Table;
 using JALRERA.Hostesses;
 
 namespace JALRERA.Hostesses

@@ -5,9 +5,7 @@ using UnityEngine.UI;
 using JALRERA.UI;
 using UniRx;
 using NAsoft_EasyFlow;
-using JALRERA.Functions;
 using JALRERA.Manager;
-using JALRERA.Table;
 using static JALRERA.Utility.UGUIExtensions;
 
 namespace JALRERA.Hostesses

@@ -2,7 +2,6 @@ using JALRERA.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using JALRERA.Table;
 using JALRERA.Hostesses;
 using JALRERA.Utility;
 

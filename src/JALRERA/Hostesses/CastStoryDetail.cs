@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using UniRx;
 using System;
 using System.Linq;
+using JALRERA.Hostesses.Talk;
 
 namespace JALRERA.Hostesses
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using JALRERA.Manager;
-using JALRERA.Manager.ApiParam;
+using static JALRERA.Manager.ApiParam;
 using JALRERA.UI;
 using JALRERA.Utility;
 using UniRx;

@@ -136,7 +136,7 @@ namespace JALRERA.Hostesses
                                     // This static must be set before the list is shown, since the
                                     // list reads it as its event.
                                     CastGraphList.eventID = data.id;
-                                    CastGraphList.ShowingContentsAsObservable().Subscribe();
+                                    CastGraphList.ShowContentsAsObservable().Subscribe();
                                     break;
                             }
                         }

@@ -1,3 +1,4 @@
+using System;
 /*
  * A row on the job introduction list. Setting WorksRow, usually through CreateAsObservable,
  * repaints it. A locked job shows its unlock price. A released job shows its diamond cost to

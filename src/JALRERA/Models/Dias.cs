@@ -1,11 +1,28 @@
 /*
- * A row of the dia (paid currency) store table: Count dias for Price, of which FreeCount are given
+ * The dia (paid currency) store table (MasterData.Dias). A row: Count dias for Price, of which FreeCount are given
  * free on top of the paid ones.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using JALRERA.Manager;
 
 namespace JALRERA.Hostesses
 {
+    public static class Dias
+    {
+        public static List<DiasRow> Rows()
+        {
+            return new List<DiasRow>(DataManager.MasterData.Dias);
+        }
+
+        /// <summary> ストアの商品ID </summary>
+        public static string[] Identifiers()
+        {
+            return DataManager.MasterData.Dias.Select(row => row.Identifier).ToArray();
+        }
+    }
+
     [Serializable]
     public class DiasRow
     {
@@ -29,6 +46,13 @@ namespace JALRERA.Hostesses
         public int Free()
         {
             return FreeCount;
+        }
+
+        /// <summary> 購入分を加算する </summary>
+        public void Add()
+        {
+            DataManager.SaveData.Dia += Toll();
+            DataManager.SaveData.FreeDia += Free();
         }
     }
 }

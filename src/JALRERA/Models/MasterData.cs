@@ -1,6 +1,6 @@
 /*
  * The master tables, read from the database node /MasterData through MasterDataIo; each table is a
- * JSON array of rows under its own key. Items is null until the load has completed.
+ * JSON array of rows under its own key. The tables are null until the load has completed.
  */
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,18 @@ namespace JALRERA.Hostesses
     public class MasterData : DataModelBase<MasterData>
     {
         public List<ItemsRow> Items;
+        public List<MoneyItemsRow> MoneyItems;
+        public List<PresentsRow> Presents;
+        public List<CastsRow> Casts;
+        public List<ScenarioLevelsRow> ScenarioLevels;
+        public List<CastStillsRow> CastStills;
+        public List<CastAvatarsRow> CastAvatars;
+        public List<CastQuestionsRow> CastQuestions;
+        public List<OrdersRow> Orders;
+        public List<CharactersRow> Characters;
+        public List<WorksRow> Works;
+        public List<DiasRow> Dias;
+        public List<CharacterMessage> CharacterMessages;
 
         public IMultiIo<MasterData> MasterDataIo { get { return Io; } }
 
@@ -25,6 +37,18 @@ namespace JALRERA.Hostesses
         public override void SetData(MasterData data)
         {
             Items = data.Items;
+            MoneyItems = data.MoneyItems;
+            Presents = data.Presents;
+            Casts = data.Casts;
+            ScenarioLevels = data.ScenarioLevels;
+            CastStills = data.CastStills;
+            CastAvatars = data.CastAvatars;
+            CastQuestions = data.CastQuestions;
+            Orders = data.Orders;
+            Characters = data.Characters;
+            Works = data.Works;
+            Dias = data.Dias;
+            CharacterMessages = data.CharacterMessages;
             base.SetData(data);
         }
 

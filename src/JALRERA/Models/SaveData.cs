@@ -1,7 +1,8 @@
 /*
  * The player's save: stored as JSON (its serialized fields) at /SaveData/{uid} and in the local
  * file SaveData.json through SaveDataIo. Version marks the data format; a server reset removes it.
- * HoldItems (item ID → count) is kept in JSON as two parallel lists.
+ * HoldItems (item ID → count) and HoldPresents (present ID → count) are kept in JSON as two
+ * parallel lists each.
  */
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Linq;
 using JALRERA.Manager;
 using JALRERA.Utility;
 using Network.IO;
+using UniRx;
 using UnityEngine;
 
 namespace JALRERA.Hostesses
@@ -29,7 +31,17 @@ namespace JALRERA.Hostesses
         public int FreeDia;
         public int CabaretClubTicket;
         public TutorialSubIndex TutorialSubIndex;
+        /// <summary> 指名中のキャスト (空なら最初のキャスト) </summary>
+        public string CastID;
         public List<CastData> CastDatas = new List<CastData>();
+        /// <summary> マニードリンクのレベル </summary>
+        public int MoneyLevel;
+        public List<CharacterData> CharacterDatas = new List<CharacterData>();
+        /// <summary> 開放した仕事、枠を拡張した仕事 (WorksRow.ID) </summary>
+        public List<string> ReleasedWorks = new List<string>();
+        public List<string> ExtendedWorks = new List<string>();
+        /// <summary> 最後に動画リワードの景品を受け取った時刻 </summary>
+        public string LastSpecialReward;
 
         /// <summary> 所持アイテム (ItemsRow.ID → 個数) </summary>
         [NonSerialized]
@@ -39,6 +51,15 @@ namespace JALRERA.Hostesses
         private List<string> _holdItemKeys = new List<string>();
         [SerializeField]
         private List<int> _holdItemValues = new List<int>();
+
+        /// <summary> 所持プレゼント (PresentsRow.ID → 個数) </summary>
+        [NonSerialized]
+        public Dictionary<string, int> HoldPresents = new Dictionary<string, int>();
+
+        [SerializeField]
+        private List<string> _holdPresentKeys = new List<string>();
+        [SerializeField]
+        private List<int> _holdPresentValues = new List<int>();
 
         /// <summary> 動画インタースティシャルを出さない日 (yyyyMMdd) </summary>
         [SerializeField]
@@ -56,8 +77,19 @@ namespace JALRERA.Hostesses
             FreeDia = 0;
             CabaretClubTicket = MaxCabaretClubTicket;
             TutorialSubIndex = TutorialSubIndex.None;
+            CastID = string.Empty;
             CastDatas = new List<CastData>();
+            MoneyLevel = 1;
+            // The first staff member comes with a new save.
+            CharacterDatas = new List<CharacterData>
+            {
+                new CharacterData { CharacterID = DataManager.MasterData.Characters[0].ID, ReleaseDate = DateTime.Now.ToString("s") },
+            };
+            ReleasedWorks = new List<string>();
+            ExtendedWorks = new List<string>();
+            LastSpecialReward = string.Empty;
             HoldItems = new Dictionary<string, int>();
+            HoldPresents = new Dictionary<string, int>();
             _movieInterstitialHiddenDay = string.Empty;
         }
 
@@ -79,8 +111,15 @@ namespace JALRERA.Hostesses
                 FreeDia = data.FreeDia;
                 CabaretClubTicket = data.CabaretClubTicket;
                 TutorialSubIndex = data.TutorialSubIndex;
+                CastID = data.CastID;
                 CastDatas = data.CastDatas;
+                MoneyLevel = data.MoneyLevel;
+                CharacterDatas = data.CharacterDatas;
+                ReleasedWorks = data.ReleasedWorks;
+                ExtendedWorks = data.ExtendedWorks;
+                LastSpecialReward = data.LastSpecialReward;
                 HoldItems = data.HoldItems;
+                HoldPresents = data.HoldPresents;
                 _movieInterstitialHiddenDay = data._movieInterstitialHiddenDay;
             }
             base.SetData(data);
@@ -105,6 +144,52 @@ namespace JALRERA.Hostesses
             return CastDatas.Exists(castData => level <= castData.ScenarioLevel);
         }
 
+        /// <summary> キュレジットを使う: 有償分から先に、足りない分は無償分から </summary>
+        public void UseDia(int value)
+        {
+            var toll = Math.Min(Dia, value);
+            Dia -= toll;
+            FreeDia -= value - toll;
+        }
+
+        /// <summary> 無償キュレジットを加える </summary>
+        public void AddDia(int value)
+        {
+            FreeDia += value;
+        }
+
+        /// <summary> キャバクラチケットを全回復 </summary>
+        public void RecoveryTicket()
+        {
+            CabaretClubTicket = MaxCabaretClubTicket;
+        }
+
+        /// <summary> ログインボーナスをサーバーに確かめ、今日の分があったかを返す </summary>
+        public void ProvideDailyBonus(Action<bool> onReward)
+        {
+            ApiManager.LoginBonusCheckAsObservable().Subscribe(loginData => onReward(loginData.bonus));
+        }
+
+        /// <summary> 動画リワードの景品を受け取れるか (前回から3時間) </summary>
+        public bool CanSpecialReward()
+        {
+            return DateTime.Now - LastSpecialReward.ToDate() >= TimeSpan.FromHours(3);
+        }
+
+        /// <summary> 受け取れるなら時刻を記録して onReward を呼ぶ </summary>
+        public void ProvideSpecialReward(Action onReward)
+        {
+            if (!CanSpecialReward()) return;
+            LastSpecialReward = DateTime.Now.ToString("s");
+            onReward();
+        }
+
+        /// <summary> 今日は動画インタースティシャルを出さない </summary>
+        public void DontDisplayToDayMovieInterstital()
+        {
+            _movieInterstitialHiddenDay = DateTime.Today.ToString("yyyyMMdd");
+        }
+
         /// <summary> 今日、動画インタースティシャルを出せるか </summary>
         public bool CanMovieInterstital()
         {
@@ -114,11 +199,15 @@ namespace JALRERA.Hostesses
         public override void OnBeforeSerialize()
         {
             HoldItems.SerializeToLists(out _holdItemKeys, out _holdItemValues);
+            HoldPresents.SerializeToLists(out _holdPresentKeys, out _holdPresentValues);
+            CastDatas.ForEach(castData => castData.OnBeforeSerialize());
         }
 
         public override void OnAfterDeserialize()
         {
             HoldItems.DeserializeFromLists(_holdItemKeys, _holdItemValues);
+            HoldPresents.DeserializeFromLists(_holdPresentKeys, _holdPresentValues);
+            CastDatas.ForEach(castData => castData.OnAfterDeserialize());
         }
     }
 }

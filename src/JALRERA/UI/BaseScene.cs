@@ -2,8 +2,9 @@
  * Makes sure the persistent manager scene is loaded and the player is signed in before a scene
  * does its own work. A private subject signals loading progress, and OnStart runs once it
  * completes. With no SystemManager present, the persistent scene is loaded additively first.
- * Outside the Initialize scene a signed-out player then goes through sign-in and a data chain that
- * completes the subject, then shows the banner ad, the footer and the header.
+ * Outside the Initialize scene a signed-out player (or one whose data is not loaded yet) then goes
+ * through sign-in and a data chain that completes the subject, then shows the banner ad, the
+ * footer and the header, so OnStart runs after the boot.
  */
 using UnityEngine;
 using UniRx;
@@ -36,20 +37,20 @@ namespace JALRERA.UI
             if(FindObjectOfType<SystemManager>() == null)
             {
                 SceneManager.LoadSceneAsync(JALRERA.Utility.SceneName.DontDestroyOnLoad, LoadSceneMode.Additive)
-                            .AsObservable().DoOnCompleted(() =>
-            				{
-                                // A signed-out player outside Initialize goes through sign-in, and
-                                // InitializeData completes the subject itself; otherwise the
-                                // subject completes at once.
-                                if(JALRERA.Utility.SceneName.ActiveNow != JALRERA.Utility.SceneName.Initialize && !FirebaseManager.Auth.IsLogined)
-                            		FirebaseManager.Auth.AuthStartAsObservable().Subscribe(InitializeData);
-                                else
-                                {
-                                    _loadingSubject.OnNext(Unit.Default);
-                                    _loadingSubject.OnCompleted();
-                                }
-                            }).Subscribe();
+                            .AsObservable().DoOnCompleted(StartLoading).Subscribe();
             }
+            else
+            {
+                StartLoading();
+            }
+        }
+
+        void StartLoading()
+        {
+            // A player who needs the data chain goes through sign-in, and InitializeData completes
+            // the subject itself; otherwise the subject completes at once.
+            if(IsLoadingNeeded)
+                FirebaseManager.Auth.AuthStartAsObservable().Subscribe(InitializeData);
             else
             {
                 _loadingSubject.OnNext(Unit.Default);
@@ -57,10 +58,21 @@ namespace JALRERA.UI
             }
         }
 
+        /// <summary>
+        /// Outside Initialize: a signed-out player, or one signed in on the title (to restore a
+        /// backup) whose data is not loaded yet.
+        /// </summary>
+        bool IsLoadingNeeded
+        {
+            get
+            {
+                return JALRERA.Utility.SceneName.ActiveNow != JALRERA.Utility.SceneName.Initialize
+                    && (!FirebaseManager.Auth.IsLogined || DataManager.SaveData.SaveDataIo.FirebasePath == null);
+            }
+        }
+
         protected virtual void OnStart()
         {
-            if(JALRERA.Utility.SceneName.ActiveNow != JALRERA.Utility.SceneName.Initialize && !FirebaseManager.Auth.IsLogined)
-                FirebaseManager.Auth.AuthStartAsObservable().Subscribe(InitializeData);
         }
 
         void InitializeData(LoginStatus status)

@@ -1,4 +1,3 @@
-using JALRERA.Common;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.Utility;

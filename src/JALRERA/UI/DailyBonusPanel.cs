@@ -101,7 +101,7 @@ namespace JALRERA.UI
                                 {
                                     // The game is saved to Firebase after the panel closes, and
                                     // completion is reported only after the save finishes.
-                                    DataManager.SaveAsObservable(JALRERA.Network.IO.MultiIoOptionTarget.Firebase)
+                                    DataManager.SaveAsObservable(Network.IO.MultiIoOptionTarget.Firebase)
                                         .DoOnCompleted(() => {
                                             observer.OnNext(Unit.Default);
                                             observer.OnCompleted();

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UniRx;
 using JALRERA.Manager;
 using LitJson;
-using JALRERA.Effect;
 using JALRERA.Hostesses;
 
 namespace JALRERA.UI

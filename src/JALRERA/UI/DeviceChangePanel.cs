@@ -47,7 +47,7 @@ namespace JALRERA.UI
       {
         Dismiss();
         SoundManager.PlaySE("OK");
-        BackupSystemPanel.ShowContentsAsObservable(IsLoginMethod ? BackupSystemPanel.Style.Restoration : BackupSystemPanel.Style.Backup).Subscribe();
+        BackupSystemPanel.ShowContentsAsObservable(IsLoginMethod ? BackupSystemPanel.Style.Restoration : BackupSystemPanel.Style.BackupPassSetting).Subscribe();
       });
 
       // LINEについて

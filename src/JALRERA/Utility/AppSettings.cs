@@ -35,6 +35,10 @@ namespace JALRERA.Utility
             public static string AssetBundle { get { return Api.Url + "/AssetBundles"; } }
 
             public const string ImgIcon = "https://www.example.com/img/icon.png";
+
+            public const string AppPasscodehelp = "https://www.example.com/help/passcode.html";
+
+            public const string AppLinehelp = "https://www.example.com/help/line.html";
         }
 
         /// <summary>
@@ -71,6 +75,24 @@ namespace JALRERA.Utility
             {
                 get { return Get("IsInAppPurchased", false); }
                 set { Set("IsInAppPurchased", value); }
+            }
+
+            public static bool IsPremiumInAppPurchased
+            {
+                get { return Get("IsPremiumInAppPurchased", false); }
+                set { Set("IsPremiumInAppPurchased", value); }
+            }
+
+            public static bool IsInfoShownInAppPurchase
+            {
+                get { return Get("IsInfoShownInAppPurchase", false); }
+                set { Set("IsInfoShownInAppPurchase", value); }
+            }
+
+            public static bool IsLineLoggingIn
+            {
+                get { return Get("IsLineLoggingIn", false); }
+                set { Set("IsLineLoggingIn", value); }
             }
 
             static bool Get(string key, bool defaultValue)

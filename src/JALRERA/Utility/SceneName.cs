@@ -19,6 +19,7 @@ namespace JALRERA.Utility
 		public const string Slot = "Slot";
 		public const string Option = "Option";
 		public const string Loadings = "Loadings";
+		public const string CastGraph = "CastGraph";
 
 		
 		public static string ActiveNow {

@@ -227,6 +227,12 @@ namespace UniRx
 			return Rx.Concat(new[] { first }.Concat(seconds));
 		}
 
+		/// <summary>The first value, then completes; an error when the sequence completes empty (not blocking).</summary>
+		public static IObservable<T> First<T>(this IObservable<T> source)
+		{
+			return Rx.FirstAsync(source);
+		}
+
 		/// <summary>The last value, or default when the sequence completes empty (not blocking).</summary>
 		public static IObservable<T> LastOrDefault<T>(this IObservable<T> source)
 		{

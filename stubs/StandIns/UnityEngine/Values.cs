@@ -114,6 +114,7 @@ namespace UnityEngine
 			set { width = value.x - x; height = value.y - y; }
 		}
 
+		public bool Contains(Vector3 point) { return x <= point.x && point.x < x + width && y <= point.y && point.y < y + height; }
 	}
 
 	/// <summary>A 4x4 matrix stored column major; the indexer takes the flat index as Unity's.</summary>

@@ -25,16 +25,27 @@ namespace Utage
 		}
 	}
 
-	/// <summary>The scenario engine: it boots when it starts (there is no scenario data to wait for).</summary>
+	/// <summary>The scenario engine: it boots when it starts (there is no scenario data to wait for); a scenario plays for a few seconds of engine time, then ends.</summary>
 	public class AdvEngine : MonoBehaviour
 	{
+		const float ScenarioLength = 2f;
+
 		bool _booted;
+		float _scenarioEnd;
 
 		public bool IsWaitBootLoading { get { return !_booted; } }
+
+		public bool IsEndScenario { get { return Time.time >= _scenarioEnd; } }
 
 		void Start()
 		{
 			_booted = true;
+		}
+
+		public void JumpScenario(string label)
+		{
+			Debug.Log("[Utage] scenario " + label);
+			_scenarioEnd = Time.time + ScenarioLength;
 		}
 	}
 
