@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Firebase.Database;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
@@ -18,50 +16,8 @@ using Xunit;
 namespace JALRERA.Tests
 {
 	/// <summary>The start through the example's scenes, against the game server stand-in started here.</summary>
-	public class BootTests : GameTest
+	public class BootTests : ServerTest
 	{
-		static readonly int Port = FreePort();
-		static readonly IDisposable Server = GameServer.Server.Start(Port);
-
-		public BootTests()
-		{
-			Environment.SetEnvironmentVariable("JALRERA_API_URL", "http://127.0.0.1:" + Port);
-		}
-
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		/// <summary>Starts the player anew on the same data folder and runs until the boot has shown the footer.</summary>
-		void Boot()
-		{
-			Engine.Reset(DataFolder);
-			Example.Scenes.Register();
-			SceneManager.LoadScene(SceneName.Home);
-			Assert.True(Engine.RunUntil(() =>
-			{
-				var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
-				return ui != null && ui.SampleFotterAD.activeSelf;
-			}), "the boot did not reach the footer");
-		}
-
-		static void Save()
-		{
-			var saved = false;
-			DataManager.SaveAsObservable().Subscribe(_ => { }, () => saved = true);
-			Assert.True(Engine.RunUntil(() => saved));
-		}
-
-		static string Text(Component owner, string field)
-		{
-			return ((Text)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner)).text;
-		}
-
 		string LocalSave { get { return DataPath.LocalSavePath("SaveData"); } }
 
 		[Fact]
@@ -103,9 +59,7 @@ namespace JALRERA.Tests
 			FirebaseDatabase.DefaultInstance.GetReference(path + "/Money").SetValueAsync(-1);
 			Engine.RunFrames(2);
 
-			Engine.Reset(DataFolder);
-			Example.Scenes.Register();
-			SceneManager.LoadScene(SceneName.Home);
+			Restart(SceneName.Home);
 			Assert.True(Engine.RunUntil(() => Engine.Show().Contains("セーブデータが破損しています")));
 			Assert.False(AppSettings.Config.IsLocalSaveDataToFirebase);
 			Assert.False(UIManager.Header.gameObject.activeSelf);
