@@ -1,7 +1,9 @@
 /*
  * The host's part and the start: registers the scenes and the layout table, loads the first scene
  * and runs the frame loop in real time, taking commands from standard input:
- *   tap NAME, type NAME TEXT, show, wait SECONDS, quit
+ *   tap NAME [N], hold NAME SECONDS, type NAME TEXT, show, wait SECONDS, quit
+ * (tap NAME N taps the N-th object of that name, counted from 1 in the order show prints them;
+ * hold presses the topmost one and lets go after the seconds)
  * The end of the input quits too, once the commands before it have run.
  */
 using System;
@@ -16,6 +18,9 @@ namespace Example
 	public static class Program
 	{
 		const float FrameSeconds = 1f / 30f;
+
+		/// <summary>A finger held down by hold, lifted once its wait is over.</summary>
+		static bool _holding;
 
 		public static int Main(string[] args)
 		{
@@ -40,6 +45,7 @@ namespace Example
 				last = now;
 
 				string command;
+				if (now >= waitUntil && _holding) _holding = !Engine.Release();
 				if (now >= waitUntil && commands.TryTake(out command))
 				{
 					var wait = Run(command.Trim());
@@ -61,8 +67,18 @@ namespace Example
 			switch (parts[0])
 			{
 				case "tap":
-					if (parts.Length < 2 || !Engine.Tap(command.Substring(4).Trim())) Console.WriteLine("> nothing to tap: " + command);
+					var name = command.Substring(3).Trim();
+					int index;
+					var space = name.LastIndexOf(' ');
+					if (space > 0 && int.TryParse(name.Substring(space + 1), out index)) name = name.Substring(0, space);
+					else index = 0;
+					if (parts.Length < 2 || !Engine.Tap(name, index)) Console.WriteLine("> nothing to tap: " + command);
 					return 0;
+				case "hold":
+					double held = 0;
+					_holding = parts.Length == 3 && double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out held) && Engine.Press(parts[1]);
+					if (!_holding) Console.WriteLine("> nothing to hold: " + command);
+					return _holding ? held : 0;
 				case "type":
 					if (parts.Length < 3 || !Engine.TypeText(parts[1], parts[2])) Console.WriteLine("> nothing to type in: " + command);
 					return 0;
@@ -75,7 +91,7 @@ namespace Example
 				case "quit":
 					return -1;
 				default:
-					Console.WriteLine("> unknown command: " + command + " (tap NAME, type NAME TEXT, show, wait SECONDS, quit)");
+					Console.WriteLine("> unknown command: " + command + " (tap NAME [N], hold NAME SECONDS, type NAME TEXT, show, wait SECONDS, quit)");
 					return 0;
 			}
 		}

@@ -1,8 +1,9 @@
 /*
  * Stand-in for the player's input module and screen: the host taps an object by name (pointer
  * down, a drag of no length, pointer up and click, each sent up the hierarchy to the nearest
- * handler as Unity's EventSystem does), types into an input field, and prints the active objects
- * with their texts and controls in place of the rendered screen.
+ * handler as Unity's EventSystem does) or holds it (pointer down, the rest once released), types
+ * into an input field, and prints the active objects with their texts and controls in place of the
+ * rendered screen.
  */
 using System;
 using System.Collections.Generic;
@@ -18,15 +19,25 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		/// <summary>
-		/// Taps the topmost (last drawn) active object of that name, as a finger would. False when no live, enabled
+		/// Taps the topmost (last drawn) active object of that name, as a finger would; with an index, the
+		/// index-th (from 1, in the order show prints them), as in a list of rows. False when no live, enabled
 		/// EventSystem takes input or no such object is found. Call it from the thread that steps frames.
 		/// </summary>
-		public static bool Tap(string name)
+		public static bool Tap(string name, int index = 0)
+		{
+			return Press(name, index) && Release();
+		}
+
+		static PointerEventData _pressed;
+
+		/// <summary>Puts a finger down on the object as Tap finds it (pointer down only); Release lifts it.</summary>
+		public static bool Press(string name, int index = 0)
 		{
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var target = AllObjects().LastOrDefault(go => go.name == name && go.activeInHierarchy);
+				var named = AllObjects().Where(go => go.name == name && go.activeInHierarchy).ToList();
+				var target = index > 0 ? named.ElementAtOrDefault(index - 1) : named.LastOrDefault();
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
 				data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
@@ -34,6 +45,20 @@ namespace UnityEngine
 				data.delta = Vector2.zero;
 				data.pointerPress = Execute<IPointerDownHandler>(target, h => h.OnPointerDown(data))
 					?? Execute<IPointerClickHandler>(target, null);
+				_pressed = data;
+				return true;
+			});
+		}
+
+		/// <summary>Lifts the pressed finger: a drag of no length, pointer up and click. False when no finger is down.</summary>
+		public static bool Release()
+		{
+			return OnMainThread(() =>
+			{
+				var data = _pressed;
+				_pressed = null;
+				if (data == null) return false;
+				var target = data.pointerCurrentRaycast.gameObject;
 				Execute<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
 				Execute<IDragHandler>(target, h => h.OnDrag(data));
 				Execute<IEndDragHandler>(target, h => h.OnEndDrag(data));
