@@ -2,6 +2,9 @@
  * The host's prefab layout table: the list sizes, prefab references and starting states that a
  * saved layout would give the game's components (DESIGN.md, "the deserialization stand-in").
  */
+using System;
+using System.Linq;
+using System.Reflection;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.UI;
@@ -36,6 +39,93 @@ namespace Example
 			Hidden<Dialog, GameObject>("specialParent");
 
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
+
+			// Issue 8 (ItemBoxList, ItemList, ItemShopDetail, ItemDetail, ShopList, ShopDetail, StaffList,
+			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows): tab toggles in one group with
+			// the first tab on, parts that sit inside a frame or button, frames that start hidden, the
+			// icon and frame lists; and the dialogs' Yes and No buttons close their dialog, as the
+			// prefab's inspector calls do.
+			Action<Type, string, int> tabs = (owner, field, count) => Engine.LayoutValue(owner, field, component =>
+			{
+				var group = new GameObject(field).AddComponent<UnityEngine.UI.ToggleGroup>();
+				group.transform.SetParent(component.transform, false);
+				return Enumerable.Range(0, count).Select(i =>
+				{
+					var toggle = new GameObject(field + i).AddComponent<UnityEngine.UI.Toggle>();
+					toggle.transform.SetParent(group.transform, false);
+					toggle.isOn = i == 0;
+					toggle.group = group;
+					return toggle;
+				}).ToList();
+			});
+			Action<Type, string, string[]> under = (owner, frame, fields) =>
+			{
+				foreach (var field in fields)
+					Engine.LayoutValue(owner, field, component =>
+					{
+						var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+						var type = owner.GetField(field, flags).FieldType;
+						var child = new GameObject(field, type);
+						var parent = owner.GetField(frame, flags).GetValue(component);
+						child.transform.SetParent(parent is Component ? ((Component)parent).transform : ((GameObject)parent).transform, false);
+						return child.GetComponent(type);
+					});
+			};
+			Func<string, Type[], Func<Component, object>> child = (name, types) => owner =>
+			{
+				var go = new GameObject(name, types);
+				go.transform.SetParent(owner.transform, false);
+				return go.GetComponent(types[0]);
+			};
+			tabs(typeof(ItemBoxList), "_typeToggles", 3);
+			tabs(typeof(ShopList), "_toggleBanners", 2);
+			tabs(typeof(StaffSort), "_toggleOrders", 2);
+			tabs(typeof(StaffSort), "_toggleOptions", 4);
+			under(typeof(ItemBoxList), "_emptyFrame", new[] { "_txtEmptyTitle" });
+			Engine.LayoutValue(typeof(ItemListRow), "_txtPrice", row =>
+			{
+				var frame = new GameObject("_framePrice");
+				frame.transform.SetParent(row.transform, false);
+				var price = new GameObject("_txtPrice");
+				price.transform.SetParent(frame.transform, false);
+				return price.AddComponent<UnityEngine.UI.Text>();
+			});
+			Hidden<ItemListRow, GameObject>("_frameSoldOut");
+			Hidden<ItemListRow, RewardContents>("_rewardContents");
+			under(typeof(ItemShopDetail), "_frameBuy", new[] { "_txtBuyTitle", "_imgBuyIcon", "_txtBuyValue" });
+			under(typeof(ItemShopDetail), "_frameHold", new[] { "_txtHoldTitle", "_imgHoldIcon", "_txtHoldValue" });
+			under(typeof(ItemShopDetail), "_frameCredit", new[] { "_txtCreditValue" });
+			Engine.LayoutValue(typeof(ItemShopDetail), "_btnClose", child("_btnClose", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Text) }));
+			Hidden<ItemDetail, Animator>("_timeSmooth");
+			Hidden<ItemDetail, GameObject>("_frameCastChange");
+			under(typeof(ItemDetail), "_frameCastChange", new[] { "_txtPrevCast", "_txtNextCast" });
+			Engine.LayoutCount(typeof(ShopListRow), "_imgIcons", 2);
+			under(typeof(ShopListRow), "_avatarMoneyFrame", new[] { "_txtAvatarMoneyValue" });
+			Engine.LayoutCount(typeof(ShopDetail), "_imgPriceIcon", 2);
+			under(typeof(ShopDetail), "_avatarMoneyFrame", new[] { "_txtAvatarMoneyValue" });
+			under(typeof(ShopDetail), "_frameAvatarButtons", new[] { "_btnAvatarCredit", "_btnAvatarMoney", "_btnAvatarNo" });
+			under(typeof(ShopDetail), "_frameNormalButtons", new[] { "_btnYes" });
+			Hidden<StaffList, Animator>("_getEffect");
+			Engine.LayoutCount(typeof(StaffSort), "_toggleImages", 2);
+			Engine.LayoutValue(typeof(StaffSort), "_toggleHidden", child("_toggleHidden", new[] { typeof(UnityEngine.UI.Toggle), typeof(UnityEngine.UI.Image) }));
+			Engine.LayoutCount(typeof(WorkingsListRow), "_worksFrame", 2);
+			under(typeof(WorkingsListRow), "_frameNormal", new[] { "_txtWorkName", "_txtTypeValue", "_txtTimeValue", "_txtMoneyValue" });
+			Engine.LayoutCount(typeof(WorkListRow), "_worksFrame", 2);
+			under(typeof(WorkListRow), "_frameMoney", new[] { "_txtMoneyValue" });
+			under(typeof(WorkListRow), "_frameDia", new[] { "_txtDiaValue" });
+			under(typeof(WorkDetail), "_btnRelease", new[] { "_txtReleaseValue" });
+			under(typeof(WorkDetail), "_btnExtension", new[] { "_txtExtensionValue" });
+			foreach (var name in new[] { "btnYes", "btnNo" })
+				Engine.LayoutValue(typeof(Dialog), name, child(name, new[] { typeof(UnityEngine.UI.Button), typeof(DismissesDialog) }));
+		}
+
+		/// <summary>A dialog button's inspector call: a click dismisses its dialog, before the listeners added from code.</summary>
+		public class DismissesDialog : MonoBehaviour
+		{
+			void Awake()
+			{
+				GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => GetComponentInParent<Dialog>().Dismiss());
+			}
 		}
 
 		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>

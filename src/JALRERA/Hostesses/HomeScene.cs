@@ -30,6 +30,7 @@ namespace JALRERA.Hostesses
         [SerializeField] Button _btnCabaretClub;
         [SerializeField] Button _btnCast;
         [SerializeField] Button _btnCastGraph;
+        [SerializeField] Button _btnTicketRecovery;
         [SerializeField] DebugButton _debugButton;
 
         protected override void OnStart()
@@ -62,6 +63,8 @@ namespace JALRERA.Hostesses
             Open(_btnShop, () => ShopList.ShowContentsAsObservable().Do(list => list.CastsRow.Value = Casts.CurrentRow()));
             Open(_btnCast, () => CastList.ShowContentsAsObservable());
             Open(_btnCastGraph, () => UIManager.LoadSceneAnimateAsObservable(SceneName.CastGraph));
+            Open(_btnTicketRecovery, () => ItemDetail.ShowContentsAsObservable()
+                .Do(detail => detail.ContentsUpdate(Items.GetRow(ItemID.TicketRecovery))));
 
             _btnCabaretClub.OnClickAsObservable().Subscribe(_ =>
             {
