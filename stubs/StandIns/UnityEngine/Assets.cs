@@ -1,10 +1,15 @@
 /*
  * Stand-in for Unity's assets and the components that draw them: textures, sprites, cameras,
  * canvases, animators, particles, renderers, Resources, asset bundles and the cache. Art is a blank
- * placeholder; prefabs come from the engine's registry.
+ * placeholder; prefabs come from the engine's registry; a text asset is read from the file of its
+ * name under the program's Resources folder when there is one. An animator is a plain state
+ * machine on engine time: a trigger plays the state of its name for a moment, then it returns to
+ * Normal, telling its behaviours each state it enters.
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -78,14 +83,22 @@ namespace UnityEngine
 		public bool IsName(string name) { return FullName == name; }
 	}
 
-	/// <summary>Keeps the parameters the game sets; there is no state machine behind them.</summary>
+	/// <summary>
+	/// Keeps the parameters the game sets. It starts in "Base Layer.Normal"; on the next frame a set
+	/// trigger is used up and its state ("Base Layer." + its name) plays for StateSeconds, then the
+	/// animator goes back to Normal. Bools change no state.
+	/// </summary>
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
-		readonly HashSet<string> _triggers = new HashSet<string>();
-		readonly List<StateMachineBehaviour> _behaviours = new List<StateMachineBehaviour>();
+		const float StateSeconds = 0.5f;
 
-		public void SetTrigger(string name) { _triggers.Add(name); }
+		readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+		readonly List<string> _triggers = new List<string>();
+		readonly List<StateMachineBehaviour> _behaviours = new List<StateMachineBehaviour>();
+		string _state = "Normal";
+		float _stateEnd;
+
+		public void SetTrigger(string name) { if (!_triggers.Contains(name)) _triggers.Add(name); }
 		public void ResetTrigger(string name) { _triggers.Remove(name); }
 		public void SetBool(string name, bool value) { _bools[name] = value; }
 
@@ -103,6 +116,35 @@ namespace UnityEngine
 			_behaviours.Add(created);
 			return created;
 		}
+
+		void OnEnable() { Engine.FrameUpdate += Tick; }
+
+		void OnDisable() { Engine.FrameUpdate -= Tick; }
+
+		void Tick()
+		{
+			if (!isActiveAndEnabled)
+			{
+				Engine.FrameUpdate -= Tick;
+				return;
+			}
+			if (_triggers.Count > 0)
+			{
+				var trigger = _triggers[0];
+				_triggers.RemoveAt(0);
+				_stateEnd = Time.time + StateSeconds;
+				Enter(trigger);
+			}
+			else if (_state != "Normal" && Time.time >= _stateEnd)
+				Enter("Normal");
+		}
+
+		void Enter(string state)
+		{
+			_state = state;
+			var info = new AnimatorStateInfo { FullName = "Base Layer." + state };
+			foreach (var b in _behaviours.ToArray()) b.OnStateEnter(this, info, 0);
+		}
 	}
 
 	public class ResourceRequest : AsyncOperation
@@ -112,11 +154,16 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>"prefabs/Name" gives the registered prefab; any other path a blank asset of the asked type.</summary>
+		/// <summary>"prefabs/Name" gives the registered prefab; a text asset the file of that name (with its extension) under the program's Resources folder; any other path a blank asset of the asked type.</summary>
 		public static Object Load(string path, Type type)
 		{
 			if (path.StartsWith("prefabs/", StringComparison.Ordinal))
 				return Engine.Prefab(path.Substring("prefabs/".Length));
+			var folder = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? "");
+			var file = type != typeof(TextAsset) || !Directory.Exists(folder) ? null : Directory.GetFiles(folder)
+				.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path));
+			if (file != null)
+				return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
 			if (type == typeof(Object) || type == typeof(Texture)) type = typeof(Texture2D);
 			Object asset = type == typeof(Texture2D) ? new Texture2D(1, 1)
 				: type == typeof(Sprite) ? Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)
