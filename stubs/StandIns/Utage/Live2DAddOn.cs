@@ -1,12 +1,10 @@
 /*
  * Stand-in for the parts of Utage's Live2D add-on that the game's copy of the add-on (src/Utage)
- * uses: the settings, the pose read from a model's pose file, and the graphic object class that
- * the add-on registers for its file types.
+ * uses: the settings and the pose read from a model's pose file.
  */
 using System;
 using System.Collections.Generic;
 using live2d;
-using UnityEngine;
 
 namespace Utage
 {
@@ -43,10 +41,5 @@ namespace Utage
 			}
 			return pose;
 		}
-	}
-
-	/// <summary>The graphic object that shows a Live2D model in a scenario.</summary>
-	public class AdvGraphicObjectLive2D : MonoBehaviour
-	{
 	}
 }

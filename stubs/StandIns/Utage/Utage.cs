@@ -1,9 +1,10 @@
 /*
  * Stand-in for the Utage visual-novel engine: the views (UguiView opens and closes by showing and
- * hiding its object), the engine's boot state, the fade-texture stream that plays the opening
- * logos, the asset files (loaded through Resources by the type their extension maps to, with sub
- * files), the file-path helpers, the motion play types and the custom file-type hooks that the
- * Live2D add-on registers.
+ * hiding its object), the engine's boot state and scenarios (each shows the engine's characters and
+ * textures through the graphic object class that their file type's hook names), the fade-texture
+ * stream that plays the opening logos, the asset files (loaded through Resources by the type their
+ * extension maps to, with sub files), the file-path helpers, the motion play types and the custom
+ * file-type hooks that the Live2D add-on registers.
  */
 using System;
 using System.Collections.Generic;
@@ -25,13 +26,21 @@ namespace Utage
 		}
 	}
 
-	/// <summary>The scenario engine: it boots when it starts (there is no scenario data to wait for); a scenario plays for a few seconds of engine time, then ends.</summary>
+	/// <summary>
+	/// The scenario engine: it boots when it starts (there is no scenario data to wait for); a
+	/// scenario shows the characters and textures set here (once each) and plays for a few seconds
+	/// of engine time, then ends.
+	/// </summary>
 	public class AdvEngine : MonoBehaviour
 	{
 		const float ScenarioLength = 2f;
 
+		public List<AdvCharacterSettingData> characters = new List<AdvCharacterSettingData>();
+		public List<AdvTextureSettingData> textures = new List<AdvTextureSettingData>();
+
 		bool _booted;
 		float _scenarioEnd;
+		readonly Dictionary<string, AdvGraphicObject> _shown = new Dictionary<string, AdvGraphicObject>();
 
 		public bool IsWaitBootLoading { get { return !_booted; } }
 
@@ -46,7 +55,39 @@ namespace Utage
 		{
 			Debug.Log("[Utage] scenario " + label);
 			_scenarioEnd = Time.time + ScenarioLength;
+			foreach (var character in characters) Show(character, AdvCharacterSettingData.CallbackParseCustomFileTypeRootDir);
+			foreach (var texture in textures) Show(texture, AdvTextureSettingData.CallbackParseCustomFileTypeRootDir);
 		}
+
+		/// <summary>
+		/// Shows a setting's graphic: its file type's hooks name the root folder and the graphic
+		/// object class; the files are loaded, then handed to a new object of that class. A file
+		/// type that no hook knows shows nothing.
+		/// </summary>
+		void Show(AdvSettingData setting, ParseCustomFileTypeRootDir parseRootDir)
+		{
+			AdvGraphicObject shown;
+			if (_shown.TryGetValue(setting.Name, out shown) && shown != null) return;
+			Type type = null;
+			if (AdvGraphicObjectFactory.CallbackCreateCustom != null) AdvGraphicObjectFactory.CallbackCreateCustom(setting.FileType, ref type);
+			if (type == null) return;
+			var rootDir = "";
+			if (parseRootDir != null) parseRootDir(setting.FileType, ref rootDir);
+			var graphic = new GraphicInfoList(setting.FileType, FilePathUtil.Combine(rootDir, setting.FileName));
+			var go = new GameObject(setting.Name);
+			go.transform.SetParent(transform, false);
+			shown = (AdvGraphicObject)go.AddComponent(type);
+			_shown[setting.Name] = shown;
+			shown.ChangeResource(graphic);
+			Debug.Log("[Utage] " + setting.FileType + " " + setting.Name + ": " + graphic.Main.File.FileName);
+		}
+	}
+
+	/// <summary>Shows the graphic of a character or texture in a scenario; the class a file type's hook names derives from it.</summary>
+	public abstract class AdvGraphicObject : MonoBehaviour
+	{
+		/// <summary>Shows the graphic whose files have been loaded.</summary>
+		public abstract void ChangeResource(GraphicInfoList graphic);
 	}
 
 	/// <summary>Plays its stream of fading textures for a short while, then hides itself.</summary>
@@ -189,13 +230,24 @@ namespace Utage
 		public static CreateCustomGraphicObject CallbackCreateCustom;
 	}
 
-	public class AdvCharacterSettingData
+	/// <summary>A graphic the scenarios show: its name, file type and file (under its file type's root folder).</summary>
+	[Serializable]
+	public class AdvSettingData
+	{
+		public string Name;
+		public string FileType;
+		public string FileName;
+	}
+
+	[Serializable]
+	public class AdvCharacterSettingData : AdvSettingData
 	{
 		/// <summary>Lets an add-on name the root folder of a custom file type.</summary>
 		public static ParseCustomFileTypeRootDir CallbackParseCustomFileTypeRootDir;
 	}
 
-	public class AdvTextureSettingData
+	[Serializable]
+	public class AdvTextureSettingData : AdvSettingData
 	{
 		public static ParseCustomFileTypeRootDir CallbackParseCustomFileTypeRootDir;
 	}

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Live2D Cubism 2 SDK for Unity: a model keeps the parameters, part opacities,
- * textures and base colour the game sets (there is no mesh and no renderer, so it has no draw
- * data); motions read their length from the motion file (.mtn text: "$fps=" and one line of
+ * textures and base colour the game sets (there is no renderer); its draw data are the drawables
+ * that its model file names (.moc text: one line "id=x0,y0,x1,y1,..." of points per drawable);
+ * motions read their length from the motion file (.mtn text: "$fps=" and one line of
  * comma-separated frames per parameter); a motion queue reports finished once its motion's length
  * has passed on engine time.
  */
@@ -30,11 +31,20 @@ namespace live2d
 		readonly Dictionary<string, float> _partsOpacity = new Dictionary<string, float>();
 		readonly Dictionary<int, Texture2D> _textures = new Dictionary<int, Texture2D>();
 		readonly DrawParam _drawParam = new DrawParam();
+		readonly List<KeyValuePair<string, float[]>> _drawData = new List<KeyValuePair<string, float[]>>();
 
 		public static Live2DModelUnity loadModel(byte[] bytes)
 		{
 			if (bytes == null) throw new ArgumentNullException("bytes");
-			return new Live2DModelUnity();
+			var model = new Live2DModelUnity();
+			foreach (var line in new UTF8Encoding(false).GetString(bytes).Split('\n'))
+			{
+				var eq = line.IndexOf('=');
+				if (eq <= 0 || line[0] == '#') continue;
+				model._drawData.Add(new KeyValuePair<string, float[]>(line.Substring(0, eq).Trim(),
+					Array.ConvertAll(line.Substring(eq + 1).Split(','), v => float.Parse(v, CultureInfo.InvariantCulture))));
+			}
+			return model;
 		}
 
 		/// <summary>Chooses how the model is drawn; nothing is drawn here.</summary>
@@ -75,13 +85,11 @@ namespace live2d
 
 		public DrawParam getDrawParam() { return _drawParam; }
 
-		/// <summary>The index of a drawable; -1, for the stand-in's model has none.</summary>
-		public int getDrawDataIndex(string drawDataId) { return -1; }
+		/// <summary>The index of a drawable; -1 when the model has none of that id.</summary>
+		public int getDrawDataIndex(string drawDataId) { return _drawData.FindIndex(d => d.Key == drawDataId); }
 
-		public float[] getTransformedPoints(int drawIndex)
-		{
-			throw new ArgumentOutOfRangeException("drawIndex", "The model has no draw data.");
-		}
+		/// <summary>The drawable's points as x, y pairs; nothing moves them here.</summary>
+		public float[] getTransformedPoints(int drawIndex) { return _drawData[drawIndex].Value; }
 	}
 
 	public class DrawParam
