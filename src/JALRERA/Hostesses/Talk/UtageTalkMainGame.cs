@@ -1,8 +1,9 @@
 /*
- * The talk with the nominated cast: her greeting, then the order menu (the order's money is paid
- * and sent to the customer ranking, its points go to the sales gauge), then the present menu (the
- * present is given to her, its love goes to the love gauge), then her level up and its next
- * chapter when the gauges allow, and the end.
+ * The talk with the nominated cast: her greeting and her gauges, then the order menu (the order's
+ * money is paid and sent to the customer ranking, its points go to the sales gauge; an order the
+ * player cannot pay for shows the menu again), then the present menu (the present is given to
+ * her, its love goes to the love gauge), then her level up and its next chapter when the gauges
+ * allow, and the end.
  */
 using System;
 using UnityEngine;
@@ -27,6 +28,7 @@ namespace JALRERA.Hostesses.Talk
             var castData = Casts.CurrentData();
             _heartGauge.CastDataProperty.SetValueAndForceNotify(castData);
             ScenarioAsObservable(_engine, castData.CastID + "_Greeting")
+                .SelectMany(_ => _heartGauge.GaugeUpdateAsObservable())
                 .SelectMany(_ => OrderAsObservable(castData))
                 .SelectMany(_ => PresentAsObservable(castData))
                 .SelectMany(_ => LevelUpAsObservable(castData))
@@ -39,20 +41,28 @@ namespace JALRERA.Hostesses.Talk
 
         IObservable<Unit> OrderAsObservable(CastData castData)
         {
-            return CabaretOrderList.ShowContentsAsObservable()
-                .SelectMany(list => list.SelectedOrder.Where(order => order != null).First())
-                .SelectMany(order =>
-                {
-                    if (DataManager.SaveData.Money < order.Money)
-                    {
-                        return Dialog.OpenAsObservable(Dialog.Style.MoneyEmpty).AsUnitObservable()
-                            .Concat(OrderAsObservable(castData));
-                    }
-                    DataManager.SaveData.Money -= order.Money;
-                    return ApiManager.SendRankingDataAsObservable(castData.CastID, order.Money)
-                        .Concat(_heartGauge.GetGaugeValuesAsObservable(order.Point));
-                })
-                .LastOrDefault();
+            // The order is published before the list's close completes; closed with no order, the
+            // talk goes on.
+            return Observable.Create<Unit>(observer =>
+                CabaretOrderList.ShowContentsAsObservable().Subscribe(list =>
+                    list.OnCloseComplete += () => PayAsObservable(castData, list.SelectedOrder.Value).LastOrDefault().Subscribe(observer)));
+        }
+
+        /// <summary> 注文の支払い。マニーが足りなければ注文をやり直す </summary>
+        IObservable<Unit> PayAsObservable(CastData castData, OrdersRow order)
+        {
+            if (order == null)
+            {
+                return Observable.ReturnUnit();
+            }
+            if (DataManager.SaveData.Money < order.Money)
+            {
+                Dialog.OpenAsObservable(Dialog.Style.MoneyEmpty).Subscribe();
+                return OrderAsObservable(castData);
+            }
+            DataManager.SaveData.Money -= order.Money;
+            return ApiManager.SendRankingDataAsObservable(castData.CastID, order.Money)
+                .Concat(_heartGauge.GetGaugeValuesAsObservable(order.Point));
         }
 
         IObservable<Unit> PresentAsObservable(CastData castData)
