@@ -36,6 +36,39 @@ namespace Example
 			Hidden<Dialog, GameObject>("specialParent");
 
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
+
+			// The club talk: each order row is its own toggle (the list finds the row from the toggle
+			// that is on); the present list's tabs, in ShopList.ShopType order, are in the list's toggle
+			// group, the first on.
+			Engine.LayoutValue(typeof(CabaretOrderListRow), "_toggleContents", row => row.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+			Engine.LayoutValue(typeof(CabaretPresentList), "_toggleTabs", list =>
+			{
+				var tabs = new System.Collections.Generic.List<UnityEngine.UI.Toggle>();
+				for (int i = 0; i < 2; i++)
+				{
+					var tab = new GameObject("_toggleTabs" + i).AddComponent<UnityEngine.UI.Toggle>();
+					tab.transform.SetParent(list.transform, false);
+					tab.isOn = i == 0;
+					tab.group = list.GetComponentInChildren<UnityEngine.UI.ToggleGroup>(true);
+					tabs.Add(tab);
+				}
+				return tabs;
+			});
+			// A dialog's buttons close it (their saved calls) before the calls the code adds; the event
+			// button of the end's offer sits in the dialog's special part and has a label.
+			foreach (var field in new[] { "btnYes", "btnNo", "btnSpecial" })
+				Engine.LayoutValue(typeof(Dialog), field, dialog =>
+				{
+					var button = new GameObject(field).AddComponent<UnityEngine.UI.Button>();
+					button.transform.SetParent(dialog.transform, false);
+					if (field == "btnSpecial")
+					{
+						button.transform.SetParent(System.Array.Find(dialog.GetComponentsInChildren<Transform>(true), t => t.name == "specialParent"), false);
+						new GameObject("txtSpecial").AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
+					}
+					button.onClick.AddPersistentListener(dialog, "Dismiss");
+					return button;
+				});
 		}
 
 		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>

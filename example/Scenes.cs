@@ -5,12 +5,14 @@
  */
 using System.Linq;
 using JALRERA.Hostesses;
+using JALRERA.Hostesses.Talk;
 using JALRERA.Manager;
 using JALRERA.Scene;
 using JALRERA.UI;
 using JALRERA.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Utage;
 
 namespace Example
 {
@@ -43,6 +45,44 @@ namespace Example
 
 			// The loading screen holds no scripts of this program.
 			Engine.RegisterScene(SceneName.Loadings, () => new GameObject(SceneName.Loadings));
+
+			// The cabaret club talk: the scene root, the Utage engine with the Live2D add-on and a Live2D
+			// character, the boot and the views it opens (closed until then); the boot has no tutorial.
+			Engine.RegisterScene(SceneName.CabaretClubTalk, () =>
+			{
+				var root = new GameObject(SceneName.CabaretClubTalk, typeof(CabaretClubTalkScene));
+				var engine = Child<AdvEngine>(root, true);
+				engine.gameObject.AddComponent<Live2DForUtage>();
+				engine.characters.Add(new AdvCharacterSettingData { Name = "Cast", FileType = "Live2D", FileName = "Cast/Cast.model.json" });
+				var boot = Child<UtageTalkBoot>(root, true);
+				boot.isWaitBoot = boot.isWaitDownLoad = true;
+				boot.talkMain = Child<UtageTalkMainGame>(root, false);
+				boot.loadWait = Child<UtageTalkLoadWait>(root, false);
+				boot.reflection = Child<UtageTalkReflection>(root, false);
+				boot.endGame = Child<UtageTalkEndGame>(root, false);
+			});
+			Engine.LayoutValue(typeof(UtageTalkBoot), "engine", InTalk<AdvEngine>);
+			Engine.LayoutValue(typeof(UtageTalkBoot), "introduction", boot => null);
+			Engine.LayoutValue(typeof(UtageTalkMainGame), "_engine", InTalk<AdvEngine>);
+			Engine.LayoutValue(typeof(UtageTalkMainGame), "_endGame", InTalk<UtageTalkEndGame>);
+			Engine.LayoutValue(typeof(UtageTalkReflection), "_engine", InTalk<AdvEngine>);
+			Engine.LayoutValue(typeof(UtageTalkLoadWait), "_boot", InTalk<UtageTalkBoot>);
+		}
+
+		/// <summary>A child of the root, named after its component, that starts active or not.</summary>
+		static T Child<T>(GameObject root, bool active) where T : Component
+		{
+			var go = new GameObject(typeof(T).Name, typeof(T));
+			go.transform.SetParent(root.transform, false);
+			go.SetActive(active);
+			return go.GetComponent<T>();
+		}
+
+		/// <summary>The talk scene's component of that type.</summary>
+		static object InTalk<T>(Component owner) where T : Component
+		{
+			return SceneManager.GetSceneByName(SceneName.CabaretClubTalk).GetRootGameObjects()
+				.Select(root => root.GetComponentInChildren<T>(true)).FirstOrDefault(found => found != null);
 		}
 	}
 }
