@@ -114,13 +114,13 @@ namespace JALRERA.Tests
 		{
 			StartTalk(level: 10, tickets: 1);
 			SkipToTheEnd("No tickets left? Watch a movie for one more!");
-			Until(() => Object.FindObjectOfType<JALRERA.UI.Dialog>() != null, "the offer did not show");
+			UntilShown("動画広告を再生しますか");
 			Tap("btnYes");
 			Object.FindObjectOfType<AdManager>().SendMessage("onAppLovinEventReceived", "REWARDREJECTED");
 			UntilShown("動画広告の再生に失敗しました");
 			Tap("btnYes");
-			UntilShown("No tickets left?");
-			Until(() => Object.FindObjectOfType<JALRERA.UI.Dialog>() != null, "the offer did not come back");
+			UntilShown("No tickets left? Watch a movie for one more!");
+			UntilShown("動画広告を再生しますか");
 			Tap("btnYes");
 			Until(() => Object.FindObjectOfType<JALRERA.UI.PresentDetail>() != null, "the ticket was not shown");
 			Tap("_btnClose");
@@ -134,8 +134,7 @@ namespace JALRERA.Tests
 		public void HidingTheOfferForTheDayGoesHome()
 		{
 			StartTalk(level: 10, tickets: 1);
-			SkipToTheEnd("No tickets left?");
-			Until(() => Object.FindObjectOfType<JALRERA.UI.Dialog>() != null, "the offer did not show");
+			SkipToTheEnd("動画広告を再生しますか");
 			Tap("btnSpecial");
 			UntilHome();
 
