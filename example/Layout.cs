@@ -43,8 +43,7 @@ namespace Example
 			// Issue 8 (ItemBoxList, ItemList, ItemShopDetail, ItemDetail, ShopList, ShopDetail, StaffList,
 			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows): tab toggles in one group with
 			// the first tab on, parts that sit inside a frame or button, frames that start hidden, the
-			// icon and frame lists; and the dialogs' Yes and No buttons close their dialog, as the
-			// prefab's inspector calls do.
+			// icon and frame lists.
 			Action<Type, string, int> tabs = (owner, field, count) => Engine.LayoutValue(owner, field, component =>
 			{
 				var group = new GameObject(field).AddComponent<UnityEngine.UI.ToggleGroup>();
@@ -115,17 +114,39 @@ namespace Example
 			under(typeof(WorkListRow), "_frameDia", new[] { "_txtDiaValue" });
 			under(typeof(WorkDetail), "_btnRelease", new[] { "_txtReleaseValue" });
 			under(typeof(WorkDetail), "_btnExtension", new[] { "_txtExtensionValue" });
-			foreach (var name in new[] { "btnYes", "btnNo" })
-				Engine.LayoutValue(typeof(Dialog), name, child(name, new[] { typeof(UnityEngine.UI.Button), typeof(DismissesDialog) }));
-		}
 
-		/// <summary>A dialog button's inspector call: a click dismisses its dialog, before the listeners added from code.</summary>
-		public class DismissesDialog : MonoBehaviour
-		{
-			void Awake()
+			// The club talk: each order row is its own toggle (the list finds the row from the toggle
+			// that is on); the present list's tabs, in ShopList.ShopType order, are in the list's toggle
+			// group, the first on.
+			Engine.LayoutValue(typeof(CabaretOrderListRow), "_toggleContents", row => row.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+			Engine.LayoutValue(typeof(CabaretPresentList), "_toggleTabs", list =>
 			{
-				GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => GetComponentInParent<Dialog>().Dismiss());
-			}
+				var tabs = new System.Collections.Generic.List<UnityEngine.UI.Toggle>();
+				for (int i = 0; i < 2; i++)
+				{
+					var tab = new GameObject("_toggleTabs" + i).AddComponent<UnityEngine.UI.Toggle>();
+					tab.transform.SetParent(list.transform, false);
+					tab.isOn = i == 0;
+					tab.group = list.GetComponentInChildren<UnityEngine.UI.ToggleGroup>(true);
+					tabs.Add(tab);
+				}
+				return tabs;
+			});
+			// A dialog's buttons close it (their saved calls) before the calls the code adds; the event
+			// button of the end's offer sits in the dialog's special part and has a label.
+			foreach (var field in new[] { "btnYes", "btnNo", "btnSpecial" })
+				Engine.LayoutValue(typeof(Dialog), field, dialog =>
+				{
+					var button = new GameObject(field).AddComponent<UnityEngine.UI.Button>();
+					button.transform.SetParent(dialog.transform, false);
+					if (field == "btnSpecial")
+					{
+						button.transform.SetParent(System.Array.Find(dialog.GetComponentsInChildren<Transform>(true), t => t.name == "specialParent"), false);
+						new GameObject("txtSpecial").AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
+					}
+					button.onClick.AddPersistentListener(dialog, "Dismiss");
+					return button;
+				});
 		}
 
 		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>
