@@ -1,5 +1,6 @@
 // Stand-in of the game's API server: an HttpListener on 127.0.0.1 that answers each path
-// ApiManager calls, computed from the request and the server's own state.
+// ApiManager calls, computed from the request and the server's own state (started from the seed),
+// and serves the banner images.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,10 @@ namespace GameServer
 		const int HistoryPageSize = 10;
 		const int RankingSize = 100;
 		const string CodeLetters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+		// The server's content when it has no state yet (banners, sales events), beside the assembly.
+		const string SeedName = "gameserver-seed.json";
+		// A banner image: the stand-in draws none, so each is a blank 1x1 PNG.
+		static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=");
 
 		static readonly JsonSerializerOptions Json = new JsonSerializerOptions
 		{
@@ -49,9 +54,14 @@ namespace GameServer
 		public ServerInstance(int port, string stateFile)
 		{
 			_stateFile = stateFile;
+			var seed = Path.Combine(AppContext.BaseDirectory, SeedName);
 			if (_stateFile != null && File.Exists(_stateFile))
 			{
 				_state = JsonSerializer.Deserialize<State>(File.ReadAllText(_stateFile), StateJson) ?? new State();
+			}
+			else if (File.Exists(seed))
+			{
+				_state = JsonSerializer.Deserialize<State>(File.ReadAllText(seed), StateJson) ?? new State();
 			}
 			_listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 			_listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
@@ -91,7 +101,8 @@ namespace GameServer
 		{
 			var response = context.Response;
 			var status = 200;
-			object body;
+			object body = null;
+			byte[] image = null;
 			try
 			{
 				var request = context.Request;
@@ -103,11 +114,15 @@ namespace GameServer
 					response.AddHeader("WWW-Authenticate", "Basic realm=\"api\"");
 					body = Error("unauthorized");
 				}
+				else if (path.StartsWith("images/", StringComparison.Ordinal))
+				{
+					image = BlankPng;
+				}
 				else
 				{
 					lock (_lock)
 					{
-						body = Route(path, ReadParams(request));
+						body = Route(path, ReadParams(request), request.Url.GetLeftPart(UriPartial.Authority) + "/");
 					}
 					if (body == null)
 					{
@@ -124,9 +139,9 @@ namespace GameServer
 
 			try
 			{
-				var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(body, Json));
+				var bytes = image ?? Encoding.UTF8.GetBytes(JsonSerializer.Serialize(body, Json));
 				response.StatusCode = status;
-				response.ContentType = "application/json; charset=utf-8";
+				response.ContentType = image != null ? "image/png" : "application/json; charset=utf-8";
 				response.ContentLength64 = bytes.Length;
 				response.OutputStream.Write(bytes, 0, bytes.Length);
 				response.Close();
@@ -202,7 +217,8 @@ namespace GameServer
 			return new { result = "success" };
 		}
 
-		object Route(string path, Dictionary<string, string> p)
+		/// <summary>The answer to a path; site is the server's address as the request named it.</summary>
+		object Route(string path, Dictionary<string, string> p, string site)
 		{
 			// Paths sent with ApiParam.Base need the uid.
 			var uid = Get(p, "uid");
@@ -223,12 +239,12 @@ namespace GameServer
 				case "apis/restorationBackup": return RestoreBackup(uid, p);
 				case "LineLogins/backup": return LineBackup(uid, p);
 				case "LineLogins/restoration": return LineRestore(uid, p);
-				case "banners/getBannersApi": return Banners(p);
+				case "banners/getBannersApi": return Banners(p, site);
 				case "UserDiaHistories/saveHistory": return SaveHistory(uid, p);
 				case "UserDiaHistories/getHistoryList": return HistoryList(uid, p);
 				case "Tops/getCastDummyData": return CastGraph("", DateTime.MinValue, DateTime.MaxValue, "", new List<RankTier>(), "");
 				case "SalesEvents/getSalesEventApi": return SalesEvent(uid, p);
-				case "SalesEvents/getSalesBannerApi": return new { banners = _state.sales_banners.Select(BannerJson).ToList() };
+				case "SalesEvents/getSalesBannerApi": return new { banners = _state.sales_banners.Select(b => BannerJson(b, site)).ToList() };
 				case "SalesEvents/getSalesEventStillApi": return EventStills(p);
 			}
 			var parts = path.Split('/');
@@ -593,12 +609,14 @@ namespace GameServer
 		// Banners and sales events
 		//================================================================
 
-		static object BannerJson(Banner b)
+		/// <summary>An image path of this server (images/...) is answered as its full address.</summary>
+		static object BannerJson(Banner b, string site)
 		{
-			return new { id = b.id, image_path = b.image_path, url = b.url, link_type = b.link_type, category_id = b.category_id, cast_level = b.cast_level };
+			var imagePath = b.image_path.StartsWith("images/", StringComparison.Ordinal) ? site + b.image_path : b.image_path;
+			return new { id = b.id, image_path = imagePath, url = b.url, link_type = b.link_type, category_id = b.category_id, cast_level = b.cast_level };
 		}
 
-		object Banners(Dictionary<string, string> p)
+		object Banners(Dictionary<string, string> p, string site)
 		{
 			var castId = Get(p, "cast_id");
 			var castLevel = GetInt(p, "cast_level", 0);
@@ -606,16 +624,16 @@ namespace GameServer
 			{
 				banners = _state.banners
 					.Where(b => (b.cast_id == "" || b.cast_id == castId) && b.cast_level <= castLevel)
-					.Select(BannerJson).ToList(),
+					.Select(b => BannerJson(b, site)).ToList(),
 			};
 		}
 
 		/// <summary>
-		/// The sales of each cast between from and to, and those of uid (when given).
+		/// The sales of each cast between from and to (with the event's own sales), and those of uid (when given).
 		/// </summary>
-		object CastGraph(string title, DateTime from, DateTime to, string uid, List<RankTier> ranks, string distributionDay, string result = "success", string start = "", string end = "")
+		object CastGraph(string title, DateTime from, DateTime to, string uid, List<RankTier> ranks, string distributionDay, string result = "success", string start = "", string end = "", List<Sale> eventSales = null)
 		{
-			var sales = _state.sales.Where(s => s.date >= from && s.date < to).ToList();
+			var sales = _state.sales.Concat(eventSales ?? new List<Sale>()).Where(s => s.date >= from && s.date < to).ToList();
 			var casts = RankBy(sales, s => s.cast_id).OrderBy(r => r.key, StringComparer.Ordinal).ToList();
 			return new
 			{
@@ -643,7 +661,7 @@ namespace GameServer
 				return CastGraph("", DateTime.MaxValue, DateTime.MaxValue, "", new List<RankTier>(), "", "error");
 			}
 			return CastGraph(found.title, found.start_date, found.end_date, uid, found.ranks ?? new List<RankTier>(), found.distribution_day,
-				"success", found.start_date.ToString("yyyy/MM/dd HH:mm"), found.end_date.ToString("yyyy/MM/dd HH:mm"));
+				"success", found.start_date.ToString("yyyy/MM/dd HH:mm"), found.end_date.ToString("yyyy/MM/dd HH:mm"), found.sales);
 		}
 
 		object EventStills(Dictionary<string, string> p)

@@ -61,7 +61,8 @@ namespace GameServer
 		public int category_id;
 		public int value;
 		public string name = "";
-		public int item_id;
+		// The item's ID in the master table (ID_1 ...), which the game reads as its icon's name.
+		public string item_id = "";
 	}
 
 	public class RankTier
@@ -77,6 +78,8 @@ namespace GameServer
 		public DateTime end_date;
 		public string distribution_day = "";
 		public List<RankTier> ranks = new List<RankTier>();
+		// Sales the event counts besides those sent to this server: the other players' share.
+		public List<Sale> sales = new List<Sale>();
 	}
 
 	public class EventStill
