@@ -43,6 +43,9 @@ namespace Example
 
 			// The loading screen holds no scripts of this program.
 			Engine.RegisterScene(SceneName.Loadings, () => new GameObject(SceneName.Loadings));
+
+			// The cast chart, loaded over Home by its menu button.
+			Engine.RegisterScene(SceneName.CastGraph, () => new GameObject(SceneName.CastGraph, typeof(CastGraphScene)));
 		}
 	}
 }

@@ -18,15 +18,16 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		/// <summary>
-		/// Taps the topmost (last drawn) active object of that name, as a finger would. False when no live, enabled
-		/// EventSystem takes input or no such object is found. Call it from the thread that steps frames.
+		/// Taps the topmost (last drawn) active object of that name, as a finger would; "PARENT/NAME" taps one
+		/// inside an object named PARENT, where the same name shows in several places. False when no live,
+		/// enabled EventSystem takes input or no such object is found. Call it from the thread that steps frames.
 		/// </summary>
 		public static bool Tap(string name)
 		{
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var target = AllObjects().LastOrDefault(go => go.name == name && go.activeInHierarchy);
+				var target = AllObjects().LastOrDefault(go => Named(go, name) && go.activeInHierarchy);
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
 				data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
@@ -41,6 +42,16 @@ namespace UnityEngine
 				Execute<IPointerClickHandler>(target, h => h.OnPointerClick(data));
 				return true;
 			});
+		}
+
+		static bool Named(GameObject go, string name)
+		{
+			var at = name.LastIndexOf('/');
+			if (at < 0) return go.name == name;
+			if (go.name != name.Substring(at + 1)) return false;
+			for (var t = go.transform.parent; t != null; t = t.parent)
+				if (Named(t.gameObject, name.Substring(0, at))) return true;
+			return false;
 		}
 
 		/// <summary>
