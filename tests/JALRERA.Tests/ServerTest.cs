@@ -24,7 +24,7 @@ namespace JALRERA.Tests
 			Environment.SetEnvironmentVariable("JALRERA_API_URL", "http://127.0.0.1:" + Port);
 		}
 
-		static int FreePort()
+		protected static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
