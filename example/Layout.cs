@@ -3,12 +3,14 @@
  * saved layout would give the game's components (DESIGN.md, "the deserialization stand-in").
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -41,22 +43,8 @@ namespace Example
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
 
 			// Issue 8 (ItemBoxList, ItemList, ItemShopDetail, ItemDetail, ShopList, ShopDetail, StaffList,
-			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows): tab toggles in one group with
-			// the first tab on, parts that sit inside a frame or button, frames that start hidden, the
-			// icon and frame lists.
-			Action<Type, string, int> tabs = (owner, field, count) => Engine.LayoutValue(owner, field, component =>
-			{
-				var group = new GameObject(field).AddComponent<UnityEngine.UI.ToggleGroup>();
-				group.transform.SetParent(component.transform, false);
-				return Enumerable.Range(0, count).Select(i =>
-				{
-					var toggle = new GameObject(field + i).AddComponent<UnityEngine.UI.Toggle>();
-					toggle.transform.SetParent(group.transform, false);
-					toggle.isOn = i == 0;
-					toggle.group = group;
-					return toggle;
-				}).ToList();
-			});
+			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows): tab toggles, parts that sit
+			// inside a frame or button, frames that start hidden, the icon and frame lists.
 			Action<Type, string, string[]> under = (owner, frame, fields) =>
 			{
 				foreach (var field in fields)
@@ -76,10 +64,10 @@ namespace Example
 				go.transform.SetParent(owner.transform, false);
 				return go.GetComponent(types[0]);
 			};
-			tabs(typeof(ItemBoxList), "_typeToggles", 3);
-			tabs(typeof(ShopList), "_toggleBanners", 2);
-			tabs(typeof(StaffSort), "_toggleOrders", 2);
-			tabs(typeof(StaffSort), "_toggleOptions", 4);
+			Engine.LayoutValue(typeof(ItemBoxList), "_typeToggles", owner => Tabs(owner, "_typeToggles", 3));
+			Engine.LayoutValue(typeof(ShopList), "_toggleBanners", owner => Tabs(owner, "_toggleBanners", 2));
+			Engine.LayoutValue(typeof(StaffSort), "_toggleOrders", owner => Tabs(owner, "_toggleOrders", 2));
+			Engine.LayoutValue(typeof(StaffSort), "_toggleOptions", owner => Tabs(owner, "_toggleOptions", 4));
 			under(typeof(ItemBoxList), "_emptyFrame", new[] { "_txtEmptyTitle" });
 			Engine.LayoutValue(typeof(ItemListRow), "_txtPrice", row =>
 			{
@@ -116,22 +104,9 @@ namespace Example
 			under(typeof(WorkDetail), "_btnExtension", new[] { "_txtExtensionValue" });
 
 			// The club talk: each order row is its own toggle (the list finds the row from the toggle
-			// that is on); the present list's tabs, in ShopList.ShopType order, are in the list's toggle
-			// group, the first on.
+			// that is on); the present list's tabs are in ShopList.ShopType order.
 			Engine.LayoutValue(typeof(CabaretOrderListRow), "_toggleContents", row => row.gameObject.AddComponent<UnityEngine.UI.Toggle>());
-			Engine.LayoutValue(typeof(CabaretPresentList), "_toggleTabs", list =>
-			{
-				var tabs = new System.Collections.Generic.List<UnityEngine.UI.Toggle>();
-				for (int i = 0; i < 2; i++)
-				{
-					var tab = new GameObject("_toggleTabs" + i).AddComponent<UnityEngine.UI.Toggle>();
-					tab.transform.SetParent(list.transform, false);
-					tab.isOn = i == 0;
-					tab.group = list.GetComponentInChildren<UnityEngine.UI.ToggleGroup>(true);
-					tabs.Add(tab);
-				}
-				return tabs;
-			});
+			Engine.LayoutValue(typeof(CabaretPresentList), "_toggleTabs", list => Tabs(list, "_toggleTabs", 2));
 			// A dialog's buttons close it (their saved calls) before the calls the code adds; the event
 			// button of the end's offer sits in the dialog's special part and has a label.
 			foreach (var field in new[] { "btnYes", "btnNo", "btnSpecial" })
@@ -147,6 +122,42 @@ namespace Example
 					button.onClick.AddPersistentListener(dialog, "Dismiss");
 					return button;
 				});
+
+			// Home banners and the cast chart: the carousel (HomeBannerList) is saved inactive, as its
+			// Show before SetParent implies, and has no close button; a banner row is one banner wide.
+			// CastGraphList's four tabs are in ListType order.
+			Engine.RegisterPrefab("HomeBannerList", () =>
+			{
+				var list = new GameObject("HomeBannerList", typeof(HomeBannerList));
+				list.SetActive(false);
+				return list;
+			});
+			Engine.LayoutValue(typeof(HomeBannerList), "_btnClose", list => null);
+			Engine.RegisterPrefab("HomeBannerListRow", () =>
+			{
+				var row = new GameObject("HomeBannerListRow", typeof(HomeBannerListRow), typeof(LayoutElement));
+				row.GetComponent<LayoutElement>().preferredWidth = 640;
+				return row;
+			});
+			Engine.LayoutCount(typeof(CastGraphList), "_typeParents", 4);
+			Engine.LayoutValue(typeof(CastGraphList), "_typeToggles", list => Tabs(list, "_typeToggles", 4));
+		}
+
+		/// <summary>Tab toggles named field0, field1… in one group under the owner, the first on.</summary>
+		static List<Toggle> Tabs(Component owner, string field, int count)
+		{
+			var group = new GameObject(field, typeof(ToggleGroup));
+			group.transform.SetParent(owner.transform, false);
+			var toggles = new List<Toggle>();
+			for (var i = 0; i < count; i++)
+			{
+				var toggle = new GameObject(field + i).AddComponent<Toggle>();
+				toggle.transform.SetParent(group.transform, false);
+				toggle.isOn = i == 0;
+				toggle.group = group.GetComponent<ToggleGroup>();
+				toggles.Add(toggle);
+			}
+			return toggles;
 		}
 
 		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>

@@ -67,6 +67,9 @@ namespace Example
 			Engine.LayoutValue(typeof(UtageTalkMainGame), "_endGame", InTalk<UtageTalkEndGame>);
 			Engine.LayoutValue(typeof(UtageTalkReflection), "_engine", InTalk<AdvEngine>);
 			Engine.LayoutValue(typeof(UtageTalkLoadWait), "_boot", InTalk<UtageTalkBoot>);
+
+			// The cast chart, loaded over Home by its menu button.
+			Engine.RegisterScene(SceneName.CastGraph, () => new GameObject(SceneName.CastGraph, typeof(CastGraphScene)));
 		}
 
 		/// <summary>A child of the root, named after its component, that starts active or not.</summary>

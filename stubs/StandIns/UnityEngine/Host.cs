@@ -20,8 +20,9 @@ namespace UnityEngine
 	{
 		/// <summary>
 		/// Taps the topmost (last drawn) active object of that name, as a finger would; with an index, the
-		/// index-th (from 1, in the order show prints them), as in a list of rows. False when no live, enabled
-		/// EventSystem takes input or no such object is found. Call it from the thread that steps frames.
+		/// index-th (from 1, in the order show prints them), as in a list of rows; "PARENT/NAME" taps one
+		/// inside an object named PARENT, where the same name shows in several places. False when no live,
+		/// enabled EventSystem takes input or no such object is found. Call it from the thread that steps frames.
 		/// </summary>
 		public static bool Tap(string name, int index = 0)
 		{
@@ -36,7 +37,7 @@ namespace UnityEngine
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var named = AllObjects().Where(go => go.name == name && go.activeInHierarchy).ToList();
+				var named = AllObjects().Where(go => Named(go, name) && go.activeInHierarchy).ToList();
 				var target = index > 0 ? named.ElementAtOrDefault(index - 1) : named.LastOrDefault();
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
@@ -66,6 +67,16 @@ namespace UnityEngine
 				Execute<IPointerClickHandler>(target, h => h.OnPointerClick(data));
 				return true;
 			});
+		}
+
+		static bool Named(GameObject go, string name)
+		{
+			var at = name.LastIndexOf('/');
+			if (at < 0) return go.name == name;
+			if (go.name != name.Substring(at + 1)) return false;
+			for (var t = go.transform.parent; t != null; t = t.parent)
+				if (Named(t.gameObject, name.Substring(0, at))) return true;
+			return false;
 		}
 
 		/// <summary>
