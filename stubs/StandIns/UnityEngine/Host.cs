@@ -18,15 +18,25 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		/// <summary>
-		/// Taps the topmost (last drawn) active object of that name, as a finger would. False when no live, enabled
-		/// EventSystem takes input or no such object is found. Call it from the thread that steps frames.
+		/// Taps the topmost (last drawn) active object of that name, as a finger would; "NAME N" taps
+		/// the Nth topmost (rows of a list share their names: N counts up from the last that `show`
+		/// lists). False when no live, enabled EventSystem takes input or no such object is found.
+		/// Call it from the thread that steps frames.
 		/// </summary>
 		public static bool Tap(string name)
 		{
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var target = AllObjects().LastOrDefault(go => go.name == name && go.activeInHierarchy);
+				var at = name.LastIndexOf(' ');
+				int nth;
+				if (at < 0 || !int.TryParse(name.Substring(at + 1), out nth))
+				{
+					nth = 1;
+					at = name.Length;
+				}
+				var named = name.Substring(0, at);
+				var target = AllObjects().Where(go => go.name == named && go.activeInHierarchy).Reverse().ElementAtOrDefault(nth - 1);
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
 				data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
