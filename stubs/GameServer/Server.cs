@@ -43,6 +43,8 @@ namespace GameServer
 
 		readonly HttpListener _listener = new HttpListener();
 		readonly string _stateFile;
+		// This server's own address, which the event stills' image paths hang from.
+		readonly string _root;
 		readonly object _lock = new object();
 		State _state = new State();
 
@@ -53,7 +55,8 @@ namespace GameServer
 			{
 				_state = JsonSerializer.Deserialize<State>(File.ReadAllText(_stateFile), StateJson) ?? new State();
 			}
-			_listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			_root = string.Format("http://127.0.0.1:{0}/", port);
+			_listener.Prefixes.Add(_root);
 			_listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
 		}
 
@@ -124,9 +127,9 @@ namespace GameServer
 
 			try
 			{
-				var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(body, Json));
+				var bytes = body as byte[] ?? Encoding.UTF8.GetBytes(JsonSerializer.Serialize(body, Json));
 				response.StatusCode = status;
-				response.ContentType = "application/json; charset=utf-8";
+				response.ContentType = body is byte[] ? "image/png" : "application/json; charset=utf-8";
 				response.ContentLength64 = bytes.Length;
 				response.OutputStream.Write(bytes, 0, bytes.Length);
 				response.Close();
@@ -236,6 +239,11 @@ namespace GameServer
 			{
 				// No bundles: every asset comes through Resources.
 				return new { bundles = new object[0] };
+			}
+			if (parts[0] == "images" && _state.event_stills.Any(s => s.image_path == path))
+			{
+				// The image of an event still: no art, an empty picture.
+				return new byte[0];
 			}
 			return null;
 		}
@@ -652,7 +660,7 @@ namespace GameServer
 			return new
 			{
 				result = "success",
-				eventStills = _state.event_stills.Where(s => s.cast_id == "" || s.cast_id == castId).Select(s => new { image_path = s.image_path }).ToList(),
+				eventStills = _state.event_stills.Where(s => s.cast_id == "" || s.cast_id == castId).Select(s => new { image_path = _root + s.image_path }).ToList(),
 			};
 		}
 	}

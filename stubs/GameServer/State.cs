@@ -82,6 +82,7 @@ namespace GameServer
 	public class EventStill
 	{
 		public string cast_id = "";
+		// A path on this server (images/...); the API gives it as a URL.
 		public string image_path = "";
 	}
 
@@ -97,6 +98,11 @@ namespace GameServer
 		public List<Banner> banners = new List<Banner>();
 		public List<Banner> sales_banners = new List<Banner>();
 		public List<SalesEvent> sales_events = new List<SalesEvent>();
-		public List<EventStill> event_stills = new List<EventStill>();
+		// The server starts with two event stills of the first cast.
+		public List<EventStill> event_stills = new List<EventStill>
+		{
+			new EventStill { cast_id = "ID_1", image_path = "images/stills/ID_1_event1.png" },
+			new EventStill { cast_id = "ID_1", image_path = "images/stills/ID_1_event2.png" },
+		};
 	}
 }
