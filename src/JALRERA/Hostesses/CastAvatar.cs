@@ -13,8 +13,8 @@ using JALRERA.Utility;
 namespace JALRERA.Hostesses
 {
     /// <summary>
-    /// Outfit screen with one toggle group per AvatarType; pressing change saves first and then
-    /// writes the chosen IDs into the cast's AvatarData.
+    /// Outfit screen with one toggle group per AvatarType; pressing change writes the chosen IDs
+    /// into the cast's AvatarData and then saves.
     /// </summary>
     public class CastAvatar : BaseListContents<CastAvatar>
     {
@@ -72,9 +72,7 @@ namespace JALRERA.Hostesses
                     SoundManager.PlaySE("OK");
                     DataManager
                         .SaveAsObservable(MultiIoOptionTarget.Firebase)
-                        .DoOnCompleted(() => {
-                            Dialog.Open(DialogStyle.OK, "アバターを変更しました！", null, null);
-
+                        .DoOnSubscribe(() => {
                             var avatarTypes = new List<AvatarType>((AvatarType[])Enum.GetValues(typeof(AvatarType)));
                             avatarTypes.ForEach(type => {
                                 // _toggleGroups is indexed by the enum value, so the list must
@@ -95,6 +93,9 @@ namespace JALRERA.Hostesses
                                 // "Necklace", so renaming an enum member changes the saved key.
                                 Casts.GetData(CastsRow.Value.ID).AvatarData[type.ToString("G")] = castAvatarId;
                             });
+                        })
+                        .DoOnCompleted(() => {
+                            Dialog.Open(DialogStyle.OK, "アバターを変更しました！", null, null);
 
                             // Re-notifying the cast rebuilds the rows, so the wearing icons
                             // reflect the new selection.
