@@ -21,8 +21,10 @@ namespace JALRERA.UI
         public event Action OnCloseStart = () => { };
         public event Action OnCloseComplete = () => { };
 
+        /// <summary> True from Show until the close has completed (the close button's other listeners still see it). </summary>
         public bool IsShown { get; private set; }
 
+        bool _isClosing;
         Action _onClosed;
 
         public static IObservable<T> ShowContentsAsObservable(Transform parent = null)
@@ -69,8 +71,8 @@ namespace JALRERA.UI
 
         public void Close(Action onComplete = null)
         {
-            if (!IsShown) return;
-            IsShown = false;
+            if (!IsShown || _isClosing) return;
+            _isClosing = true;
             _onClosed = onComplete;
             OnCloseStart();
             CloseAnimation();
@@ -98,6 +100,7 @@ namespace JALRERA.UI
 
         protected void CloseComplete()
         {
+            IsShown = false;
             if (_onClosed != null) _onClosed();
             OnCloseComplete();
             Destroy(gameObject);
