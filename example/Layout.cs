@@ -36,6 +36,24 @@ namespace Example
 			Hidden<Dialog, GameObject>("specialParent");
 
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
+
+			// The casts (CastAvatar, CastStillList): one toggle group per CastAvatar.AvatarType, where
+			// an accessory can be switched off (a worn dress cannot be tapped); the still viewer's
+			// cover flow and the frame laid on each cover.
+			Engine.LayoutValue(typeof(CastAvatar), "_toggleGroups", owner =>
+			{
+				var groups = new System.Collections.Generic.List<UnityEngine.UI.ToggleGroup>();
+				for (int i = 0; i < 4; i++)
+				{
+					var group = new GameObject("_toggleGroups" + i).AddComponent<UnityEngine.UI.ToggleGroup>();
+					group.transform.SetParent(owner.transform, false);
+					group.allowSwitchOff = true;
+					groups.Add(group);
+				}
+				return groups;
+			});
+			Engine.RegisterPrefab("CastStillList_EF", () => new GameObject("CastStillList_EF", typeof(NAsoft_EasyFlow.EasyFlow_UGUI)));
+			Engine.RegisterPrefab("CastStillListFrame_EF", () => new GameObject("CastStillListFrame_EF", typeof(UnityEngine.UI.Image)));
 		}
 
 		/// <summary>The field gets a child object, carrying T, that starts inactive.</summary>
