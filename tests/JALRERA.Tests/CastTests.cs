@@ -134,12 +134,14 @@ namespace JALRERA.Tests
 
 			Tap("_btnContents 3");
 			UntilShown("5章のプレミアムストーリーの\\n購入で獲得！");
-			Tap("_btnContents 8");
-			var flow = Shown<EasyFlow_UGUI>();
-			Assert.Equal(2, flow.coverList.Count);
-			Assert.Equal(1, flow.saveData.beginFlowIndex);
-			Tap("_btnClose");
-			Until(() => Object.FindObjectOfType<EasyFlow_UGUI>() == null, "the still viewer did not close");
+			foreach (var still in new[] { "_btnContents 8", "_btnContents 1" })
+			{
+				Tap(still);
+				var flow = Shown<EasyFlow_UGUI>();
+				Assert.Equal(new[] { 2, 1 }, new[] { flow.coverList.Count, flow.saveData.beginFlowIndex });
+				Tap("_btnClose");
+				Until(() => flow == null, "the still viewer did not close");
+			}
 
 			Tap("_btnContents 13");
 			Assert.Equal("2章を再生します", Text(Shown<CastStoryDetail>(), "_txtTitle"));
