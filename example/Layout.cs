@@ -65,7 +65,7 @@ namespace Example
 				return go.GetComponent(types[0]);
 			};
 			Engine.LayoutValue(typeof(ItemBoxList), "_typeToggles", owner => Tabs(owner, "_typeToggles", 3));
-			Engine.LayoutValue(typeof(ShopList), "_toggleBanners", owner => Tabs(owner, "_toggleBanners", 2));
+			Engine.LayoutValue(typeof(ShopList), "_toggleBanners", owner => Tabs(owner, "_toggleBanners", 2, false));
 			Engine.LayoutValue(typeof(StaffSort), "_toggleOrders", owner => Tabs(owner, "_toggleOrders", 2));
 			Engine.LayoutValue(typeof(StaffSort), "_toggleOptions", owner => Tabs(owner, "_toggleOptions", 4));
 			under(typeof(ItemBoxList), "_emptyFrame", new[] { "_txtEmptyTitle" });
@@ -141,10 +141,28 @@ namespace Example
 			});
 			Engine.LayoutCount(typeof(CastGraphList), "_typeParents", 4);
 			Engine.LayoutValue(typeof(CastGraphList), "_typeToggles", list => Tabs(list, "_typeToggles", 4));
+
+			// The casts (CastAvatar, CastStillList): one toggle group per CastAvatar.AvatarType, where
+			// an accessory can be switched off (a worn dress cannot be tapped); the still viewer's
+			// cover flow and the frame laid on each cover.
+			Engine.LayoutValue(typeof(CastAvatar), "_toggleGroups", owner =>
+			{
+				var groups = new List<ToggleGroup>();
+				for (int i = 0; i < 4; i++)
+				{
+					var group = new GameObject("_toggleGroups" + i).AddComponent<ToggleGroup>();
+					group.transform.SetParent(owner.transform, false);
+					group.allowSwitchOff = true;
+					groups.Add(group);
+				}
+				return groups;
+			});
+			Engine.RegisterPrefab("CastStillList_EF", () => new GameObject("CastStillList_EF", typeof(NAsoft_EasyFlow.EasyFlow_UGUI)));
+			Engine.RegisterPrefab("CastStillListFrame_EF", () => new GameObject("CastStillListFrame_EF", typeof(Image)));
 		}
 
-		/// <summary>Tab toggles named field0, field1… in one group under the owner, the first on.</summary>
-		static List<Toggle> Tabs(Component owner, string field, int count)
+		/// <summary>Tab toggles named field0, field1… in one group under the owner, the first on (or none, where the screen turns on the tab of the type it is given).</summary>
+		static List<Toggle> Tabs(Component owner, string field, int count, bool firstOn = true)
 		{
 			var group = new GameObject(field, typeof(ToggleGroup));
 			group.transform.SetParent(owner.transform, false);
@@ -153,7 +171,7 @@ namespace Example
 			{
 				var toggle = new GameObject(field + i).AddComponent<Toggle>();
 				toggle.transform.SetParent(group.transform, false);
-				toggle.isOn = i == 0;
+				toggle.isOn = firstOn && i == 0;
 				toggle.group = group.GetComponent<ToggleGroup>();
 				toggles.Add(toggle);
 			}

@@ -2,8 +2,9 @@
  * The host's part and the start: registers the scenes and the layout table, loads the first scene
  * and runs the frame loop in real time, taking commands from standard input:
  *   tap NAME [N], hold NAME SECONDS, type NAME TEXT, show, wait SECONDS, quit
- * (tap NAME N taps the N-th object of that name, counted from 1 in the order show prints them;
- * hold presses the topmost one and lets go after the seconds)
+ * (tap NAME N taps the N-th topmost object of that name, counted from 1 upwards from the last that
+ * show prints, as rows of a list; NAME may be PARENT/NAME; hold presses the topmost one and lets go
+ * after the seconds)
  * The end of the input quits too, once the commands before it have run.
  */
 using System;

@@ -245,7 +245,7 @@ namespace GameServer
 				case "Tops/getCastDummyData": return CastGraph("", DateTime.MinValue, DateTime.MaxValue, "", new List<RankTier>(), "");
 				case "SalesEvents/getSalesEventApi": return SalesEvent(uid, p);
 				case "SalesEvents/getSalesBannerApi": return new { banners = _state.sales_banners.Select(b => BannerJson(b, site)).ToList() };
-				case "SalesEvents/getSalesEventStillApi": return EventStills(p);
+				case "SalesEvents/getSalesEventStillApi": return EventStills(p, site);
 			}
 			var parts = path.Split('/');
 			if (parts.Length == 3 && parts[0] == "AssetBundles" && parts[2] == "manifest.json")
@@ -664,13 +664,13 @@ namespace GameServer
 				"success", found.start_date.ToString("yyyy/MM/dd HH:mm"), found.end_date.ToString("yyyy/MM/dd HH:mm"), found.sales);
 		}
 
-		object EventStills(Dictionary<string, string> p)
+		object EventStills(Dictionary<string, string> p, string site)
 		{
 			var castId = Get(p, "cast_id");
 			return new
 			{
 				result = "success",
-				eventStills = _state.event_stills.Where(s => s.cast_id == "" || s.cast_id == castId).Select(s => new { image_path = s.image_path }).ToList(),
+				eventStills = _state.event_stills.Where(s => s.cast_id == "" || s.cast_id == castId).Select(s => new { image_path = site + s.image_path }).ToList(),
 			};
 		}
 	}

@@ -85,6 +85,7 @@ namespace GameServer
 	public class EventStill
 	{
 		public string cast_id = "";
+		// A path on this server (images/...); the API gives it as a URL.
 		public string image_path = "";
 	}
 

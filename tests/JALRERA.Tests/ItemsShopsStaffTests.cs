@@ -19,12 +19,6 @@ namespace JALRERA.Tests
 	{
 		static SaveData Data { get { return DataManager.SaveData; } }
 
-		static void Tap(string name, int index)
-		{
-			Engine.RunFrames(2);
-			Assert.True(Engine.Tap(name, index), "nothing to tap: " + name + " " + index);
-		}
-
 		/// <summary>The newest entry of the player's gem history on the game server.</summary>
 		static DiaHistoryData.HistoryData LastHistory()
 		{
@@ -70,7 +64,7 @@ namespace JALRERA.Tests
 			Data.FreeDia = 10;
 			Tap("_btnItemShop");
 			UntilShown("Money Lv.1");
-			Tap("_btnPurchase", 1);
+			Tap("_btnPurchase", 7);
 			Tap("_btnYes");
 			UntilShown("購入しました");
 			Assert.Equal(1, Items.GetRow(ItemID.GachaTicket).Count());
@@ -80,7 +74,7 @@ namespace JALRERA.Tests
 			Assert.Equal(1L, Stored("_holdItemValues/0"));
 
 			Tap("btnYes");
-			Tap("_btnPurchase", 1);
+			Tap("_btnPurchase", 7);
 			Tap("_btnYes");
 			UntilShown("キュレジットが不足しています");
 			Tap("btnYes");
@@ -113,7 +107,7 @@ namespace JALRERA.Tests
 			Func<int> held = () => prizes.Sum(id => Items.GetRow(id).Count()) + Data.FreeDia;
 			Tap("_btnItemShop");
 			UntilShown("Money Lv.1");
-			Tap("_btnPurchase", 6);
+			Tap("_btnPurchase", 2);
 			Tap("_btnYes");
 			UntilShown("以下のプレゼントを受け取りました");
 			Assert.True(held() > 0);
@@ -123,7 +117,7 @@ namespace JALRERA.Tests
 			UntilShown("入荷までしばらくお待ちください...");
 			UntilShown("\"2:59:5");
 			var before = held();
-			Tap("_btnPurchase", 6);
+			Tap("_btnPurchase", 2);
 			Tap("_btnYes");
 			Engine.RunFrames(150);
 			Assert.Null(Object.FindObjectOfType<UI.PresentDetail>());
@@ -200,10 +194,10 @@ namespace JALRERA.Tests
 			UntilShown("\"Taro\"");
 			Tap("_btnStaff");
 			UntilShown("Flyers");
-			Tap("_btnWorkings", 2);
+			Tap("_btnWorkings", 1);
 			Engine.RunFrames(5);
 			Assert.Null(Object.FindObjectOfType<WorkingsDetail>());
-			Tap("_btnWorkings", 1);
+			Tap("_btnWorkings", 2);
 			UntilShown("Taroを「Flyers」に派遣しますか？");
 			Tap("_btnYes");
 			UntilShown("\"0:09:5");

@@ -60,10 +60,11 @@ namespace JALRERA.Tests
 			Until(() => saved, "the save did not complete");
 		}
 
-		protected static void Tap(string name)
+		/// <summary>Taps the topmost object of that name, or with an index the index-th topmost (rows of a list).</summary>
+		protected static void Tap(string name, int index = 0)
 		{
 			Engine.RunFrames(2);
-			Assert.True(Engine.Tap(name), "nothing to tap: " + name);
+			Assert.True(Engine.Tap(name, index), "nothing to tap: " + name + " " + index);
 		}
 
 		protected static void Until(Func<bool> condition, string failure)

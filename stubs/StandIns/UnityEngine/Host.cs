@@ -20,9 +20,10 @@ namespace UnityEngine
 	{
 		/// <summary>
 		/// Taps the topmost (last drawn) active object of that name, as a finger would; with an index, the
-		/// index-th (from 1, in the order show prints them), as in a list of rows; "PARENT/NAME" taps one
-		/// inside an object named PARENT, where the same name shows in several places. False when no live,
-		/// enabled EventSystem takes input or no such object is found. Call it from the thread that steps frames.
+		/// index-th topmost (1 is the topmost: rows of a list share their names, and the panel opened last
+		/// is drawn last); "PARENT/NAME" taps one inside an object named PARENT, where the same name shows
+		/// in several places. False when no live, enabled EventSystem takes input or no such object is
+		/// found. Call it from the thread that steps frames.
 		/// </summary>
 		public static bool Tap(string name, int index = 0)
 		{
@@ -37,8 +38,7 @@ namespace UnityEngine
 			return OnMainThread(() =>
 			{
 				var eventSystem = InputSystem();
-				var named = AllObjects().Where(go => Named(go, name) && go.activeInHierarchy).ToList();
-				var target = index > 0 ? named.ElementAtOrDefault(index - 1) : named.LastOrDefault();
+				var target = AllObjects().Where(go => Named(go, name) && go.activeInHierarchy).Reverse().ElementAtOrDefault(Math.Max(index, 1) - 1);
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
 				data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
