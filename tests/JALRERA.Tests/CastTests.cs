@@ -5,11 +5,13 @@
  */
 using System.Linq;
 using JALRERA.Hostesses;
+using JALRERA.Hostesses.Talk;
 using JALRERA.Manager;
 using JALRERA.UI;
 using JALRERA.Utility;
 using NAsoft_EasyFlow;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -145,6 +147,28 @@ namespace JALRERA.Tests
 
 			Tap("_btnContents", 13);
 			Assert.Equal("2章を再生します", Text(Shown<CastStoryDetail>(), "_txtTitle"));
+		}
+
+		[Fact]
+		public void AReleasedChapterReplaysInTheTalkSceneAndReturnsToTheAlbum()
+		{
+			Boot();
+			Casts.GetData("ID_1").ScenarioLevel = 21;
+			OpenCast(3, "_btnAlbum");
+			var album = Shown<CastAlbum>();
+			Until(() => album.GetComponentsInChildren<CastStoryRow>().Length == 5, "the chapters did not show");
+			Tap("_btnContents", 13);
+			Shown<CastStoryDetail>();
+			Tap("_btnLastPlay");
+			Until(() => SceneManager.GetSceneByName(SceneName.CabaretClubTalk).isLoaded, "the talk did not load");
+			Assert.False(UIManager.DefaultCanvas.enabled);
+			var printed = Printed(TalkTests.UntilHome);
+
+			Assert.Contains("[Utage] scenario ID_1_Chapter2_Last", printed);
+			Assert.DoesNotContain("Greeting", printed);
+			Assert.False(CabaretClubTalkScene.IsReflectionMode);
+			Assert.True(UIManager.DefaultCanvas.enabled);
+			Assert.NotNull(album);
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace JALRERA.Tests
 			Until(() => Object.FindObjectOfType<CabaretOrderList>() != null, "the order menu did not show");
 		}
 
-		static void UntilHome()
+		internal static void UntilHome()
 		{
 			Until(() => !SceneManager.GetSceneByName(SceneName.CabaretClubTalk).isLoaded && Object.FindObjectOfType<HomeScene>() != null
 				&& UIManager.EventSystemEnable, "the talk did not return to Home");
@@ -140,20 +140,6 @@ namespace JALRERA.Tests
 
 			Assert.False(DataManager.SaveData.CanMovieInterstital());
 			Assert.False(AdManager.CanShowInterstialMovieAd);
-		}
-
-		[Fact]
-		public void AReplayPlaysItsChapterAndReturnsHome()
-		{
-			Boot();
-			CabaretClubTalkScene.OpenChapterReflection("ID_1", 2, true);
-			UIManager.LoadSceneAnimateAsObservable("CabaretClubTalk").Subscribe();
-			Until(() => SceneManager.GetSceneByName(SceneName.CabaretClubTalk).isLoaded, "the talk did not load");
-			var printed = Printed(UntilHome);
-
-			Assert.Contains("[Utage] scenario ID_1_Chapter2_Last", printed);
-			Assert.DoesNotContain("Greeting", printed);
-			Assert.False(CabaretClubTalkScene.IsReflectionMode);
 		}
 
 		[Fact]
