@@ -10,6 +10,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace GameServer
@@ -508,6 +509,7 @@ namespace GameServer
 			var from = FindUser(restoredUid);
 			if (uid != restoredUid)
 			{
+				CopySave(restoredUid, uid);
 				user.restored_from = restoredUid;
 				if (user.name == "" && from != null)
 				{
@@ -516,6 +518,27 @@ namespace GameServer
 			}
 			Save();
 			return new { result = "success", uid = restoredUid };
+		}
+
+		/// <summary>
+		/// Gives uid the save of from in the database the game shares: the Firebase stand-in's file
+		/// in the data folder (JALRERA_DATA_DIR, or ./data), found at the time of the request.
+		/// </summary>
+		static void CopySave(string from, string uid)
+		{
+			var folder = Environment.GetEnvironmentVariable("JALRERA_DATA_DIR") ?? Path.Combine(Environment.CurrentDirectory, "data");
+			var file = Path.Combine(folder, "firebase-database.json");
+			var root = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) as JsonObject : null;
+			var saves = root == null ? null : root["SaveData"] as JsonObject;
+			var save = saves == null ? null : saves[from];
+			if (save == null)
+			{
+				return;
+			}
+			saves[uid] = save.DeepClone();
+			var temp = file + ".tmp";
+			File.WriteAllText(temp, root.ToJsonString(StateJson));
+			File.Move(temp, file, true);
 		}
 
 		object RestoreBackup(string uid, Dictionary<string, string> p)

@@ -2,10 +2,12 @@
  * Stand-in for the Firebase Realtime Database (Firebase.Database.FirebaseDatabase): an in-process
  * JSON tree, saved in the data folder (firebase-database.json) after each write and started from
  * the seed file beside the assembly (firebase-seed.json, the server's content) when the folder has
- * none. It keeps the listeners of the references and raises their events, and completes the tasks,
- * on a later frame of the main thread. `.info/connected` reads true. The tree is stored as Firebase
- * stores it: no nulls and no empty nodes, arrays as objects keyed "0", "1", …, whole numbers as
- * integers; reads give such objects back as arrays when most of their indices are filled.
+ * none. The file is the server's shared state: a change another process (the game server) made to
+ * it is taken up at the next read or write, with its events. It keeps the listeners of the
+ * references and raises their events, and completes the tasks, on a later frame of the main
+ * thread. `.info/connected` reads true. The tree is stored as Firebase stores it: no nulls and no
+ * empty nodes, arrays as objects keyed "0", "1", …, whole numbers as integers; reads give such
+ * objects back as arrays when most of their indices are filled.
  */
 using System;
 using System.Collections;
@@ -43,6 +45,8 @@ namespace Firebase.Database
 		readonly int _run = Engine.Run;
 		readonly List<Listener> _listeners = new List<Listener>();
 		JToken _root;
+		// The file's write time when this instance last read or wrote it.
+		DateTime _stamp;
 
 		FirebaseDatabase(string folder)
 		{
@@ -55,6 +59,7 @@ namespace Firebase.Database
 				_root = Normalize(Parse(File.ReadAllText(seed)));
 			else
 				Debug.LogWarning("[FirebaseDatabase] No seed file at " + seed + ": the database starts empty");
+			_stamp = File.GetLastWriteTimeUtc(file);
 		}
 
 		/// <summary>The database of the current data folder: after each Engine.Reset (a new start) a new one is loaded from there.</summary>
@@ -84,6 +89,7 @@ namespace Firebase.Database
 		{
 			lock (_gate)
 			{
+				Reload();
 				var node = Read(path);
 				return new DataSnapshot(Last(path), node == null ? null : node.DeepClone());
 			}
@@ -120,7 +126,11 @@ namespace Firebase.Database
 				var list = writes().Select(w => new KeyValuePair<string[], JToken>(w.Key, Normalize(w.Value))).ToList();
 				if (list.Any(w => w.Key.Length > 0 && w.Key[0] == ".info"))
 					throw new InvalidOperationException("Cannot write to .info");
-				lock (_gate) Apply(list);
+				lock (_gate)
+				{
+					Reload();
+					Apply(list);
+				}
 			}
 			catch (Exception e)
 			{
@@ -140,8 +150,21 @@ namespace Firebase.Database
 			var before = watched.Select(l => Read(l.Path)).Select(n => n == null ? null : n.DeepClone()).ToList();
 			foreach (var w in writes) Put(w.Key, w.Value);
 			Directory.CreateDirectory(_folder);
-			File.WriteAllText(Path.Combine(_folder, FileName), _root == null ? "{}" : _root.ToString(Formatting.Indented));
+			var file = Path.Combine(_folder, FileName);
+			File.WriteAllText(file, _root == null ? "{}" : _root.ToString(Formatting.Indented));
+			_stamp = File.GetLastWriteTimeUtc(file);
 			for (int i = 0; i < watched.Count; i++) Changed(watched[i], before[i], Read(watched[i].Path));
+		}
+
+		/// <summary>Takes up the file when another process changed it since this instance last read or wrote it.</summary>
+		void Reload()
+		{
+			var file = Path.Combine(_folder, FileName);
+			if (!File.Exists(file) || File.GetLastWriteTimeUtc(file) == _stamp) return;
+			var before = _listeners.Select(l => Read(l.Path)).Select(n => n == null ? null : n.DeepClone()).ToList();
+			_root = Normalize(Parse(File.ReadAllText(file)));
+			_stamp = File.GetLastWriteTimeUtc(file);
+			for (int i = 0; i < before.Count; i++) Changed(_listeners[i], before[i], Read(_listeners[i].Path));
 		}
 
 		void Put(string[] path, JToken value)
@@ -185,6 +208,7 @@ namespace Firebase.Database
 			if (handler == null) return;
 			lock (_gate)
 			{
+				Reload();
 				var listener = new Listener { Path = sender.Path, Kind = kind, Handler = handler, Sender = sender };
 				_listeners.Add(listener);
 				var node = Read(listener.Path);
