@@ -29,6 +29,7 @@ namespace JALRERA.Hostesses
 		private void Start()
 		{
 			RankingUserDataProperty
+				.Where(rankingUserData => rankingUserData != null)
 				.Subscribe(rankingUserData => {
 
 					// 圏外(該当無し)

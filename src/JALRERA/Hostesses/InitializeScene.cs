@@ -1,8 +1,9 @@
 /*
  * The title (scene Initialize), where the game starts and where the reset dialogs send the player
- * back. Start takes the player to Home, where the boot signs in; once signed in, the user check
- * tells the server whether this is a new or a restored player. Device change opens the restore
- * panel; restoring names the user who takes over the data, so the player is signed in first.
+ * back. Start takes the player to Home, where the boot signs in; once signed in and past the
+ * server's first check (which takes a player the server already knows for a restored one), the
+ * user check tells the server whether this is a new or a restored player. Device change opens the
+ * restore panel; restoring names the user who takes over the data, so the player is signed in first.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,7 +27,7 @@ namespace JALRERA.Hostesses
                 SoundManager.PlaySE("OK");
                 UIManager.CleanLoadSceneAsObservable(SceneName.Home)
                     .Do(__ => UIManager.CurrentSceneName = SceneName.Home)
-                    .SelectMany(__ => Observable.EveryUpdate().Where(___ => FirebaseManager.Auth.IsLogined).First())
+                    .SelectMany(__ => Observable.EveryUpdate().Where(___ => FirebaseManager.Auth.IsLogined && AppSettings.Config.IsInitialized).First())
                     .SelectMany(__ => ApiManager.UserCheckAsObservable())
                     .Subscribe();
             });

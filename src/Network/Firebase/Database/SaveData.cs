@@ -43,10 +43,17 @@ namespace Network.Firebase.Database
         /// <summary>
         /// Loads this user's save (the same path, through the save's MultiIo) into
         /// DataManager.SaveData: a new user gets the defaults of Init, saved at once; invalid data
-        /// gives SaveDataValidationException, a failed read its own error.
+        /// gives SaveDataValidationException, a failed read its own error. After a restore the
+        /// database holds the restored save, so the stale local file is dropped and the flag
+        /// cleared.
         /// </summary>
         public IObservable<ProcessMessage> LoadingAsObservable()
         {
+            if (JALRERA.Manager.DataManager.IsRestorationSaveData)
+            {
+                JALRERA.Manager.DataManager.SaveData.SaveDataIo.DeleteLocalFile();
+                JALRERA.Manager.DataManager.IsRestorationSaveData = false;
+            }
             return JALRERA.Manager.DataManager.SaveData.SaveDataIo.LoadFromFirebaseAsObservable()
                 .Do(message => message.DebugLog());
         }
