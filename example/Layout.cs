@@ -141,6 +141,26 @@ namespace Example
 			});
 			Engine.LayoutCount(typeof(CastGraphList), "_typeParents", 4);
 			Engine.LayoutValue(typeof(CastGraphList), "_typeToggles", list => Tabs(list, "_typeToggles", 4));
+
+			// Issue 7 (Home's debug menu, BackupSystemPanel, CustomerRanking, CreditList and its rows):
+			// the debug controls sit in the menu panel, which starts hidden; the code field sits in a
+			// frame that the password setting hides; the ranking tabs, in CustomerRankingType order;
+			// the credit texts carry the outline that a special row turns pink.
+			Hidden<DebugButton, GameObject>("_panelMenu");
+			under(typeof(DebugButton), "_panelMenu", new[] { "_inputCredit", "_inputMoney", "_inputGacha", "_inputTicket",
+				"_btnFullRecoverTicket", "_btnLINELogin", "_btnLINEWebLogin", "_btnOpenStg", "_btnDebugClose" });
+			Engine.LayoutValue(typeof(BackupSystemPanel), "_inputCode", panel =>
+			{
+				var frame = new GameObject("_codeFrame");
+				frame.transform.SetParent(panel.transform, false);
+				return child("_inputCode", new[] { typeof(InputField) })(frame.transform);
+			});
+			Hidden<BackupSystemPanel, GameObject>("_notesFrame");
+			Engine.LayoutValue(typeof(CustomerRanking), "_ranikingToggles", ranking => Tabs(ranking, "_ranikingToggles", 3));
+			foreach (var field in new[] { "_txtTitle", "_txtDescription", "_txtPrice" })
+				Engine.LayoutValue(typeof(CreditListRow), field, child(field, new[] { typeof(Text), typeof(JALRERA.UI.uGUI.uGUIRichOutline) }));
+			Hidden<CreditListRow, RawImage>("_imgRibbon");
+			Hidden<CreditList, TweenAnimeObject>("_panelCreditInfo");
 		}
 
 		/// <summary>Tab toggles named field0, field1… in one group under the owner, the first on.</summary>
