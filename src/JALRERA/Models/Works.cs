@@ -64,9 +64,10 @@ namespace JALRERA.Hostesses
             return WorkerCount() < MaxWorker();
         }
 
+        /// <summary> 種類の文字色 (どの種類も同じ) </summary>
         public Color TypeColor()
         {
-            return Type == "接客" ? Color.yellow : Color.white;
+            return Color.white;
         }
 
         /// <summary> 仕事枠 index の画像名: 働いている / 空き / (拡張前の) 鍵 </summary>
