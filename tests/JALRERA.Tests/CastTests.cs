@@ -157,8 +157,8 @@ namespace JALRERA.Tests
 			OpenCast(3, "_btnAlbum");
 			var album = Shown<CastAlbum>();
 			Until(() => album.GetComponentsInChildren<CastStoryRow>().Length == 5, "the chapters did not show");
-			Tap("_btnContents", 13);
-			Shown<CastStoryDetail>();
+			Tap("_rectStoryParent/_btnContents", 4);
+			Assert.Equal("2章を再生します", Text(Shown<CastStoryDetail>(), "_txtTitle"));
 			Tap("_btnLastPlay");
 			Until(() => SceneManager.GetSceneByName(SceneName.CabaretClubTalk).isLoaded, "the talk did not load");
 			Assert.False(UIManager.DefaultCanvas.enabled);
