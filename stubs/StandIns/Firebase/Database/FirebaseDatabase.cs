@@ -48,18 +48,19 @@ namespace Firebase.Database
 		// The file's write time when this instance last read or wrote it.
 		DateTime _stamp;
 
+		string FilePath { get { return Path.Combine(_folder, FileName); } }
+
 		FirebaseDatabase(string folder)
 		{
 			_folder = folder;
-			var file = Path.Combine(folder, FileName);
 			var seed = Path.Combine(AppContext.BaseDirectory, SeedName);
-			if (File.Exists(file))
-				_root = Normalize(Parse(File.ReadAllText(file)));
+			if (File.Exists(FilePath))
+				_root = Normalize(Parse(File.ReadAllText(FilePath)));
 			else if (File.Exists(seed))
 				_root = Normalize(Parse(File.ReadAllText(seed)));
 			else
 				Debug.LogWarning("[FirebaseDatabase] No seed file at " + seed + ": the database starts empty");
-			_stamp = File.GetLastWriteTimeUtc(file);
+			_stamp = File.GetLastWriteTimeUtc(FilePath);
 		}
 
 		/// <summary>The database of the current data folder: after each Engine.Reset (a new start) a new one is loaded from there.</summary>
@@ -146,25 +147,31 @@ namespace Firebase.Database
 
 		void Apply(List<KeyValuePair<string[], JToken>> writes)
 		{
-			var watched = _listeners.Where(l => writes.Any(w => Related(l.Path, w.Key))).ToList();
-			var before = watched.Select(l => Read(l.Path)).Select(n => n == null ? null : n.DeepClone()).ToList();
-			foreach (var w in writes) Put(w.Key, w.Value);
-			Directory.CreateDirectory(_folder);
-			var file = Path.Combine(_folder, FileName);
-			File.WriteAllText(file, _root == null ? "{}" : _root.ToString(Formatting.Indented));
-			_stamp = File.GetLastWriteTimeUtc(file);
-			for (int i = 0; i < watched.Count; i++) Changed(watched[i], before[i], Read(watched[i].Path));
+			Changing(_listeners.Where(l => writes.Any(w => Related(l.Path, w.Key))).ToList(), () =>
+			{
+				foreach (var w in writes) Put(w.Key, w.Value);
+				Directory.CreateDirectory(_folder);
+				File.WriteAllText(FilePath, _root == null ? "{}" : _root.ToString(Formatting.Indented));
+				_stamp = File.GetLastWriteTimeUtc(FilePath);
+			});
 		}
 
-		/// <summary>Takes up the file when another process changed it since this instance last read or wrote it.</summary>
+		/// <summary>Makes the change, then raises the events of the listeners whose nodes it changed.</summary>
+		void Changing(List<Listener> listeners, Action change)
+		{
+			var before = listeners.Select(l => Read(l.Path)).Select(n => n == null ? null : n.DeepClone()).ToList();
+			change();
+			for (int i = 0; i < listeners.Count; i++) Changed(listeners[i], before[i], Read(listeners[i].Path));
+		}
+
 		void Reload()
 		{
-			var file = Path.Combine(_folder, FileName);
-			if (!File.Exists(file) || File.GetLastWriteTimeUtc(file) == _stamp) return;
-			var before = _listeners.Select(l => Read(l.Path)).Select(n => n == null ? null : n.DeepClone()).ToList();
-			_root = Normalize(Parse(File.ReadAllText(file)));
-			_stamp = File.GetLastWriteTimeUtc(file);
-			for (int i = 0; i < before.Count; i++) Changed(_listeners[i], before[i], Read(_listeners[i].Path));
+			if (!File.Exists(FilePath) || File.GetLastWriteTimeUtc(FilePath) == _stamp) return;
+			Changing(_listeners.ToList(), () =>
+			{
+				_root = Normalize(Parse(File.ReadAllText(FilePath)));
+				_stamp = File.GetLastWriteTimeUtc(FilePath);
+			});
 		}
 
 		void Put(string[] path, JToken value)
