@@ -96,8 +96,7 @@ namespace JALRERA.Hostesses
         /// <summary> Dia で Value 個買う。キュレジットが足りなければ false </summary>
         public bool Purchase()
         {
-            if (DataManager.SaveData.Dia + DataManager.SaveData.FreeDia < Dia) return false;
-            DataManager.SaveData.UseDia(Dia);
+            if (!DataManager.SaveData.TryUseDia(Dia)) return false;
             Add();
             return true;
         }

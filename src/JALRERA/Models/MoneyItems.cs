@@ -33,11 +33,10 @@ namespace JALRERA.Hostesses
         public bool Purchase()
         {
             var saveData = DataManager.SaveData;
-            if (saveData.Dia + saveData.FreeDia < Value)
+            if (!saveData.TryUseDia(Value))
             {
                 return false;
             }
-            saveData.UseDia(Value);
             saveData.Money += Money;
             if (MoneyItems.GetRow(Level + 1) != null)
             {

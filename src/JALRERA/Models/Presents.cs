@@ -92,12 +92,15 @@ namespace JALRERA.Hostesses
         {
             var saveData = DataManager.SaveData;
             var payMoney = IsAvatar ? !isCredit : IsMoney();
-            if (payMoney ? saveData.Money < Money : saveData.Dia + saveData.FreeDia < Dia)
+            if (payMoney)
+            {
+                if (saveData.Money < Money) return false;
+                saveData.Money -= Money;
+            }
+            else if (!saveData.TryUseDia(Dia))
             {
                 return false;
             }
-            if (payMoney) saveData.Money -= Money;
-            else saveData.UseDia(Dia);
 
             if (IsAvatar)
             {

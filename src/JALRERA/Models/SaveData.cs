@@ -152,6 +152,14 @@ namespace JALRERA.Hostesses
             FreeDia -= value - toll;
         }
 
+        /// <summary> 足りればキュレジットを使う。足りなければ使わずに false </summary>
+        public bool TryUseDia(int value)
+        {
+            if (Dia + FreeDia < value) return false;
+            UseDia(value);
+            return true;
+        }
+
         /// <summary> 無償キュレジットを加える </summary>
         public void AddDia(int value)
         {

@@ -89,8 +89,7 @@ namespace JALRERA.Hostesses
         /// <summary> キュレジットで枠を拡張する。足りなければ false </summary>
         public bool ExtensionWork()
         {
-            if (DataManager.SaveData.Dia + DataManager.SaveData.FreeDia < Extension) return false;
-            DataManager.SaveData.UseDia(Extension);
+            if (!DataManager.SaveData.TryUseDia(Extension)) return false;
             DataManager.SaveData.ExtendedWorks.Add(ID);
             return true;
         }
