@@ -5,7 +5,6 @@
  * without a value, so nothing is added.
  */
 using System;
-using System.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -81,9 +80,10 @@ namespace JALRERA.Manager
             {
                 _listener = new StoreListener { Initialized = observer };
                 var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
-                (consumableIds ?? new string[0]).ToList().ForEach(id => builder.AddProduct(id, ProductType.Consumable));
-                (nonConsumableIds ?? new string[0]).ToList().ForEach(id => builder.AddProduct(id, ProductType.NonConsumable));
-                (subscriptionIds ?? new string[0]).ToList().ForEach(id => builder.AddProduct(id, ProductType.Subscription));
+                Action<string[], ProductType> add = (ids, type) => { foreach (var id in ids ?? new string[0]) builder.AddProduct(id, type); };
+                add(consumableIds, ProductType.Consumable);
+                add(nonConsumableIds, ProductType.NonConsumable);
+                add(subscriptionIds, ProductType.Subscription);
                 UnityPurchasing.Initialize(_listener, builder);
                 return Disposable.Empty;
             });
