@@ -4,10 +4,8 @@
  */
 using System;
 using System.Linq;
-using Firebase.Database;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
-using Network.Firebase;
 using UniRx;
 using UnityEngine;
 using Xunit;
@@ -17,8 +15,6 @@ namespace JALRERA.Tests
 {
 	public class ItemsShopsStaffTests : ServerTest
 	{
-		static SaveData Data { get { return DataManager.SaveData; } }
-
 		/// <summary>The newest entry of the player's gem history on the game server.</summary>
 		static DiaHistoryData.HistoryData LastHistory()
 		{
@@ -26,14 +22,6 @@ namespace JALRERA.Tests
 			ApiManager.GetDiaHistoryAsObservable().Subscribe(history => data = history);
 			Until(() => data != null, "no gem history");
 			return data.diaHistories.First();
-		}
-
-		/// <summary>A value of the player's save as the database holds it.</summary>
-		static object Stored(string key)
-		{
-			var read = FirebaseDatabase.DefaultInstance.GetReference("SaveData/" + FirebaseManager.Auth.CurrentUserId + "/" + key).GetValueAsync();
-			Until(() => read.IsCompleted, "the database did not answer");
-			return read.Result.Value;
 		}
 
 		[Fact]

@@ -5,7 +5,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using Firebase.Database;
+using JALRERA.Hostesses;
 using JALRERA.Manager;
+using Network.Firebase;
 using JALRERA.Utility;
 using UniRx;
 using UnityEngine;
@@ -44,13 +47,23 @@ namespace JALRERA.Tests
 			}, "the boot did not reach the footer");
 		}
 
-		/// <summary>Starts the player anew on the same data folder at the title.</summary>
-		protected void Restart(string scene = Example.Scenes.First)
+		/// <summary>Starts the player anew on the same data folder (or the one given) at the title.</summary>
+		protected void Restart(string scene = Example.Scenes.First, string folder = null)
 		{
-			Engine.Reset(DataFolder);
+			Engine.Reset(folder ?? DataFolder);
 			Example.Scenes.Register();
 			SceneManager.LoadScene(scene);
 			Engine.RunFrames(2);
+		}
+
+		protected static SaveData Data { get { return DataManager.SaveData; } }
+
+		/// <summary>A value of the player's save as the database holds it.</summary>
+		protected static object Stored(string key)
+		{
+			var read = FirebaseDatabase.DefaultInstance.GetReference("SaveData/" + FirebaseManager.Auth.CurrentUserId + "/" + key).GetValueAsync();
+			Until(() => read.IsCompleted, "the database did not answer");
+			return read.Result.Value;
 		}
 
 		protected static void Save()

@@ -7,7 +7,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Firebase.Database;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.UI;
@@ -16,7 +15,6 @@ using Network.Firebase;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -26,32 +24,16 @@ namespace JALRERA.Tests
 	{
 		readonly string _dataDir = Environment.GetEnvironmentVariable("JALRERA_DATA_DIR");
 
-		static SaveData Data { get { return DataManager.SaveData; } }
-
 		public override void Dispose()
 		{
 			Environment.SetEnvironmentVariable("JALRERA_DATA_DIR", _dataDir);
 			base.Dispose();
 		}
 
-		static void Tap(string name, int index)
-		{
-			Engine.RunFrames(2);
-			Assert.True(Engine.Tap(name, index), "nothing to tap: " + name + " " + index);
-		}
-
 		static void Type(string name, string text)
 		{
 			Engine.RunFrames(2);
 			Assert.True(Engine.TypeText(name, text), "nothing to type in: " + name);
-		}
-
-		/// <summary>A value of the player's save as the database holds it.</summary>
-		static object Stored(string key)
-		{
-			var read = FirebaseDatabase.DefaultInstance.GetReference("SaveData/" + FirebaseManager.Auth.CurrentUserId + "/" + key).GetValueAsync();
-			Until(() => read.IsCompleted, "the database did not answer");
-			return read.Result.Value;
 		}
 
 		/// <summary>
@@ -65,9 +47,7 @@ namespace JALRERA.Tests
 			foreach (var file in shared.Concat(new[] { "firebase-database.json" }))
 				File.Copy(Path.Combine(DataFolder, file), Path.Combine(phone, file));
 			Environment.SetEnvironmentVariable("JALRERA_DATA_DIR", phone);
-			Engine.Reset(phone);
-			Example.Scenes.Register();
-			SceneManager.LoadScene(SceneName.Initialize);
+			Restart(SceneName.Initialize, phone);
 		}
 
 		[Fact]
