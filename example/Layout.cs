@@ -9,6 +9,7 @@ using System.Reflection;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.UI;
+using JALRERA.UI.uGUI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -37,7 +38,7 @@ namespace Example
 			Hidden<Dialog, RectTransform>("rtKeyValuesParent");
 			Hidden<Dialog, ProgressBar>("progressBar");
 			Hidden<Dialog, ShareItems>("shareItems");
-			Hidden<Dialog, UnityEngine.UI.InputField>("inputField");
+			Hidden<Dialog, InputField>("inputField");
 			Hidden<Dialog, GameObject>("specialParent");
 
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
@@ -69,20 +70,13 @@ namespace Example
 			Engine.LayoutValue(typeof(StaffSort), "_toggleOrders", owner => Tabs(owner, "_toggleOrders", 2));
 			Engine.LayoutValue(typeof(StaffSort), "_toggleOptions", owner => Tabs(owner, "_toggleOptions", 4));
 			under(typeof(ItemBoxList), "_emptyFrame", new[] { "_txtEmptyTitle" });
-			Engine.LayoutValue(typeof(ItemListRow), "_txtPrice", row =>
-			{
-				var frame = new GameObject("_framePrice");
-				frame.transform.SetParent(row.transform, false);
-				var price = new GameObject("_txtPrice");
-				price.transform.SetParent(frame.transform, false);
-				return price.AddComponent<UnityEngine.UI.Text>();
-			});
+			Engine.LayoutValue(typeof(ItemListRow), "_txtPrice", row => child("_txtPrice", new[] { typeof(Text) })(Frame(row, "_framePrice")));
 			Hidden<ItemListRow, GameObject>("_frameSoldOut");
 			Hidden<ItemListRow, RewardContents>("_rewardContents");
 			under(typeof(ItemShopDetail), "_frameBuy", new[] { "_txtBuyTitle", "_imgBuyIcon", "_txtBuyValue" });
 			under(typeof(ItemShopDetail), "_frameHold", new[] { "_txtHoldTitle", "_imgHoldIcon", "_txtHoldValue" });
 			under(typeof(ItemShopDetail), "_frameCredit", new[] { "_txtCreditValue" });
-			Engine.LayoutValue(typeof(ItemShopDetail), "_btnClose", child("_btnClose", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Text) }));
+			Engine.LayoutValue(typeof(ItemShopDetail), "_btnClose", child("_btnClose", new[] { typeof(Button), typeof(Text) }));
 			Hidden<ItemDetail, Animator>("_timeSmooth");
 			Hidden<ItemDetail, GameObject>("_frameCastChange");
 			under(typeof(ItemDetail), "_frameCastChange", new[] { "_txtPrevCast", "_txtNextCast" });
@@ -94,7 +88,7 @@ namespace Example
 			under(typeof(ShopDetail), "_frameNormalButtons", new[] { "_btnYes" });
 			Hidden<StaffList, Animator>("_getEffect");
 			Engine.LayoutCount(typeof(StaffSort), "_toggleImages", 2);
-			Engine.LayoutValue(typeof(StaffSort), "_toggleHidden", child("_toggleHidden", new[] { typeof(UnityEngine.UI.Toggle), typeof(UnityEngine.UI.Image) }));
+			Engine.LayoutValue(typeof(StaffSort), "_toggleHidden", child("_toggleHidden", new[] { typeof(Toggle), typeof(Image) }));
 			Engine.LayoutCount(typeof(WorkingsListRow), "_worksFrame", 2);
 			under(typeof(WorkingsListRow), "_frameNormal", new[] { "_txtWorkName", "_txtTypeValue", "_txtTimeValue", "_txtMoneyValue" });
 			Engine.LayoutCount(typeof(WorkListRow), "_worksFrame", 2);
@@ -105,19 +99,19 @@ namespace Example
 
 			// The club talk: each order row is its own toggle (the list finds the row from the toggle
 			// that is on); the present list's tabs are in ShopList.ShopType order.
-			Engine.LayoutValue(typeof(CabaretOrderListRow), "_toggleContents", row => row.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+			Engine.LayoutValue(typeof(CabaretOrderListRow), "_toggleContents", row => row.gameObject.AddComponent<Toggle>());
 			Engine.LayoutValue(typeof(CabaretPresentList), "_toggleTabs", list => Tabs(list, "_toggleTabs", 2));
 			// A dialog's buttons close it (their saved calls) before the calls the code adds; the event
 			// button of the end's offer sits in the dialog's special part and has a label.
 			foreach (var field in new[] { "btnYes", "btnNo", "btnSpecial" })
 				Engine.LayoutValue(typeof(Dialog), field, dialog =>
 				{
-					var button = new GameObject(field).AddComponent<UnityEngine.UI.Button>();
+					var button = new GameObject(field).AddComponent<Button>();
 					button.transform.SetParent(dialog.transform, false);
 					if (field == "btnSpecial")
 					{
-						button.transform.SetParent(System.Array.Find(dialog.GetComponentsInChildren<Transform>(true), t => t.name == "specialParent"), false);
-						new GameObject("txtSpecial").AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
+						button.transform.SetParent(Array.Find(dialog.GetComponentsInChildren<Transform>(true), t => t.name == "specialParent"), false);
+						new GameObject("txtSpecial").AddComponent<Text>().transform.SetParent(button.transform, false);
 					}
 					button.onClick.AddPersistentListener(dialog, "Dismiss");
 					return button;
@@ -167,18 +161,21 @@ namespace Example
 			Hidden<DebugButton, GameObject>("_panelMenu");
 			under(typeof(DebugButton), "_panelMenu", new[] { "_inputCredit", "_inputMoney", "_inputGacha", "_inputTicket",
 				"_btnFullRecoverTicket", "_btnLINELogin", "_btnLINEWebLogin", "_btnOpenStg", "_btnDebugClose" });
-			Engine.LayoutValue(typeof(BackupSystemPanel), "_inputCode", panel =>
-			{
-				var frame = new GameObject("_codeFrame");
-				frame.transform.SetParent(panel.transform, false);
-				return child("_inputCode", new[] { typeof(InputField) })(frame.transform);
-			});
+			Engine.LayoutValue(typeof(BackupSystemPanel), "_inputCode", panel => child("_inputCode", new[] { typeof(InputField) })(Frame(panel, "_codeFrame")));
 			Hidden<BackupSystemPanel, GameObject>("_notesFrame");
 			Engine.LayoutValue(typeof(CustomerRanking), "_ranikingToggles", ranking => Tabs(ranking, "_ranikingToggles", 3));
 			foreach (var field in new[] { "_txtTitle", "_txtDescription", "_txtPrice" })
-				Engine.LayoutValue(typeof(CreditListRow), field, child(field, new[] { typeof(Text), typeof(JALRERA.UI.uGUI.uGUIRichOutline) }));
+				Engine.LayoutValue(typeof(CreditListRow), field, child(field, new[] { typeof(Text), typeof(uGUIRichOutline) }));
 			Hidden<CreditListRow, RawImage>("_imgRibbon");
 			Hidden<CreditList, TweenAnimeObject>("_panelCreditInfo");
+		}
+
+		/// <summary>A new empty child of the owner: the frame a part sits in.</summary>
+		static Transform Frame(Component owner, string name)
+		{
+			var frame = new GameObject(name).transform;
+			frame.SetParent(owner.transform, false);
+			return frame;
 		}
 
 		/// <summary>Tab toggles named field0, field1… in one group under the owner, the first on (or none, where the screen turns on the tab of the type it is given).</summary>
