@@ -83,7 +83,7 @@ namespace JALRERA.Hostesses
             }).AddTo(this);
         }
 
-        void Open<T>(Button button, System.Func<IObservable<T>> open)
+        void Open<T>(Button button, Func<IObservable<T>> open)
         {
             button.OnClickAsObservable().Subscribe(_ =>
             {

@@ -1,4 +1,3 @@
-using System;
 /*
  * A row on the job introduction list. Setting WorksRow, usually through CreateAsObservable,
  * repaints it. A locked job shows its unlock price. A released job shows its diamond cost to
@@ -6,6 +5,7 @@ using System;
  * click handler. That handler opens WorkDetail with this row's WorksRow and logs the list screen
  * again when the detail closes.
  */
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
