@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
+using JALRERA.Slot;
 using JALRERA.UI;
 using JALRERA.UI.uGUI;
 using UnityEngine;
@@ -168,6 +169,23 @@ namespace Example
 				Engine.LayoutValue(typeof(CreditListRow), field, child(field, new[] { typeof(Text), typeof(uGUIRichOutline) }));
 			Hidden<CreditListRow, RawImage>("_imgRibbon");
 			Hidden<CreditList, TweenAnimeObject>("_panelCreditInfo");
+
+			// Issue 12 (the casino, the slot and the gacha): the casino's grade tabs (Slot.Grade order),
+			// their labels and the rate buttons (Slot.Rate order) sit in the grade and rate panel; the
+			// slot's three reels and its finish panel, which starts hidden; the gacha's information panel
+			// and its draw panel, which hides the Spine screen.
+			Func<Component, Transform> rateContents = casino => ((Component)typeof(CasinoScene)
+				.GetField("_rateContents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(casino)).transform;
+			Engine.LayoutValue(typeof(CasinoScene), "_toggleGrade", casino => Tabs(rateContents(casino), "_toggleGrade", 2));
+			Engine.LayoutValue(typeof(CasinoScene), "_textGradeNumber", casino => Enumerable.Range(0, 2)
+				.Select(i => (Text)child("_textGradeNumber" + i, new[] { typeof(Text) })(rateContents(casino))).ToList());
+			Engine.LayoutValue(typeof(CasinoScene), "_rateButtons", casino => Enumerable.Range(0, 3)
+				.Select(i => (Button)child("_rateButtons" + i, new[] { typeof(Button), typeof(Image) })(rateContents(casino))).ToList());
+			Engine.LayoutCount(typeof(SlotMachine), "_txtReels", 3);
+			Hidden<SlotMachine, SlotFinishPanel>("_finishPanel");
+			Hidden<GachaScene, TweenAnimeObject>("_infoContents");
+			Hidden<GachaScene, GameObject>("_gachaPanel");
+			under(typeof(GachaScene), "_gachaPanel", new[] { "_spineGachaScreen" });
 		}
 
 		/// <summary>A new empty child of the owner: the frame a part sits in.</summary>

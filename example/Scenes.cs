@@ -12,6 +12,7 @@ using JALRERA.UI;
 using JALRERA.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Utage;
 
 namespace Example
@@ -70,6 +71,18 @@ namespace Example
 
 			// The cast chart, loaded over Home by its menu button.
 			Engine.RegisterScene(SceneName.CastGraph, () => new GameObject(SceneName.CastGraph, typeof(CastGraphScene)));
+
+			// The casino and the gacha, loaded over Home by its menu buttons, and the slot, which the casino
+			// loads alone: the gacha goes back by closing itself, the slot by loading Home.
+			Engine.RegisterScene(SceneName.Casino, () => new GameObject(SceneName.Casino, typeof(CasinoScene)));
+			Engine.RegisterScene(SceneName.Slot, () => Back<BackRootScene>(new GameObject(SceneName.Slot, typeof(SlotScene))));
+			Engine.RegisterScene(SceneName.Gacha, () => Back<BackCurrentScene>(new GameObject(SceneName.Gacha, typeof(GachaScene))));
+		}
+
+		/// <summary>A back button of that kind, under the scene's root.</summary>
+		static void Back<T>(GameObject root) where T : Component
+		{
+			new GameObject(typeof(T).Name, typeof(Button), typeof(T)).transform.SetParent(root.transform, false);
 		}
 
 		/// <summary>A child of the root, named after its component, that starts active or not.</summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using JALRERA.Manager;
 using JALRERA.UI;
-using SQ.Network.IO;
+using Network.IO;
 using JALRERA.Utility;
 
 namespace JALRERA.Hostesses
@@ -152,7 +152,7 @@ namespace JALRERA.Hostesses
                     AppSettings.Config.IsWatchedRewardMovie = false;
                     Dialog.Open(DialogStyle.YesNo, GachaRewardVideoDetail, dialog =>
                     {
-                        dialog.SetButtonYes(onClickYes: () =>
+                        dialog.SetButtonYes(click: () =>
                         {
                             AdManager.ShomMovieAd(AdNetwork.Lottery, null, reward =>
                             {

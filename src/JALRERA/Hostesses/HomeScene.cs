@@ -31,6 +31,8 @@ namespace JALRERA.Hostesses
         [SerializeField] Button _btnCast;
         [SerializeField] Button _btnCastGraph;
         [SerializeField] Button _btnTicketRecovery;
+        [SerializeField] Button _btnCasino;
+        [SerializeField] Button _btnGacha;
         [SerializeField] DebugButton _debugButton;
 
         protected override void OnStart()
@@ -63,6 +65,8 @@ namespace JALRERA.Hostesses
             Open(_btnShop, () => ShopList.ShowContentsAsObservable().Do(list => list.CastsRow.Value = Casts.CurrentRow()));
             Open(_btnCast, () => CastList.ShowContentsAsObservable());
             Open(_btnCastGraph, () => UIManager.LoadSceneAnimateAsObservable(SceneName.CastGraph));
+            Open(_btnCasino, () => UIManager.LoadSceneAnimateAsObservable(SceneName.Casino));
+            Open(_btnGacha, () => UIManager.LoadSceneAnimateAsObservable(SceneName.Gacha));
             Open(_btnTicketRecovery, () => ItemDetail.ShowContentsAsObservable()
                 .Do(detail => detail.ContentsUpdate(Items.GetRow(ItemID.TicketRecovery))));
 

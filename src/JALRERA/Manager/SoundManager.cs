@@ -18,7 +18,7 @@ namespace JALRERA.Manager
 			Debug.Log("[Sound] SE " + name + " " + volume);
 		}
 
-		public static void PlayBGM(string name, float volume)
+		public static void PlayBGM(string name, float volume = 1f)
 		{
 			Debug.Log("[Sound] BGM " + name + " " + volume);
 		}
@@ -26,6 +26,12 @@ namespace JALRERA.Manager
 		public static void FadeOutBGM(float time)
 		{
 			Debug.Log("[Sound] BGM fade out " + time);
+		}
+
+		/// <summary> フェードアウトしたBGMを再び流す </summary>
+		public static void ReStartBGM()
+		{
+			Debug.Log("[Sound] BGM restart");
 		}
 	}
 }

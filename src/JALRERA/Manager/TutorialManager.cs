@@ -8,6 +8,9 @@ namespace JALRERA.Manager
     {
         None,
         Complete,
+        // The steps the casino checks; the tutorial itself sets them.
+        SlotTutorialStart,
+        CabaretMenuStart,
     }
 
     public static class TutorialManager
@@ -21,6 +24,16 @@ namespace JALRERA.Manager
         public static bool IsCompleted()
         {
             return SubIndex == TutorialSubIndex.Complete;
+        }
+
+        public static bool IsSlotTutorialStart()
+        {
+            return SubIndex == TutorialSubIndex.SlotTutorialStart;
+        }
+
+        public static bool IsCabaretMenuStart()
+        {
+            return SubIndex == TutorialSubIndex.CabaretMenuStart;
         }
     }
 }

@@ -27,6 +27,13 @@ namespace JALRERA.Hostesses
         {
             return DataManager.SaveData.CharacterDatas.FindAll(data => data.Workings() != null && data.Workings().IsFinished());
         }
+
+        /// <summary> ガチャの抽選: レベルが上限でないスタッフから1人。いなければ null </summary>
+        public static CharactersRow LotteryGet()
+        {
+            var rows = Rows().FindAll(row => !row.IsLevelMax());
+            return rows.Count == 0 ? null : rows.RandomGet();
+        }
     }
 
     [Serializable]
@@ -61,6 +68,23 @@ namespace JALRERA.Hostesses
         public bool IsLevelMax()
         {
             return MaxLevel <= CurrentLevel();
+        }
+
+        /// <summary> ガチャで引いた: いなければ雇い、いればレベルを上げる </summary>
+        public void Get()
+        {
+            if (IsReleased())
+            {
+                Data().Level++;
+                return;
+            }
+            DataManager.SaveData.CharacterDatas.Add(new CharacterData { CharacterID = ID, ReleaseDate = DateTime.Now.ToString("s") });
+        }
+
+        /// <summary> ガチャ演出のアニメーション名 (レア度ごと) </summary>
+        public string GachaRareAnime()
+        {
+            return "rare" + Rare;
         }
 
         /// <summary> 種類の背景画像名 </summary>

@@ -21,6 +21,12 @@ namespace JALRERA.Hostesses
         private const int CurrentVersion = 1;
 
         public const int MaxCabaretClubTicket = 3;
+        /// <summary> 初級スロットの1日の回転数、動画1回で増える回転数、動画で1日に増やせる上限 </summary>
+        public const int SlotDayRotateCount = 100;
+        public const int SlotMovieRotateCount = 100;
+        public const int SlotMaxAddRotateCount = 300;
+        /// <summary> ガチャ1回のキュレジット </summary>
+        public const int GachaCreditPrice = 3;
 
         public int Version;
         public string Name;
@@ -42,6 +48,17 @@ namespace JALRERA.Hostesses
         public List<string> ExtendedWorks = new List<string>();
         /// <summary> 最後に動画リワードの景品を受け取った時刻 </summary>
         public string LastSpecialReward;
+        /// <summary> 最後にガチャの動画リワード (ガチャチケット) を受け取った時刻 </summary>
+        public string LastMovieReward;
+        /// <summary> カジノに入ったことがあるか </summary>
+        public bool IsSlotEntred;
+        /// <summary> 解放したスロットのグレードとレート </summary>
+        public List<Slot.Grade> SlotReleasedGrades = new List<Slot.Grade>();
+        public List<Slot.Rate> SlotReleasedRates = new List<Slot.Rate>();
+        /// <summary> 初級スロットを回した日 (yyyyMMdd)、その日に回した回数と動画で増えた回数 </summary>
+        public string SlotRotateDay;
+        public int SlotRotateCount;
+        public int SlotAddRotateCount;
 
         /// <summary> 所持アイテム (ItemsRow.ID → 個数) </summary>
         [NonSerialized]
@@ -88,6 +105,13 @@ namespace JALRERA.Hostesses
             ReleasedWorks = new List<string>();
             ExtendedWorks = new List<string>();
             LastSpecialReward = string.Empty;
+            LastMovieReward = string.Empty;
+            IsSlotEntred = false;
+            SlotReleasedGrades = new List<Slot.Grade>();
+            SlotReleasedRates = new List<Slot.Rate>();
+            SlotRotateDay = string.Empty;
+            SlotRotateCount = 0;
+            SlotAddRotateCount = 0;
             HoldItems = new Dictionary<string, int>();
             HoldPresents = new Dictionary<string, int>();
             _movieInterstitialHiddenDay = string.Empty;
@@ -118,6 +142,13 @@ namespace JALRERA.Hostesses
                 ReleasedWorks = data.ReleasedWorks;
                 ExtendedWorks = data.ExtendedWorks;
                 LastSpecialReward = data.LastSpecialReward;
+                LastMovieReward = data.LastMovieReward;
+                IsSlotEntred = data.IsSlotEntred;
+                SlotReleasedGrades = data.SlotReleasedGrades;
+                SlotReleasedRates = data.SlotReleasedRates;
+                SlotRotateDay = data.SlotRotateDay;
+                SlotRotateCount = data.SlotRotateCount;
+                SlotAddRotateCount = data.SlotAddRotateCount;
                 HoldItems = data.HoldItems;
                 HoldPresents = data.HoldPresents;
                 _movieInterstitialHiddenDay = data._movieInterstitialHiddenDay;
@@ -190,6 +221,60 @@ namespace JALRERA.Hostesses
             if (!CanSpecialReward()) return;
             LastSpecialReward = DateTime.Now.ToString("s");
             onReward();
+        }
+
+        /// <summary> ガチャの動画リワードを受け取れるか (前回から1時間) </summary>
+        public bool CanMovieReward()
+        {
+            return DateTime.Now - LastMovieReward.ToDate() >= TimeSpan.FromHours(1);
+        }
+
+        /// <summary> 受け取れるなら時刻を記録して onReward を呼ぶ </summary>
+        public void ProvideMovieReward(Action onReward)
+        {
+            if (!CanMovieReward()) return;
+            LastMovieReward = DateTime.Now.ToString("s");
+            onReward();
+        }
+
+        /// <summary> ガチャを回す: キュレジットかガチャチケットを使う。足りなければ false </summary>
+        public bool PlayGacha(bool isCredit)
+        {
+            return isCredit ? TryUseDia(GachaCreditPrice) : Items.GetRow(ItemID.GachaTicket).Use(1);
+        }
+
+        /// <summary> その日 (yyyyMMdd) の初級スロットの残り回転数 </summary>
+        public int SlotTodayRemainingRotateCount(string day)
+        {
+            return SlotRotateDay == day ? SlotDayRotateCount + SlotAddRotateCount - SlotRotateCount : SlotDayRotateCount;
+        }
+
+        /// <summary> その日、動画で回転数をもう増やせないか </summary>
+        public bool IsSlotLimitOverToday(string day)
+        {
+            return SlotRotateDay == day && SlotMaxAddRotateCount <= SlotAddRotateCount;
+        }
+
+        /// <summary> 初級スロットを1回転数える </summary>
+        public void SlotRotated(string day)
+        {
+            SlotRotateDayChange(day);
+            SlotRotateCount++;
+        }
+
+        /// <summary> 動画リワード: その日の初級スロットの回転数を増やす </summary>
+        public void AddSlotRotateCount(string day)
+        {
+            SlotRotateDayChange(day);
+            SlotAddRotateCount += SlotMovieRotateCount;
+        }
+
+        void SlotRotateDayChange(string day)
+        {
+            if (SlotRotateDay == day) return;
+            SlotRotateDay = day;
+            SlotRotateCount = 0;
+            SlotAddRotateCount = 0;
         }
 
         /// <summary> 今日は動画インタースティシャルを出さない </summary>

@@ -89,6 +89,12 @@ namespace JALRERA.Utility
                 set { Set("IsInfoShownInAppPurchase", value); }
             }
 
+            public static bool IsWatchedRewardMovie
+            {
+                get { return Get("IsWatchedRewardMovie", false); }
+                set { Set("IsWatchedRewardMovie", value); }
+            }
+
             public static bool IsLineLoggingIn
             {
                 get { return Get("IsLineLoggingIn", false); }

@@ -6,10 +6,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using JALRERA.Hostesses;
 using JALRERA.Manager;
 
-namespace JALRERA.UI
+namespace JALRERA.Hostesses
 {
     public class MessageWindow : MonoBehaviour
     {
