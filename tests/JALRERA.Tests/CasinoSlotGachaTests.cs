@@ -99,11 +99,13 @@ namespace JALRERA.Tests
 			EnterCasino(300);
 			Items.GetRow(ItemID.SlotAutoPlay).Add(1);
 			var machine = StartSlot(0);
+			// Every play draws a ticket, which pays no money.
+			Field<Toggle>(Field<SlotDebugPanel>(machine, "_debugPanel"), "_toggleTicketFlag").isOn = true;
 			Tap("_btnAutoPlay");
 			Tap("_btnYes");
 			UntilShown("Your money has run out. Come again!");
-			Assert.True(machine.SettingProperty.Value.Rotate >= 3);
-			Assert.True(Data.Money < 100);
+			Assert.Equal(3, machine.SettingProperty.Value.Rotate);
+			Assert.Equal(new[] { 0L, 3L }, new[] { Data.Money, Items.GetRow(ItemID.GachaTicket).Count() });
 			Assert.Equal(0, Items.GetRow(ItemID.SlotAutoPlay).Count());
 			Until(() => UIManager.IsLoadedScene(SceneName.Casino), "the slot did not go back to the casino");
 		}

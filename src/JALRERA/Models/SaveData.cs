@@ -280,13 +280,13 @@ namespace JALRERA.Hostesses
         /// <summary> 今日は動画インタースティシャルを出さない </summary>
         public void DontDisplayToDayMovieInterstital()
         {
-            _movieInterstitialHiddenDay = DateTime.Today.ToString("yyyyMMdd");
+            _movieInterstitialHiddenDay = DateTimes.TodayShortString;
         }
 
         /// <summary> 今日、動画インタースティシャルを出せるか </summary>
         public bool CanMovieInterstital()
         {
-            return _movieInterstitialHiddenDay != DateTime.Today.ToString("yyyyMMdd");
+            return _movieInterstitialHiddenDay != DateTimes.TodayShortString;
         }
 
         public override void OnBeforeSerialize()
