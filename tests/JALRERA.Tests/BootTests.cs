@@ -80,5 +80,28 @@ namespace JALRERA.Tests
 			Assert.True(Engine.RunUntil(() => SceneName.ActiveNow == SceneName.Initialize));
 			Assert.False(UIManager.Header.gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void MaintenanceHoldsThePlayerOnTheTitleUntilItEndsWithItsFinishMessage()
+		{
+			FirebaseDatabase.DefaultInstance.GetReference("Maintenance").SetRawJsonValueAsync("{\"IsEnable\":true,\"Message\":\"本日14時まで\"}");
+			Restart();
+			UntilShown("\"本日14時まで\"");
+			Assert.False(Engine.Tap("_btnStart"));
+			Engine.RunFrames(30);
+			Assert.Equal(SceneName.Initialize, SceneName.ActiveNow);
+
+			FirebaseDatabase.DefaultInstance.GetReference("Maintenance/IsEnable").SetValueAsync(false);
+			UntilShown("メンテンスが終了しました");
+			Until(() => !Engine.Show().Contains("本日14時まで"), "the maintenance dialog stayed");
+			Tap("btnYes");
+			Tap("_btnStart");
+			Until(() => SceneName.ActiveNow == SceneName.Home, "the start did not go on");
+
+			// The next start's placeholder gives way to the value, which is off: no dialog is left.
+			Boot();
+			Until(() => !Engine.Show().Contains("しばらくお待ちください"), "the placeholder's dialog stayed");
+			Assert.True(UIManager.EventSystemEnable);
+		}
 	}
 }

@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Firebase.Database;
 using JALRERA.Hostesses;
 using JALRERA.Manager;
 using JALRERA.UI;
@@ -66,6 +67,33 @@ namespace JALRERA.Tests
 			var uid = FirebaseManager.Auth.CurrentUserId;
 			Assert.InRange(log.IndexOf("{\"result\":\"success\",\"uid\":\"" + uid), 0, log.IndexOf("apis/userCheck?uid=" + uid + "&new_flg=True"));
 			Until(() => !AppSettings.Config.IsNewUser, "the server's answer did not name the user");
+		}
+
+		[Fact]
+		public void PresentsInTheBoxReachTheSaveAndPresentDetailOnce()
+		{
+			Boot();
+			var box = FirebaseDatabase.DefaultInstance.GetReference("PresentBoxData/" + FirebaseManager.Auth.CurrentUserId + "/PresentItems");
+			box.Child("a").SetRawJsonValueAsync("{\"CategoryID\":2,\"ItemID\":\"" + Items.GetRow(ItemID.GachaTicket).ID + "\",\"Value\":5}");
+			box.Child("b").SetRawJsonValueAsync("{\"CategoryID\":1,\"ItemID\":\"\",\"Value\":10}");
+
+			// Placed before the next start, which reads the box of the user restored from the last run.
+			Boot();
+			UntilShown("以下のプレゼントを一括で受け取りました");
+			UntilShown("\"キュレジット\"");
+			Until(() => 10L.Equals(Stored("FreeDia")) && !FirebaseManager.Database.PresentBox.DataProperty.Value.Exists, "the save was not written or the box not emptied");
+			Assert.Equal(5, Items.GetRow(ItemID.GachaTicket).Count());
+			Assert.Equal(10, Data.FreeDia);
+
+			Boot();
+			Engine.RunFrames(30);
+			Assert.Null(Object.FindObjectOfType<PresentDetail>());
+			Assert.Equal(10, Data.FreeDia);
+
+			// One that arrives while the player is on Home.
+			box.Child("c").SetRawJsonValueAsync("{\"CategoryID\":6,\"ItemID\":\"\",\"Value\":3000}");
+			UntilShown("\"×3000\"");
+			Assert.Equal(3000, Data.Money);
 		}
 
 		[Fact]

@@ -1,10 +1,15 @@
 /*
- * The Home menu (scene Home). After the boot it runs the daily bonus, then shows the banners. Each
+ * The Home menu (scene Home). After the boot it runs the daily bonus, then shows the banners, and
+ * receives the presents in the player's present box, at the start and as they arrive. Each
  * screen that nothing else opens has its button here; the club button spends a club ticket (or a
  * ticket item when none is left) and loads the talk. Home unloads a talk scene left under it and
  * turns the default camera and canvas back on, which the story replays turn off.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Firebase.Database;
+using Network.Firebase;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -35,6 +40,8 @@ namespace JALRERA.Hostesses
         [SerializeField] Button _btnGacha;
         [SerializeField] DebugButton _debugButton;
 
+        readonly HashSet<string> _receivedPresents = new HashSet<string>();
+
         protected override void OnStart()
         {
             base.OnStart();
@@ -51,6 +58,27 @@ namespace JALRERA.Hostesses
                         .Subscribe(list => { }, exception => exception.DebugLog("HomeBannerList"));
                 })
                 .AddTo(this);
+
+            FirebaseManager.Database.PresentBox.DataProperty
+                .Where(box => box != null)
+                .Subscribe(ReceivePresents)
+                .AddTo(this);
+        }
+
+        /// <summary>
+        /// Adds the presents of the box to the save, saves, then deletes them from the box, and shows
+        /// them in PresentDetail. One already received is passed over while its delete is on its way.
+        /// </summary>
+        void ReceivePresents(DataSnapshot box)
+        {
+            var received = box.Children.Where(present => _receivedPresents.Add(present.Key)).ToList();
+            if (received.Count == 0) return;
+            var presents = received.Select(present => JsonUtility.FromJson<PresentItems>(present.GetRawJsonValue())).ToList();
+            presents.ForEach(present => present.Receive());
+            DataManager.SaveAsObservable()
+                .Concat(received.Select(present => FirebaseManager.Database.PresentBox.DeleteAsObservable(present.Key).AsUnitObservable()).ToArray())
+                .Subscribe();
+            PresentDetail.ShowContentsAsObservable().Subscribe(detail => detail.Presents.Value = presents);
         }
 
         void Start()

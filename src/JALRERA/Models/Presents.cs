@@ -2,7 +2,8 @@
  * The present table (MasterData.Presents): presents for the club, bought in the shop with money
  * (Dia 0) or gems and held in the save (SaveData.HoldPresents), and avatars, which belong to one
  * cast (CastID), are bought for her and then presented to her. Love is what a present adds to the
- * cast's love gauge.
+ * cast's love gauge. PresentItems is one present received (a prize, a reward, or one from the
+ * player's present box), as PresentDetail shows it; Receive adds it to the save by its category.
  */
 using System;
 using System.Collections.Generic;
@@ -121,12 +122,18 @@ namespace JALRERA.Hostesses
         }
     }
 
-    /// <summary> 受け取ったプレゼント (PresentDetail の一行) </summary>
+    /// <summary> 受け取ったプレゼント (PresentDetail の一行)。プレゼントボックスの一件でもある </summary>
+    [Serializable]
     public class PresentItems
     {
         public int CategoryID;
         public string ItemID;
         public int Value;
+
+        /// <summary> プレゼントボックスから読む (JsonUtility) </summary>
+        public PresentItems()
+        {
+        }
 
         /// <summary> アイテムを value 個。0 ならアイテム行の Value </summary>
         public PresentItems(ItemsRow itemsRow, int value)
@@ -134,6 +141,33 @@ namespace JALRERA.Hostesses
             CategoryID = (int)CategoryType.Items;
             ItemID = itemsRow.ID;
             Value = value == 0 ? itemsRow.Value : value;
+        }
+
+        /// <summary> 種類ごとにセーブデータに加える。スタッフは Value 回引いたのと同じ </summary>
+        public void Receive()
+        {
+            var saveData = DataManager.SaveData;
+            switch ((CategoryType)CategoryID)
+            {
+                case CategoryType.Dia:
+                    saveData.AddDia(Value);
+                    break;
+                case CategoryType.Items:
+                    Items.GetRow(ItemID).Add(Value);
+                    break;
+                case CategoryType.Presents:
+                    saveData.HoldPresents[ItemID] = Presents.GetRow(ItemID).HoldCount() + Value;
+                    break;
+                case CategoryType.Characters:
+                    for (var i = 0; i < Value; i++) Characters.GetRow(ItemID).Get();
+                    break;
+                case CategoryType.Works:
+                    if (!saveData.ReleasedWorks.Contains(ItemID)) saveData.ReleasedWorks.Add(ItemID);
+                    break;
+                case CategoryType.Money:
+                    saveData.Money += Value;
+                    break;
+            }
         }
     }
 }

@@ -1,8 +1,9 @@
 /*
  * Stand-in for Firebase Auth (Firebase.Auth.FirebaseAuth, FirebaseUser): anonymous sign-in with a
  * generated user id kept in the data folder (auth.json), so signing in again on this machine gives
- * the same user. Each run starts signed out. Sign-in completes, and StateChanged is raised, on the
- * next frame on the main thread.
+ * the same user. A run starts signed in as the user kept there, as the SDK restores the last user at
+ * the app's start; with none it starts signed out. Sign-in completes, and StateChanged is raised, on
+ * the next frame on the main thread.
  */
 using System;
 using System.IO;
@@ -59,7 +60,9 @@ namespace Firebase.Auth
 		{
 			_folder = folder;
 			var file = Path.Combine(folder, FileName);
-			if (File.Exists(file)) _userId = (string)JObject.Parse(File.ReadAllText(file))["UserId"];
+			if (!File.Exists(file)) return;
+			_userId = (string)JObject.Parse(File.ReadAllText(file))["UserId"];
+			CurrentUser = new FirebaseUser(_userId);
 		}
 
 		/// <summary>The auth of the current data folder: after each Engine.Reset (a new start) a new one is loaded from there.</summary>
@@ -78,7 +81,7 @@ namespace Firebase.Auth
 
 		public event EventHandler StateChanged;
 
-		/// <summary>Null until someone signs in in this run.</summary>
+		/// <summary>The user kept in the data folder, or null until someone signs in.</summary>
 		public FirebaseUser CurrentUser { get; private set; }
 
 		public Task<FirebaseUser> SignInAnonymouslyAsync()

@@ -2,8 +2,8 @@
  * Stand-in for the Firebase Realtime Database (Firebase.Database.FirebaseDatabase): an in-process
  * JSON tree, saved in the data folder (firebase-database.json) after each write and started from
  * the seed file beside the assembly (firebase-seed.json, the server's content) when the folder has
- * none. The file is the server's shared state: a change another process (the game server) made to
- * it is taken up at the next read or write, with its events. It keeps the listeners of the
+ * none. The file is the server's shared state: a change another process (the game server, or a
+ * hand edit) made to it is taken up at the next frame, read or write, with its events. It keeps the listeners of the
  * references and raises their events, and completes the tasks, on a later frame of the main
  * thread. `.info/connected` reads true. The tree is stored as Firebase stores it: no nulls and no
  * empty nodes, arrays as objects keyed "0", "1", …, whole numbers as integers; reads give such
@@ -49,6 +49,17 @@ namespace Firebase.Database
 		DateTime _stamp;
 
 		string FilePath { get { return Path.Combine(_folder, FileName); } }
+
+		static FirebaseDatabase()
+		{
+			Engine.FrameUpdate += () =>
+			{
+				FirebaseDatabase database;
+				lock (_defaultLock) database = _default;
+				if (database != null && database._run == Engine.Run)
+					lock (database._gate) database.Reload();
+			};
+		}
 
 		FirebaseDatabase(string folder)
 		{
