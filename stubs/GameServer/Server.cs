@@ -30,8 +30,8 @@ namespace GameServer
 
 	class ServerInstance : IDisposable
 	{
-		// What BasicAuthorize sends with every request.
-		static readonly string Authorization = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("api_user:YOUR_PASSWORD"));
+		// What BasicAuthorize sends with every request: the account of JALRERA_API_USER and JALRERA_API_PASSWORD, as the game reads them.
+		static readonly string Authorization = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(Setting("JALRERA_API_USER", "api_user") + ":" + Setting("JALRERA_API_PASSWORD", "YOUR_PASSWORD")));
 		const int HistoryPageSize = 10;
 		const int RankingSize = 100;
 		const string CodeLetters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
@@ -194,6 +194,12 @@ namespace GameServer
 		static string Decode(string text)
 		{
 			return Uri.UnescapeDataString(text.Replace('+', ' '));
+		}
+
+		static string Setting(string name, string defaultValue)
+		{
+			var value = Environment.GetEnvironmentVariable(name);
+			return string.IsNullOrEmpty(value) ? defaultValue : value;
 		}
 
 		static string Get(Dictionary<string, string> param, string key)

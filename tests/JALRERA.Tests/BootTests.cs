@@ -49,6 +49,17 @@ namespace JALRERA.Tests
 			var lamps = header.GetComponentsInChildren<RawImage>().Select(image => image.color).ToList();
 			Assert.Equal(new[] { Color.white, Color.white, Color.gray }, lamps);
 			Assert.Contains("Home", Engine.Show());
+
+			// Hiding takes down whichever network's banner is on screen.
+			var hidden = Printed(() => AdManager.ShowBannerAD(shown: false));
+			Assert.Contains("[Adfurikun] hideBannerAd 0", hidden);
+			Assert.Contains("[AppLovin] HideAd", hidden);
+
+			// Each interstitial's caller goes on, whether its call shows an ad or skips it.
+			var completed = 0;
+			AdManager.ShowInterstitialAd(onComplete: () => completed++);
+			AdManager.ShowInterstitialAd(onComplete: () => completed++);
+			Until(() => completed == 2, "an interstitial's onComplete never ran");
 		}
 
 		[Fact]

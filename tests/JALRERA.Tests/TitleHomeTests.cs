@@ -163,6 +163,7 @@ namespace JALRERA.Tests
 			Tap("_btnDone");
 			UntilShown("誤りがあります");
 			Assert.NotNull(Object.FindObjectOfType<BackupSystemPanel>());
+			Assert.False(DataManager.IsRestorationSaveData);
 			Tap("btnYes");
 			Type("_inputPassword", "8 chars!");
 			Tap("_btnDone");
@@ -177,6 +178,14 @@ namespace JALRERA.Tests
 		[Fact]
 		public void LineBackupRestoresOnANewPhoneWithTheSameLineAccount()
 		{
+			// With no backup linked yet, the restore fails and nothing is marked restored.
+			Restart();
+			Tap("_btnDeviceChange");
+			UntilShown("からログインしてください");
+			Tap("_btnLINELogin");
+			UntilShown("引き継ぎに\\n失敗しました");
+			Assert.False(DataManager.IsRestorationSaveData);
+
 			Boot();
 			Data.Name = "Tester";
 			Data.Money = 7654321;

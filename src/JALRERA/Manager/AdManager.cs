@@ -148,7 +148,7 @@ namespace JALRERA.Manager
             {
                 case AdNetwork.Adfurikun:
                     // Showing one network's banner hides the other's, so at most one banner is
-                    // visible; with shown false only the chosen network's banner is hidden.
+                    // visible; with shown false both are hidden, whichever is on screen.
                     if (shown)
                     {
                         AnalyticsManager.AdWatched();
@@ -159,6 +159,7 @@ namespace JALRERA.Manager
                     else
                     {
                         ADF.hideBannerAd(0);
+                        AppLovin.HideAd();
                     }
                     break;
 
@@ -173,6 +174,7 @@ namespace JALRERA.Manager
                     }
                     else
                     {
+                        ADF.hideBannerAd(0);
                         AppLovin.HideAd();
                     }
                     break;
@@ -197,19 +199,24 @@ namespace JALRERA.Manager
             AdNetwork adNetwork = network;
             while (true)
             {
-                // A pending close callback from an earlier request is discarded before the counter
-                // check, so it is dropped even when this call shows nothing.
+                // Four of every five calls return here without an ad, running their onComplete at
+                // once and leaving an earlier pending close callback in place. Example: counts 1 to
+                // 4 skip, 5 shows, 6 to 9 skip, 10 shows.
+                if (_interstitialAdCallCounter % 5 != 0)
+                {
+                    if (onComplete != null)
+                    {
+                        onComplete();
+                    }
+                    break;
+                }
+
+                // A pending close callback from an earlier request is discarded when this call
+                // goes on to the draw.
                 if (_onCloseIntersAd != null)
                 {
                     _onCloseIntersAd.Dispose();
                     _onCloseIntersAd = null;
-                }
-
-                // Four of every five calls return here without an ad, and their onComplete never
-                // runs. Example: counts 1 to 4 skip, 5 shows, 6 to 9 skip, 10 shows.
-                if (_interstitialAdCallCounter % 5 != 0)
-                {
-                    break;
                 }
 
                 // An explicit network is used as given. After an AppLovin fallback adNetwork is

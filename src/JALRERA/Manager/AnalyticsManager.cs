@@ -203,7 +203,7 @@ namespace JALRERA.Manager
 
             var singularPurchase = new Dictionary<string, string>
             {
-                {"amount", localizePrice.ToString()},
+                {"amount", localizePrice.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 {"currency", currencyCode}
             };
 
@@ -265,8 +265,9 @@ namespace JALRERA.Manager
 
     internal static class BasicAuthorize
     {
-        private static readonly string UserName = "api_user";
-        private static readonly string Password = "YOUR_PASSWORD";
+        // The account is a setting of the build, not a value written here.
+        private static readonly string UserName = JALRERA.Utility.AppSettings.Api.UserName;
+        private static readonly string Password = JALRERA.Utility.AppSettings.Api.Password;
 
         /// <summary>
         /// A new dictionary is built on every access, so callers may add headers without affecting

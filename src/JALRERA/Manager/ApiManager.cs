@@ -189,10 +189,9 @@ namespace JALRERA.Manager
 					var response = JsonUtility.FromJson<ApiResponse>(result);
 					if (response.IsResultError)
 					{
-						// This exception is thrown inside the Subscribe callback rather than sent
-						// through observer.OnError, so the returned observable never emits an
-						// error for a result error.
-						throw new System.Exception("Api: Result Error");
+						// A result error reaches the subscriber as the observable's error.
+						observer.OnError(new System.Exception("Api: Result Error"));
+						return;
 					}
 
 					// A "restoration" result marks the save data for restoration and clears the
@@ -363,13 +362,13 @@ namespace JALRERA.Manager
 			param.Add("backup_code", backupCode);
 			param.Add("password", encoded_password);
 
-			// IsNewUser is set to the inverse of the server's success flag. The restoration flag
-			// is set on completion whether the response succeeded or not.
+			// IsNewUser is set to the inverse of the server's success flag, and the save data is
+			// marked for restoration only when the server restored it.
 			return PostMethodConnectionAsObservable("apis/restorationBackup", param)
 				.Select(JsonUtility.FromJson<ApiResponse>)
 				.Do(result => 
 					AppSettings.Config.IsNewUser = !result.IsSuccess)
-				.DoOnCompleted(() => DataManager.IsRestorationSaveData = true);
+				.Do(result => DataManager.IsRestorationSaveData |= result.IsSuccess);
 		}
 
 		//================================================================
@@ -394,11 +393,11 @@ namespace JALRERA.Manager
 		public static IObservable<ApiResponse> LINELoginRestorationAsObservable(string lineId)
 		{
 			// Same state updates as the backup-code restore: IsNewUser follows the response, and
-			// the restoration flag is set whenever the stream completes.
+			// the restoration flag is set when the restore succeeded.
 			return LINELoginAsObservable(AppSettings.LINE.Method.Restoration, lineId)
 				.Do(result => 
 					AppSettings.Config.IsNewUser = !result.IsSuccess)
-				.DoOnCompleted(() => DataManager.IsRestorationSaveData = true);
+				.Do(result => DataManager.IsRestorationSaveData |= result.IsSuccess);
 		}
 
 		/// <summary>

@@ -100,16 +100,18 @@ namespace JALRERA.Manager {
 		private static IObservable<ProcessMessage> LoadingSaveDataAsObservable() {
 			return Observable.Create<ProcessMessage>(observer => {
 				return FirebaseManager.Database.SaveData.LoadingAsObservable()
-					.OnErrorRetry((Exception ex) => {
+					.Catch((Exception ex) => {
 						ex.DebugLog();
 						// A validation failure means corrupt data, so it goes straight to the
-						// corrupted-save dialog; other errors prompt for the network and reload.
+						// corrupted-save dialog; other errors prompt for the network and reload once
+						// it is closed. The failed load itself is not retried.
 						if (ex is SaveDataValidationException) {
 							observer.OnError(ex);
 						} else {
 							Dialog.OpenAsObservable(Dialog.Style.NetworkConnectionError)
 								.Subscribe(dialog => { LoadingSaveDataAsObservable().Subscribe(observer); });
 						}
+						return Observable.Never<ProcessMessage>();
 					})
 					.DoOnError(ex => {
 						ex.DebugLog();
@@ -146,6 +148,7 @@ namespace JALRERA.Manager {
 				return SaveData.SaveDataIo.SaveAsObservable(target)
 					.DoOnCompleted(() => {
 						UIManager.EventSystemEnable = true;
+						_savingRetryCounter = 0;
 						observer.OnCompleted();
 					})
 					.Subscribe(observer.OnNext, exception => {

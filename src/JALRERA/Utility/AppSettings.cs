@@ -2,7 +2,9 @@
  * The app's settings: where the API and the asset bundles are served, the app version, the share
  * text, and the player's flags kept across runs in PlayerPrefs (0 or 1 under the flag's name).
  * Api.Url is read from the environment variable JALRERA_API_URL on each access, so it can point
- * at another server without a rebuild; with none set it is the game server on this machine.
+ * at another server without a rebuild; with none set it is the game server on this machine. The
+ * API's basic-auth account comes the same way from JALRERA_API_USER and JALRERA_API_PASSWORD, so
+ * a build is given its own; with none set it is the stand-in server's account.
  */
 using System;
 using UnityEngine;
@@ -21,11 +23,23 @@ namespace JALRERA.Utility
 
             public static string Url
             {
-                get
-                {
-                    var url = Environment.GetEnvironmentVariable("JALRERA_API_URL");
-                    return string.IsNullOrEmpty(url) ? DefaultUrl : url;
-                }
+                get { return Setting("JALRERA_API_URL", DefaultUrl); }
+            }
+
+            public static string UserName
+            {
+                get { return Setting("JALRERA_API_USER", "api_user"); }
+            }
+
+            public static string Password
+            {
+                get { return Setting("JALRERA_API_PASSWORD", "YOUR_PASSWORD"); }
+            }
+
+            static string Setting(string name, string defaultValue)
+            {
+                var value = Environment.GetEnvironmentVariable(name);
+                return string.IsNullOrEmpty(value) ? defaultValue : value;
             }
         }
 

@@ -29,6 +29,11 @@ namespace UniRx
 			return Rx.Empty<T>();
 		}
 
+		public static IObservable<T> Never<T>()
+		{
+			return Rx.Never<T>();
+		}
+
 		public static IObservable<Unit> ReturnUnit()
 		{
 			return Rx.Return(Unit.Default);

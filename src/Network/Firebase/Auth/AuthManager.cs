@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Firebase.Auth;
 using JALRERA.UI;
 using UniRx;
@@ -58,8 +59,8 @@ namespace Network.Firebase.Auth
             return Observable.Create<FirebaseUser>(
                 observer =>
                 {
-                    // The continuation may run off the main thread, so subscribers can be called
-                    // from a worker thread.
+                    // The continuation runs on the main thread's context, where the subscribers'
+                    // dialogs can be dismissed and opened.
                     _auth.SignInAnonymouslyAsync().ContinueWith(task =>
                     {
                         if (task.IsCanceled)
@@ -79,7 +80,7 @@ namespace Network.Firebase.Auth
                         {
                             observer.OnError(new Exception("Unknown Error"));
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                     // Disposing does not cancel the sign-in; the task still completes and calls
                     // the observer.
                     return Disposable.Create(() => { });

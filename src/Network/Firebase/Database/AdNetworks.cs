@@ -110,6 +110,10 @@ namespace Network.Firebase.Database
 
         public void Initialize()
         {
+            if (_adNetworkDatabaseReference != null)
+            {
+                return;
+            }
             _adNetworkDatabaseReference = FirebaseDatabase.DefaultInstance.GetReference(Path);
 
             _adNetworkDatabaseReference.ValueChanged += this.ValueChanged;

@@ -27,9 +27,8 @@ namespace Network.Firebase.Database
         }
 
         /// <summary>
-        /// Runs after sign-in; PresentBox and SaveData build their paths from the user id, and
-        /// their own guard stops them from subscribing twice. AdNetworks has no such guard and adds
-        /// a second handler each time this runs.
+        /// Runs after sign-in; PresentBox and SaveData build their paths from the user id. Each
+        /// model's own guard stops it from subscribing twice.
         /// </summary>
         public void LateInitialize()
         {

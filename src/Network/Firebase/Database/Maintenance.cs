@@ -42,11 +42,15 @@ namespace Network.Firebase.Database
             _maintenanceDatabaseReference = FirebaseDatabase.DefaultInstance.GetReference(Path);
 
             // The first read sets the whole status from JSON; after that only changes to IsEnable
-            // are followed, using the fixed start or finish messages.
+            // are followed, using the fixed start or finish messages. A failed first read ends the
+            // placeholder as not under maintenance, so the game does not wait for a value that
+            // never comes.
             _maintenanceDatabaseReference.GetValueAsync().ContinueWith(task =>
             {
                 if (task.IsCanceled || task.IsFaulted)
                 {
+                    Debug.LogWarning("Maintenance: the first read failed");
+                    this.ChangeEvent(new Status(false));
                     return;
                 }
                 Debug.Log(task.Result.GetRawJsonValue());
