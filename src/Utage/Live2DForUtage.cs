@@ -42,13 +42,21 @@ namespace Utage
             AssetFileManager.AddAssetFileTypeExtensions(AssetFileType.Bytes, new string[] { ".moc" });
             AssetFileManager.AddAssetFileTypeExtensions(AssetFileType.Bytes, new string[] { ".mtn" });
 
-            // Both handlers are attached in Awake and never detached, so a second instance adds
-            // duplicate handlers.
+            // The handlers are attached in Awake and detached in OnDestroy, so a scene loaded
+            // again does not add duplicates.
             AdvGraphicObjectFactory.CallbackCreateCustom += OnCreateCustomGraphicObject;
             AdvCharacterSettingData.CallbackParseCustomFileTypeRootDir += OnParseRootDir;
             AdvTextureSettingData.CallbackParseCustomFileTypeRootDir += OnParseRootDir;
 
             GraphicInfoList.CallbackParseCustomFileTypeLoadSubfiles += OnParseCustomFileTypeLoadSubfiles;
+        }
+
+        void OnDestroy()
+        {
+            AdvGraphicObjectFactory.CallbackCreateCustom -= OnCreateCustomGraphicObject;
+            AdvCharacterSettingData.CallbackParseCustomFileTypeRootDir -= OnParseRootDir;
+            AdvTextureSettingData.CallbackParseCustomFileTypeRootDir -= OnParseRootDir;
+            GraphicInfoList.CallbackParseCustomFileTypeLoadSubfiles -= OnParseCustomFileTypeLoadSubfiles;
         }
 
         void OnCreateCustomGraphicObject(string fileType, ref System.Type type)

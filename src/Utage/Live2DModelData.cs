@@ -467,7 +467,7 @@ namespace Utage
 
 		void StartMotion(MotionInfo motion, MotionPlayType playType, bool isFade=true)
 		{
-			if( IsInit == false )
+			if( IsInit == false || isFade == false )
 			{
 				MainMotionManager.startMotion(motion.NoFadeMotion, false);
 			}

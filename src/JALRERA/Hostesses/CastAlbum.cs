@@ -106,8 +106,9 @@ namespace JALRERA.Hostesses
                         .Subscribe(row => { SetScrollContents(row, _rectStillParent); });
 
                     _rectEventStillParent.RemoveChildrens();
+                    _titleEventStill.SetActive(false);
                     // A request error or result error is mapped to null, which the filter below
-                    // drops, so the event still section stays hidden instead of being cleared.
+                    // drops, so the event still section stays hidden.
                     ApiManager.GetSalesEventStillDataAsObservable(castData.CastID)
                         .Select(data => !data.IsError && !data.IsResultError ? data.eventStills : null)
                         .Subscribe(eventStills => {

@@ -109,7 +109,8 @@ namespace JALRERA.Hostesses
                         }
 
                         // Categories without a case here (Characters, Works, Money, or an unknown
-                        // id) add no text. They are still counted, and can still get an icon row.
+                        // id) add no text and take back their newline. They are still counted, and
+                        // can still get an icon row.
                         var enumItemCategory = (ItemCategory)Enum.ToObject(typeof(ItemCategory), rankingItemData.category_id);
                         
                         switch (enumItemCategory)
@@ -125,6 +126,9 @@ namespace JALRERA.Hostesses
                                 break;
                             case ItemCategory.Still:
                                 _itemTxt += "特別なスチル";
+                                break;
+                            default:
+                                _itemTxt = _itemTxt.TrimEnd('\n');
                                 break;
                         }
                         count++;

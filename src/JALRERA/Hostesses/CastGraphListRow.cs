@@ -25,6 +25,7 @@ namespace JALRERA.Hostesses
 
         public ReactiveProperty<CastGraphData.GraphData> CastGraphDataProperty = new ReactiveProperty<CastGraphData.GraphData>();
         public LongReactiveProperty _maxTotal = new LongReactiveProperty();
+        IDisposable _barGrowing;
 
         void Start()
         {
@@ -37,6 +38,8 @@ namespace JALRERA.Hostesses
                 _castGraphBar.rectTransform.anchorMax = new Vector2(0, 0);
 
                 // 順位によって順位のバッチを表示を付ける
+                _txtNumber.gameObject.SetActive(true);
+                _imgRank.gameObject.SetActive(true);
                 switch (castGraphData.rank) {
                     // Rank 0 means unranked, so neither the number nor the badge is shown.
                     case 0:
@@ -68,8 +71,9 @@ namespace JALRERA.Hostesses
                 }
                 
                 // After a 0.5s delay, the bar grows over 60 steps of 0.01s. Select and Scan turn
-                // each tick into a running count from 1 to 60.
-                Observable.Interval(TimeSpan.FromSeconds(0.01f))
+                // each tick into a running count from 1 to 60. A new value stops the earlier growth.
+                if (_barGrowing != null) _barGrowing.Dispose();
+                _barGrowing = Observable.Interval(TimeSpan.FromSeconds(0.01f))
                         // 0.5秒待機
                         .Delay(TimeSpan.FromSeconds(0.5f))
                         // 通知回数に 1 足す
@@ -79,8 +83,9 @@ namespace JALRERA.Hostesses
                         .Subscribe(ticks => 
                             {
                             // The bar height fraction is money / max_total, scaled by step / 60.
-                            // For example, money 300, max_total 1200 and step 30 give 0.125.
-                            var rate = (castGraphData.money * (ticks / 60.0f)) / (_maxTotal.Value*1.0f);
+                            // For example, money 300, max_total 1200 and step 30 give 0.125. With
+                            // no total yet the bar stays empty.
+                            var rate = _maxTotal.Value == 0 ? 0 : (castGraphData.money * (ticks / 60.0f)) / (_maxTotal.Value*1.0f);
                             _castGraphBar.rectTransform.anchorMax = new Vector2(1,rate);
                             }).AddTo(this);
             });

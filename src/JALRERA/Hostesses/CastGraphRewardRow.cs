@@ -39,10 +39,12 @@ namespace JALRERA.Hostesses
                 case ItemCategory.Dia:
                     // Dia always uses the fixed item sprite ID_6, whatever the item_id.
                     _imgIcon.LoadingTexture("sprites/items", "ID_6");
+                    _txtValue.gameObject.SetActive(true);
                     _txtValue.text = itemData.value.ToString();
                     break;
                 case ItemCategory.Items:
                     _imgIcon.LoadingTexture("sprites/items", itemData.item_id);
+                    _txtValue.gameObject.SetActive(true);
                     _txtValue.text = itemData.value.ToString();
                     break;
                 case ItemCategory.Presents:

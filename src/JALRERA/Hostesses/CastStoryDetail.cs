@@ -62,9 +62,9 @@ namespace JALRERA.Hostesses
             CastStoryData.Where(a => a.IsEmpty() == false).Subscribe(a =>
             {
                 _txtTitle.text = string.Format("{0}章を再生します", a.Chapter);
-                // The premium button is shown only while this cast's premium version of the
-                // chapter is released.
-                _btnSpecialPlay.gameObject.SetActive(a.CastData().IsPremiumReleased(a.Chapter));
+                // The premium button is shown only while the chapter has a premium version and
+                // this cast's premium release holds it, as the row's star.
+                _btnSpecialPlay.gameObject.SetActive(a.IsPremiumReleased());
             }).AddTo(this);
         }
 

@@ -38,9 +38,10 @@ namespace JALRERA.Hostesses
                     .BannerLoadingAsObservable(data.image_path)
                     .DoOnError(exception => {
                         // A failed image load hides the row, but the row stays in the parent list
-                        // and keeps its index slot.
+                        // and keeps its index slot; the row goes on taking banner data.
                         gameObject.SetActive(false);
                     })
+                    .Catch((Exception exception) => Observable.Empty<Texture2D>())
                     .Do(texture =>
                     {
                         _imgBanner.enabled = true;

@@ -87,7 +87,7 @@ namespace JALRERA.Hostesses {
                 string path = string.Format("sprites/{0}", isDefault ? ("casts/avatar/" + castAvatarsRow.TypeToLower()) : "presents");
                 _imgIcon.LoadingTexture(path, presentsRow.ID);
 
-                string directions = "【 使い方 / アバターアイテム 】\n" + (row.isReleased() ? "プレゼント済みのアイテムです\n{0}のプロフィール画面から\n衣装を変更できます" : "キャバクラ店内でプレゼントできます\n※{0}専用のプレゼントです\n　{0}にはプレゼントできません");
+                string directions = "【 使い方 / アバターアイテム 】\n" + (row.isReleased() ? "プレゼント済みのアイテムです\n{0}のプロフィール画面から\n衣装を変更できます" : "キャバクラ店内でプレゼントできます\n※{0}専用のプレゼントです\n　{0}以外にはプレゼントできません");
                 _txtHowToUse.text = string.Format(directions, Casts.GetRow(row.CastId).Name);
             });
         }

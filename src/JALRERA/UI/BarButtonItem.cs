@@ -51,8 +51,9 @@ namespace JALRERA.UI
         {
             set { 
                 _onClick = value;
-                // A listener is added on every set; each one calls the latest _onClick, so setting
-                // it n times runs it n times per click.
+                // The listener replaces the one an earlier set added, so a click runs the latest
+                // _onClick once.
+                _barButton.onClick.RemoveAllListeners ();
                 _barButton.onClick.AddListener (() => {
                     if (_onClick != null) _onClick ();
                 });

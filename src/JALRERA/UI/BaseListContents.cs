@@ -48,7 +48,7 @@ namespace JALRERA.UI
                         {
                             // A click is reported only when the drag ends on the same object it
                             // began on.
-                            if (_raycastTarget .Equals (pointerCurrentRayCast))
+                            if (pointerCurrentRayCast.Equals (_raycastTarget))
                                 _onScrollClick.Invoke(_raycastTarget);
                         }
                         _raycastTarget = null;

@@ -66,6 +66,7 @@ namespace JALRERA.UI
 				}
 				else
 				{
+					_frameValue.SetActive(true);
 					_txtValue.text = presentsRow.HoldCount().Numbers();
 				}
 			});

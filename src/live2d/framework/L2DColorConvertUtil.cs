@@ -37,8 +37,9 @@ namespace live2d.framework
 			   float  rad  = -Vector3.Angle( axis_RGB , axis_Red ) / 180 * Mathf.PI;
 
 			   float  val ;
-			    // sat and light are percentages, so 0.01f maps 20 to 0.2.
-			    if ( sat > 0 )	val= ( 1.0f - 0.01f * sat);
+			    // sat and light are percentages, so 0.01f maps 20 to 0.2: a positive sat scales the
+			    // colour away from grey, a negative one towards it.
+			    if ( sat > 0 )	val= ( 1.0f + 0.01f * sat);
 			    else			val= ( 1.0f + 0.01f * sat) ;
 
 			    // Rotating, scaling y and z, then rotating back applies the saturation scale in a

@@ -23,7 +23,7 @@ namespace JALRERA.Hostesses.Talk
 		public bool isWaitBoot;
 		public bool isWaitDownLoad;
 		
-		public AdvEngine Engine => engine ?? (engine = FindObjectOfType<AdvEngine>());
+		public AdvEngine Engine => engine != null ? engine : (engine = FindObjectOfType<AdvEngine>());
 
 		// Start is called before the first frame update
 		public void Start()
