@@ -564,7 +564,7 @@ namespace JALRERA.Manager
             {
                 // Replaces everything with the "Loadings" scene first, so that unused assets can
                 // be unloaded while the screen is covered.
-                return LoadSceneAnimateAsObservable("Loadings", false).SelectMany(_ => Resources.UnloadUnusedAssets().AsObservable().LastOrDefault()).DoOnError(exception =>
+                return LoadSceneAnimateAsObservable(SceneName.Loadings, false).SelectMany(_ => Resources.UnloadUnusedAssets().AsObservable().LastOrDefault()).DoOnError(exception =>
                 {
                     exception.DebugLog(string.Empty);
                     observer.OnError(exception);
@@ -595,7 +595,7 @@ namespace JALRERA.Manager
 
             DismissDialog();
 
-            return CleanLoadSceneAsObservable("Initialize").Do(_ => EventSystemEnable = true);
+            return CleanLoadSceneAsObservable(SceneName.Initialize).Do(_ => EventSystemEnable = true);
         }
         #endregion static methods
 
