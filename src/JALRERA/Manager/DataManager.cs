@@ -200,8 +200,8 @@ namespace JALRERA.Manager {
 			// back to the server.
 			AppSettings.Config.IsLocalSaveDataToFirebase = false;
 			SaveData.Init();
-			var name = string.Format("<size=52>セーブデータが破損しています。</size><size=46>\n\n大変申し訳ございませんお手数ですが\n{1}\nまでご連絡ください。\n({0})</size>", message, "support@contact.example");
-			Dialog.Open(DialogStyle.OK, name, dialog => {
+			var title = string.Format("<size=52>セーブデータが破損しています。</size><size=46>\n\n大変申し訳ございませんお手数ですが\n{1}\nまでご連絡ください。\n({0})</size>", message, "support@contact.example");
+			Dialog.Open(DialogStyle.OK, title, dialog => {
 				dialog.SetButtonYes(string.Empty, () => {
 					SystemManager.SendMail("セーブデータの破損について");
 					// The dialog reopens after the mail is sent, so the player stays on this
