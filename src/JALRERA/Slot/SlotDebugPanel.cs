@@ -60,9 +60,9 @@ namespace JALRERA.Slot
 			/// -------------------------------------------------------------------------
 			_toggleAutoPlay
 				.OnValueChangedAsObservable()
-				.Subscribe(a =>
+				.Subscribe(isOn =>
 				{
-					if(a)
+					if(isOn)
 					{
 						// Turning auto-play on goes through StartAutoPlay; turning it off only
 						// clears the flag.
