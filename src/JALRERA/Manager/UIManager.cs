@@ -378,7 +378,7 @@ namespace JALRERA.Manager
                 // Alphaのフェードアニメーション
                 return Observable.EveryUpdate()
                          .TakeWhile(_ => 0.0F <= duration)
-                         .Select(color => FadePanelColor)
+                         .Select(_ => FadePanelColor)
                          .Subscribe(
                     color =>
                     {
