@@ -69,10 +69,10 @@ namespace Network.Firebase.Database
                 return;
             }
             // Any value whose text is not exactly "False" counts as maintenance on.
-            var status = args.Snapshot.Value.ToString() != "False";
-            var message = status ? OccurredStartMessage : OccurredFinishMessage;
-            var isEnable = new Status(status, message);
-            this.ChangeEvent(isEnable);
+            var isEnable = args.Snapshot.Value.ToString() != "False";
+            var message = isEnable ? OccurredStartMessage : OccurredFinishMessage;
+            var status = new Status(isEnable, message);
+            this.ChangeEvent(status);
         }
 
         private void ChangeEvent(Status status)
