@@ -342,7 +342,7 @@ namespace JALRERA
 			/// <param name="itemsRow"> アイテム情報 </param>
 			/// <param name="saveType"> 仮想通貨履歴を保存する種類 </param>
 			/// <param name="beforTollDia"> 購入する前の所持ダイヤ </param>
-			private static IObservable<ApiResponse> SaveDiaHistoryAsObservable(ItemsRow _itemsRow, int saveType, int beforTollDia = 0, int moneyLevel = 0)
+			private static IObservable<ApiResponse> SaveDiaHistoryAsObservable(ItemsRow itemsRow, int saveType, int beforTollDia = 0, int moneyLevel = 0)
 			{
 				// Gem split for the history: free gems are spent first, then the rest comes from
 				// purchased gems. With 30 held and a price of 50, the entries are -30 and -20.
@@ -356,30 +356,30 @@ namespace JALRERA
 					// アイテム購入
 					case 1:
 						action = "アイテム購入";
-						message = $"{_itemsRow.Name}の購入";
+						message = $"{itemsRow.Name}の購入";
 
 						// 所持しているGemが足りる場合
-						if (beforTollDia >= _itemsRow.Dia)
+						if (beforTollDia >= itemsRow.Dia)
 						{
-							beforAddDia = -_itemsRow.Dia;
+							beforAddDia = -itemsRow.Dia;
 						}
 						else
 						{
 							beforAddDia = -beforTollDia;
-							beforBuyDia = -(_itemsRow.Dia - beforTollDia);
+							beforBuyDia = -(itemsRow.Dia - beforTollDia);
 						}
 
 						break;
 
 					// 動画広告
 					case 2:
-						var item = _itemsRow.GetItemID();
+						var item = itemsRow.GetItemID();
 						if (item == ItemID.Credit)
 						{
 							action = "動画広告";
 							message = "動画広告での付与";
 							beforAddDia = 0;
-							beforBuyDia = _itemsRow.Value;
+							beforBuyDia = itemsRow.Value;
 						}
 						else
 						{
@@ -394,7 +394,7 @@ namespace JALRERA
 					case 3:
 						// アイテム購入
 						action = "アイテム購入";
-						message = $"{_itemsRow.Name}の購入";
+						message = $"{itemsRow.Name}の購入";
 						// マニー
 						var moneyRow = MoneyItems.GetRow(moneyLevel);
 						// 所持しているGemが足りる場合
