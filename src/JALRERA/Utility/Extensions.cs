@@ -92,7 +92,7 @@ namespace JALRERA.Utility
         public static T RandomGet<T>(this List<T> list) {
             // Sorting by a fresh Guid per element shuffles the list, and Last takes one element;
             // this costs O(n log n), and an empty list makes Last throw InvalidOperationException.
-            return list.OrderBy(index => Guid.NewGuid()).ToList().Last();
+            return list.OrderBy(item => Guid.NewGuid()).ToList().Last();
         }
 
         public static void DebugLog( this Exception e, string title = "" ) {
