@@ -96,13 +96,13 @@ namespace JALRERA.Hostesses
                 JALRERA.Manager.SoundManager.PlaySE("Cancel");
                 // When Home is not loaded underneath, unloading this scene would leave nothing
                 // behind it, so Home is loaded fresh and recorded as the current scene.
-                if (!Manager.UIManager.IsLoadedScene("Home"))
+                if (!Manager.UIManager.IsLoadedScene(SceneName.Home))
                 {
                     // Null→Homeの場合.
-                    Manager.UIManager.CleanLoadSceneAsObservable("Home")
+                    Manager.UIManager.CleanLoadSceneAsObservable(SceneName.Home)
                         .DoOnCompleted(() =>
                         {
-                            Manager.UIManager.CurrentSceneName = "Home";
+                            Manager.UIManager.CurrentSceneName = SceneName.Home;
                         })
                         .DoOnCompleted(() =>
                         {
@@ -183,7 +183,7 @@ namespace JALRERA.Hostesses
                 Slot.PlayErrorState result = Slot.State.CheckStartSlot(grade, rate);
                 if (result == Slot.PlayErrorState.None)
                 {
-                    Manager.UIManager.CleanLoadSceneAsObservable("Slot")
+                    Manager.UIManager.CleanLoadSceneAsObservable(SceneName.Slot)
                         .DoOnSubscribe(() =>
                         {
                             Manager.SoundManager.PlaySE("OK");

@@ -56,7 +56,7 @@ namespace JALRERA.Hostesses
 
 						// From the talk scene the upgrade only releases the chapter and closes,
 						// with no Point/Love bonus, history entry or save here.
-						if (UIManager.CurrentSceneName == "CabaretClubTalk")
+						if (UIManager.CurrentSceneName == SceneName.CabaretClubTalk)
 						{
 							Close ();
 							return;
@@ -84,7 +84,7 @@ namespace JALRERA.Hostesses
 									// From Home the dialog only tells the player to visit the
 									// club; elsewhere Yes hides the default camera and canvas,
 									// unloads unused assets, then loads the talk scene.
-									bool isCurrentHome = UIManager.CurrentSceneName == "Home";
+									bool isCurrentHome = UIManager.CurrentSceneName == SceneName.Home;
 									var msg = "<size=46>プレミアムストーリーと\nプレミアムスチルを開放しました！\n\n";
 									msg += isCurrentHome ? "キャバクラに行ってプレミアムストーリーを堪能しよう！</size>" : "プレミアムストーリーを再生しますか？</size>";
 									Dialog.Open(isCurrentHome ? DialogStyle.Detail : DialogStyle.YesNo,
@@ -101,7 +101,7 @@ namespace JALRERA.Hostesses
 											UIManager.DefaultCamera.enabled = false;
 											UIManager.DefaultCanvas.enabled = false;
 											Resources.UnloadUnusedAssets ().AsObservable ().AsUnitObservable ()
-												.Concat (UIManager.LoadSceneAnimateAsObservable ("CabaretClubTalk"))
+												.Concat (UIManager.LoadSceneAnimateAsObservable (SceneName.CabaretClubTalk))
 												.Subscribe ();
 										})
 									);

@@ -78,7 +78,7 @@ namespace JALRERA.Hostesses
             Manager.SoundManager.FadeOutBGM(0.9f);
             // The talk scene starts loading only after the unload of unused assets finishes.
             // Subscribe is what starts this chain.
-            Resources.UnloadUnusedAssets().AsObservable().SelectMany(Manager.UIManager.LoadSceneAnimateAsObservable("CabaretClubTalk"))
+            Resources.UnloadUnusedAssets().AsObservable().SelectMany(Manager.UIManager.LoadSceneAnimateAsObservable(Utility.SceneName.CabaretClubTalk))
                 .Subscribe();
         }
     }

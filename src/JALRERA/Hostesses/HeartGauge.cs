@@ -59,7 +59,7 @@ namespace JALRERA.Hostesses
                         // gauges and lamp keep their scene-set state; only the story text is
                         // refreshed.
                         if(!(castData.IsScenarioFirstChapter() &&
-                            SceneName.ActiveNow == "CabaretClubTalk"))
+                            SceneName.ActiveNow == SceneName.CabaretClubTalk))
                         {
                             var rate = castData.FavorabilityData();
                             SetGaugeValues(true, rate.Money.Percentage());

@@ -128,7 +128,7 @@ namespace JALRERA.Hostesses.Talk
 			JALRERA.Manager.SoundManager.PlayBGM("Home", 0.9f);
 			// Concat saves first and loads Home only when the save completes, so data is written
 			// before the scene changes.
-			return Observable.Concat(DataManager.SaveAsObservable(Network.IO.MultiIoOptionTarget.Firebase), UIManager.LoadSceneAnimateAsObservable("Home"));
+			return Observable.Concat(DataManager.SaveAsObservable(Network.IO.MultiIoOptionTarget.Firebase), UIManager.LoadSceneAnimateAsObservable(Utility.SceneName.Home));
 		}
 		
 		void CurtainAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount)
