@@ -50,7 +50,7 @@ namespace JALRERA.Hostesses
 		/// <summary>
 		/// Fills the row before subscribers see it, so ShopList always receives a populated row.
 		/// </summary>
-		public new static IObservable<ShopListRow> CreateAsObservable(PresentsRow presentsRow, CastsRow castsRow)
+		public static IObservable<ShopListRow> CreateAsObservable(PresentsRow presentsRow, CastsRow castsRow)
 		{
 			return ContentChildren<ShopListRow>
 				.CreateAsObservable()

@@ -75,7 +75,7 @@ namespace JALRERA.Hostesses
 								// Find returns null if no row holds this character ID, and the
 								// chained access would then throw; this relies on one row existing
 								// for every finished character.
-								ListRows.ToList().Find(staff => staff.CharactersRow.Value.ID == data.CharacterID).CharactersRow.SetValueAndForceNotify(data.Row());
+								ListRows.Find(staff => staff.CharactersRow.Value.ID == data.CharacterID).CharactersRow.SetValueAndForceNotify(data.Row());
 							});
 					
 						// Everything finished has just been collected, so the button is disabled
