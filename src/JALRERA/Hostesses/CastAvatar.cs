@@ -106,10 +106,10 @@ namespace JALRERA.Hostesses
 
             CastsRow
                 .Where(a => a != null)
-                .Subscribe(_castsRow =>
+                .Subscribe(castsRow =>
                 {
                     // Viewの更新をここで!
-                    _imgBackground.LoadingTexture("sprites/casts/panelbackground", _castsRow.ID);
+                    _imgBackground.LoadingTexture("sprites/casts/panelbackground", castsRow.ID);
 
                     _rectDressParent.RemoveChildrens();
                     _rectAccessoryParent.RemoveChildrens();
@@ -119,9 +119,9 @@ namespace JALRERA.Hostesses
                         // Only Dress goes to the dress list; every other type shares the accessory
                         // list.
                         var contentsParent = (type == AvatarType.Dress) ? _rectDressParent : _rectAccessoryParent;
-                        CastAvatars.ReleasedRows(_castsRow.ID, type.ToString("G"))
+                        CastAvatars.ReleasedRows(castsRow.ID, type.ToString("G"))
                             .ForEach(avatar => {
-                                CastAvatarRow.CreateAsObservable(_castsRow, avatar)
+                                CastAvatarRow.CreateAsObservable(castsRow, avatar)
                                     .Subscribe(row => {
                                         row.ToggleGroup = _toggleGroups[(int) type];
                                         SetScrollContents(row, contentsParent);

@@ -97,15 +97,15 @@ namespace JALRERA.Hostesses
             {
                 CastGraphRankDataProperty.Subscribe(rankingData =>
                 {
-                    var _itemTxt = string.Empty;
+                    var itemText = string.Empty;
                     int count = 0;
                     rankingData.items.ForEach(rankingItemData =>
                     {
                         // A newline is added only between entries, so the text never starts with a
                         // blank line.
-                        if (_itemTxt.Length != 0)
+                        if (itemText.Length != 0)
                         {
-                            _itemTxt += "\n";
+                            itemText += "\n";
                         }
 
                         // Categories without a case here (Characters, Works, Money, or an unknown
@@ -116,19 +116,19 @@ namespace JALRERA.Hostesses
                         switch (enumItemCategory)
                         {
                             case ItemCategory.Dia:                                
-                                _itemTxt += "キュレジット ×" + rankingItemData.value.ToString();
+                                itemText += "キュレジット ×" + rankingItemData.value.ToString();
                                 break;
                             case ItemCategory.Items:
-                                _itemTxt += rankingItemData.name + " ×" + rankingItemData.value.ToString();
+                                itemText += rankingItemData.name + " ×" + rankingItemData.value.ToString();
                                 break;
                             case ItemCategory.Presents:
-                                _itemTxt += "アバターアイテム";
+                                itemText += "アバターアイテム";
                                 break;
                             case ItemCategory.Still:
-                                _itemTxt += "特別なスチル";
+                                itemText += "特別なスチル";
                                 break;
                             default:
-                                _itemTxt = _itemTxt.TrimEnd('\n');
+                                itemText = itemText.TrimEnd('\n');
                                 break;
                         }
                         count++;
@@ -142,7 +142,7 @@ namespace JALRERA.Hostesses
                             });
                         }
                     });
-                    _txtItem.text = _itemTxt;                                      
+                    _txtItem.text = itemText;                                      
                 });
             }
         }

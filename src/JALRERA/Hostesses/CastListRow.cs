@@ -59,16 +59,16 @@ namespace JALRERA.Hostesses
 
 			// A cast that is not enabled is drawn as a silhouette: blacked-out portrait, "Empty"
 			// background and ribbon, and question marks for the name.
-			CastsRow.Subscribe (_castsRow => {
-					bool isEmpty = !_castsRow.Enable;
-				    _imgBackground.LoadingTexture ("sprites/casts/background", isEmpty ? "Empty" : _castsRow.ID);
-					_imgRibbon.LoadingTexture ("sprites/casts/ribbons", isEmpty ? "Empty" : _castsRow.ID);
-					_imgCast.LoadingTexture ("sprites/casts/characters", _castsRow.ID);
+			CastsRow.Subscribe (castsRow => {
+					bool isEmpty = !castsRow.Enable;
+				    _imgBackground.LoadingTexture ("sprites/casts/background", isEmpty ? "Empty" : castsRow.ID);
+					_imgRibbon.LoadingTexture ("sprites/casts/ribbons", isEmpty ? "Empty" : castsRow.ID);
+					_imgCast.LoadingTexture ("sprites/casts/characters", castsRow.ID);
 					_imgCast.color = isEmpty ? Color.black : Color.white;
-					_txtName.text = isEmpty ? "？？？" : _castsRow.Name;
-					_outlineName.effectColor = isEmpty ? Color.black : _castsRow.ThemeColor ();
+					_txtName.text = isEmpty ? "？？？" : castsRow.Name;
+					_outlineName.effectColor = isEmpty ? Color.black : castsRow.ThemeColor ();
 					_imgSelectPerl.color = isEmpty ? Color.gray : 
-                        (_castsRow.IsSelected () ? 
+                        (castsRow.IsSelected () ? 
 							Colors.lightYellow : 
 							Color.white);
 				});

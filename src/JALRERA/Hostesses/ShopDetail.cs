@@ -273,8 +273,8 @@ namespace JALRERA.Hostesses
 		/// <summary>
 		/// キュレジット利用履歴保存
 		/// </summary>
-		/// <param name="_presentsRow"></param>
-		private static IObservable<ApiResponse> SaveDiaHistoryAsObservable(PresentsRow _presentsRow, int beforTollDia = 0)
+		/// <param name="presentsRow"></param>
+		private static IObservable<ApiResponse> SaveDiaHistoryAsObservable(PresentsRow presentsRow, int beforTollDia = 0)
 		{
 			var category = string.Empty;
 			var description = string.Empty;
@@ -282,27 +282,27 @@ namespace JALRERA.Hostesses
 			var free = 0;
 			// History is saved only for avatars or items with a credit price; money-only items
 			// return an empty observable so the following save still runs.
-			if (!(_presentsRow.IsAvatar || _presentsRow.Dia > 0))
+			if (!(presentsRow.IsAvatar || presentsRow.Dia > 0))
 			{
 				return Observable.Empty<ApiResponse>();
 			}
 			else
 			{
 				category = "ショップ購入";
-				description = string.Format("{0}の購入", _presentsRow.Name);
+				description = string.Format("{0}の購入", presentsRow.Name);
 			}
 
 			// Spending is recorded as negative amounts, split by the balance read before the
 			// charge. For example, a price of 100 with a prior balance of 30 records paid -30 and
 			// free -70; a balance of 120 records paid -100 and free 0.
-			if (beforTollDia >= _presentsRow.Dia)
+			if (beforTollDia >= presentsRow.Dia)
 			{
-				paid = -_presentsRow.Dia;
+				paid = -presentsRow.Dia;
 			}
 			else
 			{
 				paid = -beforTollDia;
-				free = -(_presentsRow.Dia - beforTollDia);
+				free = -(presentsRow.Dia - beforTollDia);
 			}
 
 			return ApiManager.SaveDiaHistoryAsObservable(category, description, paid, free);

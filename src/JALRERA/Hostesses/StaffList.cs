@@ -161,9 +161,9 @@ namespace JALRERA.Hostesses
 								{
 									// 再派遣の確認ダイアログを表示する.
 									var name   = (workings.Count > 1) ? "スタッフ達を" : string.Empty;
-									var result = $"{name}同じ仕事に再度派遣しますか？";
+									var message = $"{name}同じ仕事に再度派遣しますか？";
 									
-									Dialog.Open(DialogStyle.YesNo, result,
+									Dialog.Open(DialogStyle.YesNo, message,
 										dialog => 
 										{
 											dialog.SetButtonYes(string.Empty, () =>
