@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using UniRx;
 using System;
 using JALRERA.Utility;
+using ItemCategory = JALRERA.Hostesses.CastGraphRewardRow.ItemCategory;
 
 namespace JALRERA.Hostesses
 {
@@ -37,16 +38,6 @@ namespace JALRERA.Hostesses
 
         public ReactiveProperty<CastGraphData.RankData> CastGraphRankDataProperty = new ReactiveProperty<CastGraphData.RankData>();
 
-        private enum ItemCategory {
-            Dia = 1,
-            Items = 2,
-            Presents = 3,
-            Characters = 4,
-            Works = 5,
-            Money = 6,
-            Still = 7
-        }
-        
         /// <summary>
         /// _ranking and _distribution_day are read only once, here. They must be set before Start,
         /// as the Create callback in CastGraphList does.
