@@ -113,7 +113,7 @@ namespace Utage
 					Dictionary<string, Value> motions=obj.get("motions").getMap(null);
 					foreach( KeyValuePair<string, Value> kvp in motions )
 					{
-						string group = ((object)kvp.Key).ToString();
+						string group = kvp.Key.ToString();
 						Value vlist = obj.get("motions").get(group);
 						int num_group = vlist.getVector(null).Count;
 						for (int i = 0; i < num_group; i++) {
@@ -182,7 +182,7 @@ namespace Utage
 					{
 						MotionGroup motionGroup = new MotionGroup();
 
-						string group = ((object)kvp.Key).ToString();
+						string group = kvp.Key.ToString();
 
 						Value vlist = obj.get("motions").get(group);
 						int num_group = vlist.getVector(null).Count;
