@@ -147,8 +147,7 @@ namespace Utage
             // PingPong over 0..1 fed into sin(x·π) gives 0 to 1 and back to 0 within each 1/speed
             // seconds, so the mouth closes at both ends.
             float x = Mathf.PingPong(Time.time * textLipSyncSpeed, 1.0f);
-            float per = Mathf.Sin(x * Mathf.PI);
-            return per;
+            return Mathf.Sin(x * Mathf.PI);
         }
     }
 }

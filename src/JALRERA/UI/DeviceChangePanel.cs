@@ -64,10 +64,9 @@ namespace JALRERA.UI
       _btnLINELogin.OnClickAsObservable().Subscribe(_ =>
       {
         SoundManager.PlaySE("OK");
-        var linePlugin = _linePlugin;
         Dialog.OpenAsObservable(Dialog.Style.NetworkConnection).Subscribe(dialog =>
         {
-          linePlugin.onLoginSuccess = login =>
+          _linePlugin.onLoginSuccess = login =>
           {
             Dismiss();
             var method = IsLoginMethod ? AppSettings.LINE.Method.Restoration : AppSettings.LINE.Method.Backup;
@@ -101,14 +100,14 @@ namespace JALRERA.UI
                 break;
             }
           };
-          linePlugin.onApiError = error =>
+          _linePlugin.onApiError = error =>
           {
             Dismiss();
             Debug.Log("Api Error: " + error);
             dialog.Dismiss();
                     Dialog.OpenAsObservable(DialogStyle.OK, "LINEログインに失敗しました").Subscribe();
           };
-          linePlugin.Login();
+          _linePlugin.Login();
         });
       });
     }

@@ -255,8 +255,7 @@ namespace JALRERA.UI
 				.LoadingAsObservable<GameObject>("prefabs", prefabName)
 				.Select(prefab =>	//	プレハブのDialogタイプを生成して
 					{
-						var dialog = UnityEngine.Object.Instantiate(prefab).GetComponent<Dialog>();
-						return dialog;
+						return UnityEngine.Object.Instantiate(prefab).GetComponent<Dialog>();
 					});
 		}
 
