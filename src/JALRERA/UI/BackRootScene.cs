@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using JALRERA.Manager;
+using JALRERA.Utility;
 
 namespace JALRERA.UI
 {
@@ -30,14 +31,14 @@ namespace JALRERA.UI
                     // "Home" only after both steps complete.
                     var beforeSceneName = UIManager.CurrentSceneName;
 
-                    if (!UIManager.IsLoadedScene("Home"))
+                    if (!UIManager.IsLoadedScene(SceneName.Home))
                     {
                         // Concat loads Home before unloading the previous scene, so there is
                         // always a scene on screen during the switch.
                         Observable.Concat(
-                            UIManager.LoadSceneAnimateAsObservable("Home"),
+                            UIManager.LoadSceneAnimateAsObservable(SceneName.Home),
                             UIManager.UnloadSceneAnimateAsObservable(beforeSceneName))
-                            .DoOnCompleted(() => UIManager.CurrentSceneName = "Home")
+                            .DoOnCompleted(() => UIManager.CurrentSceneName = SceneName.Home)
                             .Subscribe();
                     }
                     else

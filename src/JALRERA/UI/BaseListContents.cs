@@ -59,7 +59,7 @@ namespace JALRERA.UI
                     .Subscribe(a => {
                         // Until the state is first set in Start, any scroll change is reset to the
                         // top, with 1 as the top of a vertical ScrollRect.
-                        if(_scrollState == default(ScrollState)){
+                        if(_scrollState == ScrollState.None){
                             _scrollRect.verticalNormalizedPosition = 1;
                         }
                     })

@@ -94,7 +94,7 @@ namespace JALRERA.UI
                 DataManager.SaveData.ProvideDailyBonus(onReward => {
                     // The panel is shown only when a reward was given and tickets are below 3, for
                     // example 2 tickets shows it and 3 skips it.
-                    if (onReward && DataManager.SaveData.CabaretClubTicket < 3)
+                    if (onReward && DataManager.SaveData.CabaretClubTicket < Hostesses.SaveData.MaxCabaretClubTicket)
                     {
                         TweenBaseObject<DailyBonusPanel>.ShowContentsAsObservable(null)
                             .Subscribe(panel => panel.OnCloseComplete += () =>

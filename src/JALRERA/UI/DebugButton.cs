@@ -89,7 +89,7 @@ namespace JALRERA.UI
                 if (int.TryParse(a, out num))
                 {
                     if (num < 0) num = 0;
-                    else if (3 <= num) num = 3;
+                    else if (SaveData.MaxCabaretClubTicket <= num) num = SaveData.MaxCabaretClubTicket;
                     DataManager.SaveData.CabaretClubTicket = num;
                 }
             });

@@ -25,7 +25,7 @@ namespace JALRERA.UI
     [SerializeField] Button _btnPassCodeHelp = default;
 
     // バックアップ、引き継ぎ共用メソッド
-    static bool IsLoginMethod => UIManager.CurrentSceneName == "Initialize"; // Initializeのときはログイン、それ以外はバックアップになる
+    static bool IsLoginMethod => UIManager.CurrentSceneName == SceneName.Initialize; // Initializeのときはログイン、それ以外はバックアップになる
 
     // LINE
     [HeaderAttribute("LINE")]
