@@ -72,25 +72,25 @@ namespace JALRERA.UI
             // ガチャチケット最大数
             _inputGacha.OnValueChangedAsObservable().Subscribe(a =>
             {
-                int num;
-                if (int.TryParse(a, out num))
+                int gachaTicket;
+                if (int.TryParse(a, out gachaTicket))
                 {
-                    if (num < 0) num = 0;
-                    else if (999 <= num) num = 999;
+                    if (gachaTicket < 0) gachaTicket = 0;
+                    else if (999 <= gachaTicket) gachaTicket = 999;
 
                     var item = Items.GetRow(Hostesses.ItemID.GachaTicket);
-                    DataManager.SaveData.HoldItems[item.ID] = num;
+                    DataManager.SaveData.HoldItems[item.ID] = gachaTicket;
                 }
             });
             // キャバクラチケット最大数
             _inputTicket.OnValueChangedAsObservable().Subscribe(a =>
             {
-                int num;
-                if (int.TryParse(a, out num))
+                int ticket;
+                if (int.TryParse(a, out ticket))
                 {
-                    if (num < 0) num = 0;
-                    else if (SaveData.MaxCabaretClubTicket <= num) num = SaveData.MaxCabaretClubTicket;
-                    DataManager.SaveData.CabaretClubTicket = num;
+                    if (ticket < 0) ticket = 0;
+                    else if (SaveData.MaxCabaretClubTicket <= ticket) ticket = SaveData.MaxCabaretClubTicket;
+                    DataManager.SaveData.CabaretClubTicket = ticket;
                 }
             });
             // キャバクラチケット全回復
