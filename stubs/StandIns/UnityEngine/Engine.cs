@@ -278,8 +278,7 @@ namespace UnityEngine
 			if (method == null) return false;
 			try
 			{
-				var result = method.Invoke(target, method.GetParameters().Length == 0 ? null : new[] { arg });
-				var routine = result as IEnumerator;
+				var routine = method.Invoke(target, method.GetParameters().Length == 0 ? null : new[] { arg }) as IEnumerator;
 				if (routine != null && target is MonoBehaviour) ((MonoBehaviour)target).StartCoroutine(routine);
 			}
 			catch (TargetInvocationException e)

@@ -83,8 +83,7 @@ namespace live2d
 
 		public ICollection<string> keySet()
 		{
-			var map = getMap(new Dictionary<string, Value>());
-			return map.Keys;
+			return getMap(new Dictionary<string, Value>()).Keys;
 		}
 	}
 }
