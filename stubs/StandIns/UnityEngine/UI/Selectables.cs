@@ -2,7 +2,7 @@
  * Stand-in for Unity's UI controls (UnityEngine.UI Selectable, Button, Toggle, ToggleGroup,
  * InputField): interactable state, the events they raise and the toggle group's rule (one toggle
  * on at a time; the last one stays on unless the group allows switching off). Taps and typing come
- * from the host through Engine.Tap and Engine.Type.
+ * from the host through Engine.Tap and Engine.TypeText.
  */
 using System;
 using System.Collections.Generic;
@@ -200,7 +200,7 @@ namespace UnityEngine.UI
 			}
 		}
 
-		/// <summary>Blocks typing (Engine.Type), not setting text from code.</summary>
+		/// <summary>Blocks typing (Engine.TypeText), not setting text from code.</summary>
 		public bool readOnly
 		{
 			get { return m_ReadOnly; }
