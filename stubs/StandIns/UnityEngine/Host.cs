@@ -37,7 +37,7 @@ namespace UnityEngine
 		{
 			return OnMainThread(() =>
 			{
-				var eventSystem = InputSystem();
+				var eventSystem = LiveEventSystem();
 				var target = AllObjects().Where(go => Named(go, name) && go.activeInHierarchy).Reverse().ElementAtOrDefault(Math.Max(index, 1) - 1);
 				if (eventSystem == null || target == null) return false;
 				var data = new PointerEventData(eventSystem);
@@ -88,7 +88,7 @@ namespace UnityEngine
 		{
 			return OnMainThread(() =>
 			{
-				if (InputSystem() == null) return false;
+				if (LiveEventSystem() == null) return false;
 				var field = AllObjects().Where(go => go.name == name && go.activeInHierarchy)
 					.Select(go => go.GetComponent<InputField>()).LastOrDefault(f => f != null);
 				if (field == null || !field.Usable || field.readOnly) return false;
@@ -135,7 +135,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>A live, enabled EventSystem, or null when input is off.</summary>
-		static EventSystem InputSystem()
+		static EventSystem LiveEventSystem()
 		{
 			return AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<EventSystem>())
 				.FirstOrDefault(e => e.isActiveAndEnabled);
