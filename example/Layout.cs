@@ -1,6 +1,6 @@
 /*
  * The host's prefab layout table: the list sizes, prefab references and starting states that a
- * saved layout would give the game's components (DESIGN.md, "the deserialization stand-in").
+ * saved layout would give the game's components.
  */
 using System;
 using System.Collections.Generic;
@@ -44,8 +44,8 @@ namespace Example
 
 			Engine.LayoutCount(typeof(ActionSheetButton), "_buttonSprites", 2);
 
-			// Issue 8 (ItemBoxList, ItemList, ItemShopDetail, ItemDetail, ShopList, ShopDetail, StaffList,
-			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows): tab toggles, parts that sit
+			// ItemBoxList, ItemList, ItemShopDetail, ItemDetail, ShopList, ShopDetail, StaffList,
+			// StaffSort, WorkingsList, WorkList, WorkDetail and their rows: tab toggles, parts that sit
 			// inside a frame or button, frames that start hidden, the icon and frame lists.
 			Action<Type, string, string[]> under = (owner, frame, fields) =>
 			{
@@ -155,7 +155,7 @@ namespace Example
 			Engine.RegisterPrefab("CastStillList_EF", () => new GameObject("CastStillList_EF", typeof(NAsoft_EasyFlow.EasyFlow_UGUI)));
 			Engine.RegisterPrefab("CastStillListFrame_EF", () => new GameObject("CastStillListFrame_EF", typeof(Image)));
 
-			// Issue 7 (Home's debug menu, BackupSystemPanel, CustomerRanking, CreditList and its rows):
+			// Home's debug menu, BackupSystemPanel, CustomerRanking, CreditList and its rows:
 			// the debug controls sit in the menu panel, which starts hidden; the code field sits in a
 			// frame that the password setting hides; the ranking tabs, in CustomerRankingType order;
 			// the credit texts carry the outline that a special row turns pink.
@@ -170,7 +170,7 @@ namespace Example
 			Hidden<CreditListRow, RawImage>("_imgRibbon");
 			Hidden<CreditList, TweenAnimeObject>("_panelCreditInfo");
 
-			// Issue 12 (the casino, the slot and the gacha): the casino's grade tabs (Slot.Grade order),
+			// The casino, the slot and the gacha: the casino's grade tabs (Slot.Grade order),
 			// their labels and the rate buttons (Slot.Rate order) sit in the grade and rate panel; the
 			// slot's three reels and its finish panel, which starts hidden; the gacha's information panel
 			// and its draw panel, which hides the Spine screen.
