@@ -222,7 +222,7 @@ namespace Example
 				child.transform.SetParent(owner.transform, false);
 				child.SetActive(false);
 				if (typeof(T) == typeof(GameObject)) return child;
-				return typeof(Transform).IsAssignableFrom(typeof(T)) ? (object)child.transform : child.AddComponent(typeof(T));
+				return typeof(Transform).IsAssignableFrom(typeof(T)) ? child.transform : child.AddComponent(typeof(T));
 			});
 		}
 	}
