@@ -90,8 +90,7 @@ namespace JALRERA.Tests
 		public void PremiumBannerShowsOnEpisodeTenOfAnUnreleasedChapterAndOpensThePremiumDetail()
 		{
 			Boot();
-			var castData = Casts.CurrentData();
-			castData.ScenarioLevel = 39;
+			Casts.CurrentData().ScenarioLevel = 39;
 			Save();
 			Boot();
 			Assert.False(Row(Carousel("_rectBannerParent", 3), "premium").gameObject.activeSelf);
